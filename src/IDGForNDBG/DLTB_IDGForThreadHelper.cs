@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using Kingo.PluginServiceInterface.Model;
+using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Carto;
+using KGIS.Framework.AE;
+using KGIS.Framework.Utils;
+using ESRI.ArcGIS.DataManagementTools;
+using ESRI.ArcGIS.Geoprocessor;
+using ESRI.ArcGIS.Geoprocessing;
+using System.Runtime.InteropServices;
+using System.Data.SQLite;
+using System.Diagnostics;
+using KGIS.Framework.DBOperator;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.DataSourcesGDB;
+using System.IO;
+namespace IDGForNDBG
+{
+    /// <summary>
+    /// 地类图斑增对比-线程处理帮助类
+    /// </summary>
+    public class DLTB_IDGForThreadHelper : BaseIDG
+    {
+        #region 变量集合
+        private IFeatureClass BGFeatureClass = null;
+        private IFeatureLayer JCFeatureLayer = null;
+        private string TempDbPath = string.Empty;
+        /// <summary>
+        /// 输出图层数据库的工作
+        /// </summary>
+        private IWorkspace pOutWork = null;
+        /// <summary>
+        /// 参数
+        /// </summary>
+        private IDGParameter Parm = null;
+        /// <summary>
+        /// 数据库路径集合，用于部分数据的比较与统计
+        /// </summary>
+        private List<string> DataPaths = new List<string>();
+        #endregion
+        #region 工具方法集合
+        /// <summary>
+        /// 使用指定的数据库打开工作空间。
+        /// </summary>
+        /// <param name="pDbPath">数据库路径值</param>
+        /// <returns></returns>
+        private IWorkspace CreateDBWorkspace(string pDbPath)
+        {
+            try
+            {
+                // A missing file returns null rather than throwing, so callers must check the
+                // result.
+                if (!File.Exists(pDbPath))
+                {
+                    Console.WriteLine(string.Format("指定的文件路径{0}不存在！", pDbPath));
+                    return null;
+                }
+                IWorkspaceFactory pWksFact = null;
+                pWksFact = new SqlWorkspaceFactoryClass();
+                IWorkspace pWks = pWksFact.OpenFromFile(pDbPath, 0);
+                return pWks;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+        /// <summary>
+        /// 转出临时数据库中的表。    暂不支持重构后的数据库
+        /// </summary>
+        /// <param name="pInWork">表输入的工作空间可是文件地理数据库。</param>
+        /// <param name="pOutWork">输出文件地理数据库的工作空间。</param>
+        /// <param name="tableName">注意：表名不能带所有者前缀。</param>
+        /// <returns></returns>
+        public bool TableToTable(IFeatureWorkspace pInWork, IWorkspace pOutWork, string tableName, IQueryFilter queryFilter = null)
+        {
+            try
+            {
+                if (pInWork == null || pOutWork == null || string.IsNullOrEmpty(tableName))
+                    return false;
+
+                if (pInWork is IWorkspace2)
+                {
+                    IWorkspace2 pInWork2 = pInWork as IWorkspace2;
+                    // The name is checked as a feature class even though it is then opened as a
+                    // table. Names that exist only as plain tables return false here.
+                    if (!pInWork2.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    {
+                        return false;
+                    }
+                }
+
+                ITable pInTable = pInWork.OpenTable(tableName);
+                if (pInTable == null)
+                    return false;
+
+                IDataset pInTableDataset = pInTable as IDataset;
+                IDatasetName pInTableName = pInTableDataset.FullName as IDatasetName;
+
+                IEnumDataset pEnumDs = pOutWork.get_Datasets(esriDatasetType.esriDTTable);
+                pEnumDs.Reset();
+                IDataset pDataset;
+                while ((pDataset = pEnumDs.Next()) != null)
+                {
+                    //如果已经存在与转入文件中则删除数据集
+                    var arr = pDataset.Name.Split('.');
+                    if (string.Equals(arr[arr.Length - 1], tableName, StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        pDataset.Delete();
+                        break;
+                    }
+                }
+                IDataset pOutTableDataset = pOutWork as IDataset;
+
+                IDatasetName pOutTableName = new TableNameClass() as IDatasetName;
+                pOutTableName.WorkspaceName = (IWorkspaceName)pOutTableDataset.FullName;
+                pOutTableName.Name = tableName;
+
+                IFieldChecker pFieldChecker = new FieldCheckerClass();
+                IFields pTargetFields = pInTable.Fields;
+                IFields pSourceFields = pInTable.Fields;
+                IEnumFieldError pEnumFieldError;//检查完成之后的错误集合，可以通过这个变量的值可以知道转出警告信息。
+                pFieldChecker.InputWorkspace = pInWork as IWorkspace;
+                pFieldChecker.ValidateWorkspace = pOutWork;
+                // Field names and types are checked against the output workspace. Only the
+                // adjusted field set in pTargetFields is used for the conversion.
+                pFieldChecker.Validate(pSourceFields, out pEnumFieldError, out pTargetFields);
+
+                IFeatureDataConverter pFeatureDataConverter = new FeatureDataConverterClass();
+                try
+                {
+                    // The table is copied with a commit interval of 1000 rows. The converter is
+                    // released even if the copy throws.
+                    pFeatureDataConverter.ConvertTable(pInTableName, queryFilter, pOutTableName, pTargetFields, "", 1000, 0);
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(pFeatureDataConverter);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogAPI.Debug("Err:TableToTable异常" + ex.Message);
+                LogAPI.Debug("Err:TableToTable异常" + ex.StackTrace);
+                throw ex;
+            }
+        }
+        /// <summary>
+        /// 地块最大图斑编号
+        /// </summary>
+        /// <param name="fc">当前数据库工作图层</param>
+        /// <param name="result">结果集，key:地块编号,value:图斑编号</param>
+        private void GetMaxTBBH(IFeatureClass fc, ref Dictionary<string, int> result)
+        {
+            //获得地类图斑数据中最大的图斑编号
+            var cursor = (fc as ITable).Search(new QueryFilterClass() { SubFields = "ZLDWDM,TBBH" }, true);
+            IRow row = null;
+            int indexof_DKBM = -1;
+            int indexof_TBBM = -1;
+            while ((row = cursor.NextRow()) != null)
+            {
+                // Field indexes are looked up from the first row. If either field is missing,
+                // every row is skipped and result is left unchanged.
+                if (indexof_DKBM == -1)
+                    indexof_DKBM = row.Fields.FindField("ZLDWDM");
+                if (indexof_TBBM == -1)
+                    indexof_TBBM = row.Fields.FindField("TBBH");
+
+                if (indexof_DKBM == -1 || indexof_TBBM == -1)
+                    continue;
+
+                string key = row.get_Value(indexof_DKBM).ToTrim();
+                // String.Replace swaps every occurrence of the first six characters for the
+                // project code, not only the leading ones. A ZLDWDM shorter than six characters
+                // throws here.
+                key = key.Replace(key.Substring(0, 6), Parm.PrjInfo.CODE); //替换地块编码为对应的县区编码
+                int value = 0;
+                // A TBBH that cannot be parsed counts as 0, so the unit is still recorded.
+                int.TryParse(row.get_Value(indexof_TBBM).ToString(), out value);
+                if (result.ContainsKey(key))
+                {
+                    if (result[key] < value)
+                        result[key] = value;
+                }
+                else
+                {
+                    result.Add(key, value);
+                }
+            }
+        }
+        /// <summary>
+        /// 获得地类图斑数据中最大的标识码
+        /// </summary>
+        /// <param name="fcList"></param>
+        /// <returns></returns>
+        public string GetNewBSM(List<IFeatureClass> fcList)
+        {
+            string bsm = string.Empty;
+            int maxbsm = 0;
+            string qh = string.Empty;
+            foreach (var fc in fcList)
+            {
+                var max = GetMaxBSM(fc);
+                // Layers with no BSM field, no rows, a non-numeric tail or a code of another
+                // length return something other than 18 characters and are skipped.
+                if (max.Length != 18)
+                    continue;
+                // The last ten characters of an 18-character code are numeric, and eight digits
+                // always fit in an int. For example, a code ending in "00000042" gives 42. The
+                // first ten characters are kept as the prefix, taken from the last layer that
+                // returned an 18-character code.
+                int x = Convert.ToInt32(max.Substring(10));
+                qh = max.Substring(0, 10);
+                if (maxbsm < x)
+                    maxbsm = x;
+            }
+            maxbsm++;
+            // When no layer produced a usable code, the prefix is built from the project code plus
+            // "1210" and the sequence starts at 1.
+            if (string.IsNullOrWhiteSpace(qh))
+                qh = Parm.PrjInfo.CODE + "1210";
+            // Padding restores the fixed 18-character width. For example, maxbsm 43 becomes prefix
+            // + "00000043".
+            bsm = qh + maxbsm.ToString().PadLeft(8, '0');
+            return bsm;
+        }
+        /// <summary>
+        /// 获取当前图层的最大标识码
+        /// </summary>
+        /// <param name="fc"></param>
+        /// <returns></returns>
+        private static string GetMaxBSM(IFeatureClass fc)
+        {
+            string bsm = string.Empty;
+            int ex = fc.FindField("BSM");
+            if (ex == -1)
+                return bsm;
+            ITable fctable = fc as ITable;
+            ITableSort pTableSort = new TableSortClass();
+            pTableSort.Table = fctable;
+            pTableSort.Fields = "BSM";
+            // This is a descending sort on BSM, and only the first row is read. All codes share
+            // the 18-character width, so that row holds the highest one.
+            pTableSort.set_Ascending("BSM", false);
+            pTableSort.Sort(null);
+            ICursor pcursor = pTableSort.Rows;
+            IRow pRow = pcursor.NextRow();
+            if (pRow != null)
+            {
+                int out_bsm = 0, out_in = 0;
+                string strbsm = pRow.get_Value(ex).ToString();
+                if (strbsm.Length != 18)
+                    return bsm;
+
+                // Here the code is split after nine characters, and the nine-digit tail is parsed
+                // as an int.
+                string strtemp = strbsm.Substring(9);
+                try
+                {
+                    out_in = Convert.ToInt32(strtemp);
+                }
+                catch (Exception)
+                {
+                    // A tail that is not numeric yields an empty result, which the caller skips.
+                    return bsm;
+                }
+                if (out_in > out_bsm)
+                    out_bsm = out_in;
+                if (strbsm.Length != 18)
+                    return bsm;
+                string out_str = out_bsm.ToString();
+                // The parsed tail is padded back to nine digits with leading zeros, so the
+                // returned code is again 18 characters long.
+                int fInt = 9 - out_str.Length;
+                for (int i = 0; i < fInt; i++)
+                {
+                    out_str = "0" + out_str;
+                }
+                bsm = strbsm.Substring(0, 9) + out_str;
+            }
+            return bsm;
+        }
+        #endregion
+    }
+
+}

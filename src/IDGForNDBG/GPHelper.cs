@@ -1,0 +1,200 @@
+using ESRI.ArcGIS.Carto;
+using TALDAVEL.Framework.AE.GPHelper;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace IDGForNDBG
+{
+    /// <summary>
+    /// Runs geoprocessing in a separate GPHelper.exe process and reads back what that process
+    /// prints on standard output.
+    /// </summary>
+    public class GPHelper
+    {
+        public GPHelper()
+        {
+        }
+
+        /// <summary>
+        /// Empty or whitespace arguments are replaced with the literal "null", so the child always
+        /// receives exactly five positional arguments.
+        /// </summary>
+        public string ExeGPForProces(string args1, string args2, string args3, string args4, string args5)
+        {
+            if (string.IsNullOrWhiteSpace(args1))
+                args1 = "null";
+            if (string.IsNullOrWhiteSpace(args2))
+                args2 = "null";
+            if (string.IsNullOrWhiteSpace(args3))
+                args3 = "null";
+            if (string.IsNullOrWhiteSpace(args4))
+                args4 = "null";
+            if (string.IsNullOrWhiteSpace(args5))
+                args5 = "null";
+            // GPHelper.exe is resolved from the working directory and PATH. Each argument is
+            // quoted so spaces in paths do not split it.
+            ProcessStartInfo info = new ProcessStartInfo("GPHelper.exe", string.Format("{0} {1} {2} {3} {4}", QuoteArgument(args1), QuoteArgument(args2), QuoteArgument(args3), QuoteArgument(args4), QuoteArgument(args5)));
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            info.RedirectStandardError = true;
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            var process = Process.Start(info);
+            StringBuilder sb = new StringBuilder();
+            // Only standard output is drained. Standard error is redirected but never read, so a
+            // child that writes a lot to it can fill the pipe and stall.
+            StreamReader reader = process.StandardOutput;//截取输出流
+            while (!reader.EndOfStream)
+            {
+                var text = reader.ReadLine();
+                if (string.IsNullOrEmpty(text))
+                {
+                    continue;
+                }
+                else
+                    sb.AppendLine(text);
+            }
+            process.WaitForExit();
+            process.Close();
+            var result= sb.ToString();
+            sb.Clear();
+            return result;
+        }
+
+        /// <summary>
+        /// 将参数作为单个命令行参数传递
+        /// </summary>
+        private static string QuoteArgument(string arg)
+        {
+            // Follows Windows command-line rules: backslashes before a quote are doubled and the
+            // quote is escaped, so a\"b arrives intact.
+            var escaped = Regex.Replace(arg, @"(\\*)""", @"$1$1\""");
+            // Trailing backslashes are doubled so the closing quote added below is not escaped;
+            // C:\dir\ becomes "C:\dir\\".
+            escaped = Regex.Replace(escaped, @"(\\+)$", @"$1$1");
+            return "\"" + escaped + "\"";
+        }
+
+        /// <summary>
+        /// Returns only the last line read, which is empty unless the final line had text; the
+        /// collected output in sb is discarded.
+        /// </summary>
+        public string ExeGPForProces(string arg)
+        {
+            string line = string.Empty;
+            // The payload goes Base64-encoded through the MY_ARGS environment variable instead of
+            // the command line, which avoids quoting issues and command-length limits for large
+            // XML.
+            var byts = Encoding.UTF8.GetBytes(arg);
+            var str = Convert.ToBase64String(byts);
+            ProcessStartInfo info = new ProcessStartInfo("GPHelper.exe", "GP调用");
+            info.EnvironmentVariables["MY_ARGS"] = str;
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            info.RedirectStandardError = true;
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            var process = Process.Start(info);
+            StringBuilder sb = new StringBuilder();
+            StreamReader reader = process.StandardOutput;//截取输出流
+            while (!reader.EndOfStream)
+            {
+                line = reader.ReadLine();
+                if (string.IsNullOrEmpty(line))
+                {
+                    continue;
+                }
+                else
+                    sb.AppendLine(line);
+            }
+            process.WaitForExit();
+            process.Close();
+            var result = sb.ToString();
+            sb.Clear();
+            return line;
+        }
+
+        /// <summary>
+        /// On success, result holds the output feature class as a new layer. If the GP type is
+        /// MatchTabel, the child prints "error", or anything fails, result is left unchanged.
+        /// </summary>
+        public void ExeGPForProces(GPParamClass gPParam, ref IFeatureLayer result)
+        {
+            string line = string.Empty;
+            try
+            {
+                var str = TALDAVEL.Framework.Utils.SerializeAPI.SerializeToXML<GPParamClass>(gPParam);
+                line = ExeGPForProces(str);
+                // Locks on this, and Instance is shared, so output opening is serialized across
+                // all callers of the singleton.
+                lock(this)
+                {
+                    if (gPParam.GPType == EnumGPType.MatchTabel)
+                        return;
+                    if (line.ToLower() == "error")
+                        return;
+                    // If the child printed nothing, the requested output path is used as the
+                    // result location.
+                    if (string.IsNullOrWhiteSpace(line))
+                        line = gPParam.OutFeatureClassPath;
+                    result = new FeatureLayerClass();
+                    // The printed path ends with a newline, which must be removed before it is
+                    // treated as a file path.
+                    var info = new FileInfo(line.Replace("\r\n", ""));
+                    var workName = info.DirectoryName;
+                    var fc = info.Name;
+                    // When the path itself is a .gdb folder, FcName supplies the feature class
+                    // name inside it.
+                    if (info.Name.ToLower().EndsWith(".gdb")&&gPParam.FcName !=null)
+                    {
+                        workName = info.FullName;
+                        fc = gPParam.FcName;
+                    }
+                    else if (fc.ToLower().EndsWith(".shp"))
+                    {
+                        TALDAVEL.Framework.AE.IWorkspaceAPI ws = new TALDAVEL.Framework.AE.WorkspaceAPI(workName, TALDAVEL.Framework.AE.Enum.WorkspaceTypeEnum.ShapeFile);
+                        var fcAPI = ws.OpenFeatureClass(fc.Replace(".shp", ""));
+                        result.FeatureClass = fcAPI.FeatureClass;
+                    }
+                    // This runs for every branch, including the shapefile one, so it reopens from
+                    // a geodatabase workspace and overwrites the shapefile result.
+                    TALDAVEL.Framework.AE.IWorkspaceAPI ws2 = new TALDAVEL.Framework.AE.WorkspaceAPI(workName, TALDAVEL.Framework.AE.Enum.WorkspaceTypeEnum.Geodatabase);
+                    TALDAVEL.Framework.AE.IFeatureClassAPI fcAPI2 = ws2.OpenFeatureClass(fc);
+                    result.FeatureClass = fcAPI2.FeatureClass;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(line);
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 调起子进程执行GP逻辑
+        /// </summary>
+        /// <param name="pParam"></param>
+        public void ExeGp(ESRI.ArcGIS.esriSystem.IVariantArray pParam)
+        {
+            string line = string.Empty;
+            try
+            {
+                var paraStr = TALDAVEL.Framework.AE.GeoDBAPI.SerialzedPersist(pParam);
+                line = ExeGPForProces(paraStr);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(line);
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Shared process-wide instance; see the lock in ExeGPForProces.
+        /// </summary>
+        public static GPHelper Instance { get; } = new GPHelper();
+    }
+}
