@@ -1,11 +1,11 @@
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
-using Elrozo.PluginServiceInterface;
-using Elrozo.PluginServiceInterface.Model;
-using Elrozo.ThreadManager;
-using TALDAVEL.Framework.AE.GPHelper;
-using TALDAVEL.Framework.ThreadManager;
-using TALDAVEL.Framework.Utils;
+using Kingo.PluginServiceInterface;
+using Kingo.PluginServiceInterface.Model;
+using Kingo.ThreadManager;
+using IDEParameter;
+using KGIS.Framework.ThreadManager;
+using KGIS.Framework.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,7 +53,7 @@ namespace IDEForNDBG
                 #region 初始化AO
                 // ArcObjects must be licensed before any geodatabase call; without a license the
                 // process exits silently.
-                bool initFlag = TALDAVEL.Framework.AE.AELicense.AoInit(true);
+                bool initFlag = KGIS.Framework.AE.AELicense.AoInit(true);
                 if (!initFlag)
                     return;
                 #endregion
@@ -99,7 +99,7 @@ namespace IDEForNDBG
                 }
                 #endregion
                 Dictionary<string, decimal> dic = new Dictionary<string, decimal>();
-                string xmlFile = TALDAVEL.Framework.Utils.SysAppPath.GetBGGDLXConfigPath();
+                string xmlFile = KGIS.Framework.Utils.SysAppPath.GetBGGDLXConfigPath();
                 XDocument doc = XDocument.Load(xmlFile);
                 // Each Item becomes a key of the form GDLX-GDPDJB mapped to its KCDLXS value. A
                 // duplicate pair throws in Add, a missing attribute throws in Single, and an empty
@@ -138,8 +138,8 @@ namespace IDEForNDBG
                 if (idgPar.ExeGDDB)
                 {
                     var gddb = new IDGForNDBG.GDDB_IDGHelper();
-                    Elrozo.ThreadManager.TaskInfo tk = new Elrozo.ThreadManager.TaskInfo();
-                    tk.Parameter = new Elrozo.ThreadManager.TaskParameter();
+                    Kingo.ThreadManager.TaskInfo tk = new Kingo.ThreadManager.TaskInfo();
+                    tk.Parameter = new Kingo.ThreadManager.TaskParameter();
                     tk.Parameter.Data = idgPar;
                     tk.ExeFun = gddb.ExeGDDB;
                     tm.AddTask(tk);
@@ -151,9 +151,9 @@ namespace IDEForNDBG
                     IDGForNDBG.ZLHZHelper zLHZHelper = new IDGForNDBG.ZLHZHelper();
                     zLHZHelper.Execute(idgPar);
                 }
-                // Busy-waits at full CPU until all TALDAVEL ThreadManager work ends, so the timing
+                // Busy-waits at full CPU until all KGIS ThreadManager work ends, so the timing
                 // and final message come after background tasks finish.
-                while (TALDAVEL.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
+                while (KGIS.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
                 {
 
                 }
@@ -226,10 +226,10 @@ namespace IDEForNDBG
             gPParam.IsGetOutPutFeature = true;
             gPParam.ListDissolveFiledName = par;
             ESRI.ArcGIS.Carto.IFeatureLayer layer = null;
-            TALDAVEL.Framework.AE.GPHelper.GeoprocessorHelper.DissolveAnalysis(gPParam, ref layer,false,false);
+            KGIS.Framework.AE.GPHelper.GeoprocessorHelper.DissolveAnalysis(gPParam, ref layer,false,false);
             // Releases the COM reference until its count reaches zero; this throws if
             // DissolveAnalysis left layer null.
-            while (System.Runtime.InteropServices.Marshal.ReleaseComObject(layer) > 0)
+            while (System.Runtime.InteropServices.Marshal.IsComObject(layer) && System.Runtime.InteropServices.Marshal.ReleaseComObject(layer) > 0)
             { }
             Console.WriteLine(gPParam.OutFeatureClassPath);
 
@@ -252,7 +252,7 @@ namespace IDEForNDBG
             #region 可耕地转化率
             // Must match the config parsing in Exe so both paths build the same GDLX-GDPDJB keys.
             Dictionary<string, decimal> dic = new Dictionary<string, decimal>();
-            string xmlFile = TALDAVEL.Framework.Utils.SysAppPath.GetBGGDLXConfigPath();
+            string xmlFile = KGIS.Framework.Utils.SysAppPath.GetBGGDLXConfigPath();
             XDocument doc = XDocument.Load(xmlFile);
             foreach (XElement element in doc.Descendants("Item"))
             {
@@ -300,7 +300,7 @@ namespace IDEForNDBG
 #endregion
             // Layer extraction runs in background threads; the summary must wait for them because
             // it reads their output.
-            while (TALDAVEL.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
+            while (KGIS.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
             {
             }
             Console.WriteLine("Msg:正在进行增量汇总");
@@ -309,7 +309,7 @@ namespace IDEForNDBG
                 IDGForNDBG.ZLHZHelper zLHZHelper = new IDGForNDBG.ZLHZHelper();
                 zLHZHelper.Execute(idgPar);
             }
-            while (TALDAVEL.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
+            while (KGIS.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
             {
             }
             Console.WriteLine("执行完成，耗时：" + GetTime(start) + "秒");

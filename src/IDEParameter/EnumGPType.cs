@@ -83,5 +83,17 @@ namespace IDEParameter
         /// or passed integer selects.
         /// </summary>
         CJDCQBG = 21,
+        /// <summary>
+        /// 更新
+        /// </summary>
+        Update = 22,
+        /// <summary>
+        /// 排序
+        /// </summary>
+        Sort = 23,
+        /// <summary>
+        /// 匹配表
+        /// </summary>
+        MatchTabel = 24,
     }
 }

@@ -1,6 +1,6 @@
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
-using TALDAVEL.Framework.AE;
+using KGIS.Framework.AE;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -88,7 +88,7 @@ namespace IDEParameter
             {
                 // A fresh object is deserialized on each get, so two reads return different
                 // instances and changes made to one are not seen by the next read.
-                firstFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.DeSerialzedPersist(strFirstFeatureLayer) as IFeatureLayer;
+                firstFeatureLayer = KGIS.Framework.AE.GeoDBAPI.DeSerialzedPersist(strFirstFeatureLayer) as IFeatureLayer;
                 return firstFeatureLayer;
             }
             set
@@ -99,7 +99,7 @@ namespace IDEParameter
                 try
                 {
                     firstFeatureLayer = value;
-                    StrFirstFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.SerialzedPersist(value);
+                    StrFirstFeatureLayer = KGIS.Framework.AE.GeoDBAPI.SerialzedPersist(value);
                 }
                 catch (System.Exception ex)
                 {
@@ -146,7 +146,7 @@ namespace IDEParameter
             {
                 // Null when StrSecondFeatureLayer is null or does not deserialize to a feature
                 // layer.
-                secondFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.DeSerialzedPersist(strSecondFeatureLayer) as IFeatureLayer;
+                secondFeatureLayer = KGIS.Framework.AE.GeoDBAPI.DeSerialzedPersist(strSecondFeatureLayer) as IFeatureLayer;
                 return secondFeatureLayer;
             }
             set
@@ -154,7 +154,7 @@ namespace IDEParameter
                 // No try/catch here, unlike FirstFeatureLayer, so serialization errors reach the
                 // caller.
                 secondFeatureLayer = value;
-                StrSecondFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.SerialzedPersist(value);
+                StrSecondFeatureLayer = KGIS.Framework.AE.GeoDBAPI.SerialzedPersist(value);
             }
         }
 
@@ -185,13 +185,13 @@ namespace IDEParameter
             get
             {
                 // Each read deserializes StrThirdFeatureLayer again.
-                thirdFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.DeSerialzedPersist(strThirdFeatureLayer) as IFeatureLayer;
+                thirdFeatureLayer = KGIS.Framework.AE.GeoDBAPI.DeSerialzedPersist(strThirdFeatureLayer) as IFeatureLayer;
                 return thirdFeatureLayer;
             }
             set
             {
                 thirdFeatureLayer = value;
-                StrThirdFeatureLayer = TALDAVEL.Framework.AE.GeoDBAPI.SerialzedPersist(value);
+                StrThirdFeatureLayer = KGIS.Framework.AE.GeoDBAPI.SerialzedPersist(value);
             }
         }
 

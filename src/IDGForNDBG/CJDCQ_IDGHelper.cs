@@ -7,6 +7,7 @@ using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Geoprocessing;
 using ESRI.ArcGIS.Geoprocessor;
+using IDEParameter;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.ExtensionMethod;
 using KGIS.Framework.DBOperator;
@@ -85,7 +86,7 @@ namespace IDGForNDBG
                 IDGParm = pParm;
                 StartTime = DateTime.Now;
                 Console.WriteLine("Log:正在进行村级调查区数据提取，请稍候...");
-                GPHelper.GPParamClass pGPParamClass = new GPHelper.GPParamClass();
+                GPParamClass pGPParamClass = new GPParamClass();
                 //初始化参数（包括生成的临时库路径、原始数据库等）
                 TempDir = CreateTempDB("CJDCQ", "");
                 TempGDBPath = Path.Combine(TempDir, "TempGDB.gdb");
@@ -151,11 +152,11 @@ namespace IDGForNDBG
                     }
                     // When an external village survey area file is given, the baseline layer is
                     // intersected with it, and the result replaces gztblayer for all later steps.
-                    GPHelper.GPParamClass pi = new GPHelper.GPParamClass();
+                    GPParamClass pi = new GPParamClass();
                     pi.FirstFeatureLayer = pLayerSourceHelper.JcCjdcqLayer;
                     pi.SecondFeatureLayer = pFlayer;
                     pi.IsGetOutPutFeature = true;
-                    pi.GPType = GPHelper.EnumGPType.Intersect;
+                    pi.GPType = EnumGPType.Intersect;
                     pi.OutFeatureClassPath = Path.Combine(TempGDBPath, "CJDCQ");
                     GPHelper.Instance.ExeGPForProces(pi, ref gztblayer);
                     fcApi.FcToFc(gztblayer.FeatureClass, null, false);//对象转换
@@ -166,9 +167,9 @@ namespace IDGForNDBG
                 IFeatureLayer CJDCQGXGC = null;
                 // The copy of the working layer is made before the CJDCQBG tool runs, so it
                 // reflects the input as it was.
-                GPHelper.GPParamClass gpCJDCQGXGC = new GPHelper.GPParamClass();
+                GPParamClass gpCJDCQGXGC = new GPParamClass();
                 gpCJDCQGXGC.FirstFeatureLayer = gztblayer;
-                gpCJDCQGXGC.GPType = GPHelper.EnumGPType.Copy;
+                gpCJDCQGXGC.GPType = EnumGPType.FcToFc;
                 GPHelper.Instance.ExeGPForProces(gpCJDCQGXGC, ref CJDCQGXGC);
  
                 //生成变更过程数据
@@ -656,7 +657,7 @@ namespace IDGForNDBG
                     pFeatureBuffer.set_Value(pFeatureBuffer.Fields.FindField("YSDM"), "1000600500");
                     pCursor.InsertFeature(pFeatureBuffer);
                     pCursor.Flush();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pFeatureBuffer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
                 }
             }
             catch (Exception ex)
@@ -668,9 +669,9 @@ namespace IDGForNDBG
             finally
             {
                 if (pCursor != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pCursor);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pCursor)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pCursor);
                 if (pFeatureBuffer != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pFeatureBuffer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
 
             }
         }
@@ -837,7 +838,7 @@ namespace IDGForNDBG
                         string strIsJCTB = pFeature_TB.get_Value(isJCTBIndexOfTB).ToString();
                         if (tbOID != 0) dicTBIsJCTB.Add(tbOID, strIsJCTB);
                     }
-                    Marshal.ReleaseComObject(pFeature_TB);
+                    if (Marshal.IsComObject(pFeature_TB)) Marshal.ReleaseComObject(pFeature_TB);
                 }
 
                 IFeatureClass gxJXFc = pLayerSourceHelper.GxCjdcqJxLayer.FeatureClass;
@@ -1220,7 +1221,7 @@ namespace IDGForNDBG
                         fbuffer.set_Value(i, pFeature.get_Value(map[i]));
                     }
                     pCursor_Inster.InsertFeature(fbuffer);
-                    Marshal.ReleaseComObject(pFeature);
+                    if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                 }
                 pCursor_Inster.Flush();
             }
@@ -1296,7 +1297,7 @@ namespace IDGForNDBG
                     pFeatureBuffer.set_Value(pFeatureBuffer.Fields.FindField("YSDM"), "1000600500");
                     pCursor.InsertFeature(pFeatureBuffer);
                     pCursor.Flush();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pFeatureBuffer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
                 }
             }
             catch (Exception ex)
@@ -1308,9 +1309,9 @@ namespace IDGForNDBG
             finally
             {
                 if (pCursor != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pCursor);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pCursor)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pCursor);
                 if (pFeatureBuffer != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(pFeatureBuffer)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pFeatureBuffer);
 
             }
         }
@@ -1416,7 +1417,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(pConvert);
+                    if (Marshal.IsComObject(pConvert)) Marshal.ReleaseComObject(pConvert);
                 }
 
                 return true;
@@ -1579,7 +1580,7 @@ namespace IDGForNDBG
                            o.IsSplit = true;
                            var feature = pGxgcFc.GetFeature(o.gcOID);
                            o.BGMJ = (feature.ShapeCopy as IPolygon).GetEllipseArea();
-                           System.Runtime.InteropServices.Marshal.ReleaseComObject(feature);
+                           if (System.Runtime.InteropServices.Marshal.IsComObject(feature)) System.Runtime.InteropServices.Marshal.ReleaseComObject(feature);
                        }
                         );
                     }
@@ -1725,7 +1726,7 @@ namespace IDGForNDBG
 
                 if (outQueryFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(outQueryFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(outQueryFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(outQueryFilter);
                 }
             }
         }

@@ -9,7 +9,7 @@ using ESRI.ArcGIS.Geoprocessor;
 using ESRI.ArcGIS.Geometry;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.ExtensionMethod;
-using KGIS.Framework.AE.GPHelper;
+using IDEParameter;
 using KGIS.Framework.AE.ModelSpace;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Platform;
@@ -124,7 +124,7 @@ namespace IDGForNDBG
                     OutFeatureClassPath = TempGDBPath + "\\TempCJDCQGX",
                     IsGetOutPutFeature = true,
                     ListDissolveFiledName = lstAfterF,
-                    GPType = EnumGPType.DissolveGP
+                    GPType = EnumGPType.Dissolve
                 };
                 GPHelper.Instance.ExeGPForProces(g2Param1, ref jcjx);
 
@@ -136,7 +136,7 @@ namespace IDGForNDBG
                     IsGetOutPutFeature = true,
                     ListDissolveFiledName = new List<string>() { },
                     FcName = "JC_CJDCQ",
-                    GPType = EnumGPType.CopyFeatureGP
+                    GPType = EnumGPType.FcToFc
                 };
                 GPHelper.Instance.ExeGPForProces(gpParam1, ref jcCjdcqLayer);
                 this.JcCjdcqLayer = jcCjdcqLayer;
@@ -370,7 +370,7 @@ namespace IDGForNDBG
                     featureBuffer.set_Value(featureBuffer.Fields.FindField("GXSJ"), new DateTime(DateTime.Now.Year - 1, 12, 31));
                     rowCursor.InsertFeature(featureBuffer);
                     rowCursor.Flush();
-                    Marshal.ReleaseComObject(featureBuffer);
+                    if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
                 }
             }
             catch (Exception e)
@@ -381,8 +381,8 @@ namespace IDGForNDBG
             }
             finally
             {
-                if (rowCursor != null) Marshal.ReleaseComObject(rowCursor);
-                if (featureBuffer != null) Marshal.ReleaseComObject(featureBuffer);
+                if (rowCursor != null) if (Marshal.IsComObject(rowCursor)) Marshal.ReleaseComObject(rowCursor);
+                if (featureBuffer != null) if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
             }
         }
 
@@ -552,7 +552,7 @@ namespace IDGForNDBG
                     SecondFeatureLayer = new FeatureLayerClass() { FeatureClass = gxcjdcqsmFcAPI.FeatureClass },
                     OutFeatureClassPath = Path.Combine(tempGDB, "CJDCQGX_JC"),
                     IsGetOutPutFeature = true,
-                    GPType = EnumGPType.ErasedGP
+                    GPType = EnumGPType.Erase
                 };
                 GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer);
 
@@ -573,7 +573,7 @@ namespace IDGForNDBG
                     FirstFeatureLayer = new FeatureLayerClass() { FeatureClass = gxcjdcqsmFcAPI.FeatureClass },
                     OutFeatureClassPath = Path.Combine(tempGDB, "CJDCQGX_JX"),
                     IsGetOutPutFeature = true,
-                    GPType = EnumGPType.PolygonToLineGP
+                    GPType = EnumGPType.PolygonToLine
                 };
                 GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer1);
 
@@ -584,7 +584,7 @@ namespace IDGForNDBG
                     OutFeatureClassPath = Path.Combine(tempGDB, "CJDCQGXGCJX_Unsplit"),
                     IsGetOutPutFeature = true,
                     ListDissolveFiledName = new List<string>() { "LEFT_FID", "RIGHT_FID" },
-                    GPType = EnumGPType.MultipletoSingleGP
+                    GPType = EnumGPType.UnsplitLine
                 };
                 GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer2);
 
@@ -617,7 +617,7 @@ namespace IDGForNDBG
                         if (jcFeatureId != 0)
                             jcColumn.Add(jcFeatureId, column);
                     }
-                    Marshal.ReleaseComObject(jcFeature);
+                    if (Marshal.IsComObject(jcFeature)) Marshal.ReleaseComObject(jcFeature);
                 }
 
                 IFeatureClass outCjdcqjxLayer = gxCjdcqJxLayer.FeatureClass;
@@ -980,7 +980,7 @@ namespace IDGForNDBG
                         pFeatureBuffer.set_Value(field, insertFeature.get_Value(fieldMapping[field]));
                     }
                     rowCursor.InsertFeature(pFeatureBuffer);
-                    Marshal.ReleaseComObject(insertFeature);
+                    if (Marshal.IsComObject(insertFeature)) Marshal.ReleaseComObject(insertFeature);
                 }
                 rowCursor.Flush();
             }
@@ -1067,7 +1067,7 @@ namespace IDGForNDBG
                     rowCursor.Flush();
                     // The buffer is released here and again in finally. The COM reference count
                     // lets the second release run without error.
-                    Marshal.ReleaseComObject(featureBuffer);
+                    if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
                 }
             }
             catch (Exception e)
@@ -1079,8 +1079,8 @@ namespace IDGForNDBG
             finally
             {
                 if (rowCursor != null)
-                    Marshal.ReleaseComObject(rowCursor);
-                if (featureBuffer != null) Marshal.ReleaseComObject(featureBuffer);
+                    if (Marshal.IsComObject(rowCursor)) Marshal.ReleaseComObject(rowCursor);
+                if (featureBuffer != null) if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
             }
         }
         #endregion
@@ -1186,7 +1186,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(featureDataConverter);
+                    if (Marshal.IsComObject(featureDataConverter)) Marshal.ReleaseComObject(featureDataConverter);
                 }
 
                 return true;
@@ -1357,7 +1357,7 @@ namespace IDGForNDBG
                             IFeature fea = pGxgcFc.GetFeature(o.gcOID);
                             o.BGMJ = (fea.ShapeCopy as IPolygon).GetEllipseArea();
 
-                            Marshal.ReleaseComObject(fea);
+                            if (Marshal.IsComObject(fea)) Marshal.ReleaseComObject(fea);
                         });
                     }
                     else
@@ -1535,7 +1535,7 @@ namespace IDGForNDBG
             {
                 if (tOutQueryFilter != null)
                 {
-                    Marshal.ReleaseComObject(tOutQueryFilter);
+                    if (Marshal.IsComObject(tOutQueryFilter)) Marshal.ReleaseComObject(tOutQueryFilter);
                 }
             }
         }

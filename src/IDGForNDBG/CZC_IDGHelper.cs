@@ -9,7 +9,7 @@ using KGIS.Framework.AE.Authorize;
 using KGIS.Framework.AE.Enum;
 using KGIS.Framework.AE.ExtensionMethod;
 using KGIS.Framework.AE.GaussCalculate;
-using KGIS.Framework.AE.GPHelper;
+using IDEParameter;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Platform;
 using KGIS.Framework.Utils;
@@ -247,7 +247,7 @@ namespace IDGForNDBG
                     OutFeatureClassPath = strDBPathExt,
                     FcName = "ZLBGTB",
                     IsGetOutPutFeature = true,
-                    GPType = EnumGPType.MultipartToSinglepart
+                    GPType = EnumGPType.MultipartToSinglePath
                 };
                 IFeatureLayer pResultLayerExt = null;
                 // Splits multipart parcels before the dissolve, so each part is handled as its own
@@ -281,7 +281,7 @@ namespace IDGForNDBG
                     OutFeatureClassPath = strDBPathExt + "\\CZC_TBGXGCUnion",
                     IsGetOutPutFeature = true,
                     PreserveAttributes = "ALL",
-                    GPType = EnumGPType.Intersection
+                    GPType = EnumGPType.Intersect
                 };
                 IFeatureLayer pUnionUnitLayerExt = null;
                 // Intersecting base-year urban-village land with the process parcels gives each
@@ -1063,9 +1063,9 @@ namespace IDGForNDBG
             finally
             {
                 if (featurecursor != null)
-                    Marshal.ReleaseComObject(featurecursor);
+                    if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
                 if (insertCursor != null)
-                    Marshal.ReleaseComObject(insertCursor);
+                    if (Marshal.IsComObject(insertCursor)) Marshal.ReleaseComObject(insertCursor);
             }
         }
 
@@ -1160,9 +1160,9 @@ namespace IDGForNDBG
             finally
             {
                 if (featurecursor != null)
-                    Marshal.ReleaseComObject(featurecursor);
+                    if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
                 if (insertCursor != null)
-                    Marshal.ReleaseComObject(insertCursor);
+                    if (Marshal.IsComObject(insertCursor)) Marshal.ReleaseComObject(insertCursor);
             }
         }
         /// <summary>
@@ -1226,9 +1226,9 @@ namespace IDGForNDBG
             finally
             {
                 if (featurecursor != null)
-                    Marshal.ReleaseComObject(featurecursor);
+                    if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
                 if (insertCursor != null)
-                    Marshal.ReleaseComObject(insertCursor);
+                    if (Marshal.IsComObject(insertCursor)) Marshal.ReleaseComObject(insertCursor);
             }
         }
 
@@ -1371,7 +1371,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(pConverter);
+                    if (Marshal.IsComObject(pConverter)) Marshal.ReleaseComObject(pConverter);
                 }
                 return true;
             }
@@ -1442,7 +1442,7 @@ namespace IDGForNDBG
                     FirstFeatureLayer = pJCCZCLayer,
                     SecondFeatureLayer = pGXTBLayer,
                     XZQDM = pParm.PrjInfo.CODE,
-                    GPType = EnumGPType.Identity,
+                    GPType = EnumGPType.Identify,
                     IsGetOutPutFeature = true,
                     FcName = "Xz203",
                     TempGDBPath = TempGDBPath

@@ -137,7 +137,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(pFeatureDataConverter);
+                    if (Marshal.IsComObject(pFeatureDataConverter)) Marshal.ReleaseComObject(pFeatureDataConverter);
                 }
                 return true;
             }

@@ -11,7 +11,7 @@ using Kingo.PluginServiceInterface.Model;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.Enum;
 using KGIS.Framework.AE.GaussCalculate;
-using KGIS.Framework.AE.GPHelper;
+using IDEParameter;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Utils;
 using ESRI.ArcGIS.Carto;
@@ -72,7 +72,7 @@ namespace IDGForNDBG
 
                 //将变更层按县级行政编码抽取出来要素层 存放临时GDB 执行预变更
                 //获取更新后的变更图层
-                GPHelper.GPParamClass gpParam = new GPHelper.GPParamClass();
+                GPParamClass gpParam = new GPParamClass();
                 string fc = string.Empty;
                 if (parm.Codes.Count > 0)
                 {
@@ -94,7 +94,7 @@ namespace IDGForNDBG
                 gpParam.Where_clause = fc;
                 gpParam.TempGDBPath = tempGx;
                 gpParam.IsGetOutPutFeature = true;
-                gpParam.GPType = EnumGPType.相交;
+                gpParam.GPType = EnumGPType.Intersect;
                 gpParam.XZQDM = parm.ProjInfo.CODE;
                 IFeatureLayer pBgAfterPreLayer = null;
 
@@ -305,13 +305,13 @@ namespace IDGForNDBG
                 else
                 {
                     #region 进行溶解掉相邻的要素
-                    gpParam = new GPHelper.GPParamClass();
+                    gpParam = new GPParamClass();
                     gpParam.FirstFeatureLayer = new FeatureLayerClass() { FeatureClass = pOldFcAPI.FeatureClass };
                     gpParam.OutFeatureClassPath = gxGdb + "\\" + "GX_Dissolve";
                     gpParam.IsGetOutPutFeature = true;
                     gpParam.ListDissolveFiledName = new List<string>() {
                     "DLBM","DLMC","QSXZ","QSDWDM","QSDWMC","ZLDWDM","ZLDWMC","KCDLBM","KCXS","GDLX","GDPDJB","TBXHDM", "TBXHMC","ZZSXDM","ZZSXMC","GDDB","FRDBS","CZCSXM","MSSM","HDMC" };
-                    gpParam.GPType = EnumGPType.溶解;
+                    gpParam.GPType = EnumGPType.Dissolve;
                     GPHelper.Instance.ExeGPForProces(gpParam, ref pDissolveLayer);
                     IFeatureClassAPI llyerTmpDissolveWsAPI = new FeatureClassAPI(pDissolveLayer.FeatureClass);
                     llyerTmpDissolveWsAPI.FcToFc(layerHelper.GxTbLayer.FeatureClass, null, false);
@@ -320,9 +320,9 @@ namespace IDGForNDBG
 
                 IFeatureLayer pDissolveLayer2 = null;
 
-                gpParam = new GPHelper.GPParamClass();
+                gpParam = new GPParamClass();
                 gpParam.FirstFeatureLayer = layerHelper.GxgcTBLayer;
-                gpParam.GPType = EnumGPType.图层选择;
+                gpParam.GPType = EnumGPType.SelectLayerByAttribute;
                 gpParam.IsGetOutPutFeature = true;
                 // This picks the split ('2') process parcels in the excluded land classes, so they
                 // can be clipped against DLTBBG below.
@@ -343,7 +343,7 @@ namespace IDGForNDBG
                 gpParam.SecondFeatureLayer = new FeatureLayerClass() { FeatureClass = gxTmpDissolveWsAPI.FeatureClass };
                 gpParam.OutFeatureClassPath = gxGdb + "\\" + "TempGcErase";
                 gpParam.IsGetOutPutFeature = true;
-                gpParam.GPType = EnumGPType.擦除;
+                gpParam.GPType = EnumGPType.Erase;
                 GPHelper.Instance.ExeGPForProces(gpParam, ref pDissolveLayer3);
 
 
@@ -753,21 +753,21 @@ namespace IDGForNDBG
                     {
                         pFeatureInsertCursor.Flush();
                     }
-                    Marshal.ReleaseComObject(pDLTBFeature);
+                    if (Marshal.IsComObject(pDLTBFeature)) Marshal.ReleaseComObject(pDLTBFeature);
                 } 
 
                 pFeatureInsertCursor.Flush();
                 #endregion//添加要素完成
 
                 #region//裁切 
-                GPHelper.GPParamClass gpParam = new GPHelper.GPParamClass();
+                GPParamClass gpParam = new GPParamClass();
                 gpParam.FirstFeatureLayer = new FeatureLayerClass() { FeatureClass = pDLTBTempFc };
                 gpParam.SecondFeatureLayer = pPDTLayer;
                 gpParam.OutFeatureClassPath = pTempGDbPath + "\\" + "TB_PD";
 
 
                 gpParam.IsGetOutPutFeature = true;
-                gpParam.GPType = KGIS.Framework.AE.GPHelper.EnumGPType.相交;
+                gpParam.GPType = EnumGPType.Intersect;
                 GPHelper.Instance.ExeGPForProces(gpParam, ref pPDTBGXLayer);
                 #endregion//裁切
 
@@ -954,7 +954,7 @@ namespace IDGForNDBG
                     pFeature.set_Value(gdlxFieldIndex, kcxs);
 
                     pFeatureCursor.UpdateFeature(pFeature);
-                    Marshal.ReleaseComObject(pFeature);
+                    if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                 }
 
                 #endregion//赋值完成
@@ -967,16 +967,16 @@ namespace IDGForNDBG
             finally
             {
                 if (pFeature != null)
-                    Marshal.ReleaseComObject(pFeature);
+                    if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                 if (pFeatureCursor != null)
-                    Marshal.ReleaseComObject(pFeatureCursor);
+                    if (Marshal.IsComObject(pFeatureCursor)) Marshal.ReleaseComObject(pFeatureCursor);
 
                 if (workspaceFactory != null)
-                    Marshal.ReleaseComObject(workspaceFactory);
+                    if (Marshal.IsComObject(workspaceFactory)) Marshal.ReleaseComObject(workspaceFactory);
                 if (workspaceName != null)
-                    Marshal.ReleaseComObject(workspaceName);
+                    if (Marshal.IsComObject(workspaceName)) Marshal.ReleaseComObject(workspaceName);
                 if (pPDTBGXLayer != null)
-                    Marshal.ReleaseComObject(pPDTBGXLayer);
+                    if (Marshal.IsComObject(pPDTBGXLayer)) Marshal.ReleaseComObject(pPDTBGXLayer);
             }
         }
 

@@ -3,23 +3,23 @@ using ESRI.ArcGIS.DataManagementTools;
 using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geoprocessor;
-using TALDAVEL.Framework.AE;
-using TALDAVEL.Framework.AE.Enum;
-using TALDAVEL.Framework.DBOperator;
+using KGIS.Framework.AE;
+using KGIS.Framework.AE.Enum;
+using KGIS.Framework.DBOperator;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using TALDAVEL.Framework.AE.GPHelper;
+using IDEParameter;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Elrozo.PluginServiceInterface;
+using Kingo.PluginServiceInterface;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
 using System.Runtime.InteropServices;
-using TALDAVEL.Framework.AE.GaussCalculate;
-using TALDAVEL.Framework.Utils;
-using Spheroid = TALDAVEL.Framework.AE.GaussCalculate.Spheroid;
+using KGIS.Framework.AE.GaussCalculate;
+using KGIS.Framework.Utils;
+using Spheroid = KGIS.Framework.AE.GaussCalculate.Spheroid;
 
 namespace IDGForNDBG
 {
@@ -30,7 +30,7 @@ namespace IDGForNDBG
         private string TempDbPath = string.Empty;
         private IWorkspace pOutWork = null;
         private Dictionary<int, double> AreaList = new Dictionary<int, double>();
-        private Elrozo.PluginServiceInterface.Model.IDGParameter Parm = null;
+        private Kingo.PluginServiceInterface.Model.IDGParameter Parm = null;
 
         public class CalcAreaParm
         {
@@ -85,7 +85,7 @@ namespace IDGForNDBG
             }
         }
 
-        public void OpenDB(Elrozo.PluginServiceInterface.Model.IDGParameter parm)
+        public void OpenDB(Kingo.PluginServiceInterface.Model.IDGParameter parm)
         {
             try
             {
@@ -312,7 +312,7 @@ namespace IDGForNDBG
                 // set before this runs.
                 pGpParamClass.OutFeatureClassPath = TempDbPath + "\\TB_PD"; //boundary_A交集 输出要素类
                 pGpParamClass.IsGetOutPutFeature = true;
-                pGpParamClass.GPType = EnumGPType.Identity;
+                pGpParamClass.GPType = EnumGPType.Identify;
 
                 GPHelper.Instance.ExeGPForProces(pGpParamClass, ref pResultFeatureLayer);
                 IFeatureClassAPI pFeatureClassAPI = new FeatureClassAPI(pResultFeatureLayer.FeatureClass);
@@ -475,7 +475,7 @@ namespace IDGForNDBG
 
                         #endregion
                         pFeatCursor.UpdateFeature(pFeature);
-                        Marshal.ReleaseComObject(pFeature);
+                        if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                     }
                 }
                 #endregion
@@ -489,15 +489,15 @@ namespace IDGForNDBG
             finally
             {
                 if (pFeature != null)
-                    Marshal.ReleaseComObject(pFeature);
+                    if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                 if (pFeatCursor != null)
-                    Marshal.ReleaseComObject(pFeatCursor);
+                    if (Marshal.IsComObject(pFeatCursor)) Marshal.ReleaseComObject(pFeatCursor);
                 if (pTmpWorkSpaceFac != null)
-                    Marshal.ReleaseComObject(pTmpWorkSpaceFac);
+                    if (Marshal.IsComObject(pTmpWorkSpaceFac)) Marshal.ReleaseComObject(pTmpWorkSpaceFac);
                 if (pNewWorkspaceName != null)
-                    Marshal.ReleaseComObject(pNewWorkspaceName);
+                    if (Marshal.IsComObject(pNewWorkspaceName)) Marshal.ReleaseComObject(pNewWorkspaceName);
                 if (pResultFeatureLayer != null)
-                    Marshal.ReleaseComObject(pResultFeatureLayer);
+                    if (Marshal.IsComObject(pResultFeatureLayer)) Marshal.ReleaseComObject(pResultFeatureLayer);
             }
         }
 
@@ -944,7 +944,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(tableConversion);
+                    if (Marshal.IsComObject(tableConversion)) Marshal.ReleaseComObject(tableConversion);
                 }
 
                 return true;

@@ -1,12 +1,12 @@
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
-using TALDAVEL.Framework.AE;
-using TALDAVEL.Framework.AE.Enum;
-using TALDAVEL.Framework.AE.GPHelper;
-using TALDAVEL.Framework.ThreadManager;
-using TALDAVEL.Framework.Utils;
-using Elrozo.PluginServiceInterface;
-using Elrozo.PluginServiceInterface.Model;
+using KGIS.Framework.AE;
+using KGIS.Framework.AE.Enum;
+using IDEParameter;
+using KGIS.Framework.ThreadManager;
+using KGIS.Framework.Utils;
+using Kingo.PluginServiceInterface;
+using Kingo.PluginServiceInterface.Model;
 using System;
 using System.IO;
 using System.Linq;
@@ -38,7 +38,7 @@ namespace IDGForNDBG
         {
             // Work runs on a pooled thread; ComplateCallBack is passed as the completion callback
             // together with the value 10000.
-            TALDAVEL.Framework.ThreadManager.ThreadManager.Instance.QueueUserWorkItem(new WaitCallback(ExeGDDB), pParm, new WaitCallback(ComplateCallBack), 10000);
+            KGIS.Framework.ThreadManager.ThreadManager.Instance.QueueUserWorkItem(new WaitCallback(ExeGDDB), pParm, new WaitCallback(ComplateCallBack), 10000);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace IDGForNDBG
 
             // The queued item arrives wrapped in a TaskParameter whose Data carries the
             // IDGParameter; a different wrapper makes TaskPm null and throws at the next line.
-            var TaskPm = obj as Elrozo.ThreadManager.TaskParameter;
+            var TaskPm = obj as Kingo.ThreadManager.TaskParameter;
             IDGParameter pm = TaskPm.Data as IDGParameter;
 
             IFeatureLayer tmpGDDBLayer = null;
@@ -97,7 +97,7 @@ namespace IDGForNDBG
                         gpParam.SecondFeatureLayer = GxTbLayer;
                         gpParam.OutFeatureClassPath = pm.PrjInfo.NMDatabase + "\\DLTB_NMK";
                         gpParam.IsGetOutPutFeature = true;
-                        gpParam.GPType = TALDAVEL.Framework.AE.GPHelper.EnumGPType.erase;
+                        gpParam.GPType = EnumGPType.Erase;
                         GPHelper.Instance.ExeGPForProces(gpParam, ref nmTbLayer);
                     }
                     else
@@ -115,7 +115,7 @@ namespace IDGForNDBG
                     // empty join fields.
                     gpParam.Match_option = "ARE_IDENTICAL_TO";
                     gpParam.IsGetOutPutFeature = true;
-                    gpParam.GPType = EnumGPType.spatialjoin;
+                    gpParam.GPType = EnumGPType.SpatialJoin;
                     gpParam.Join_type = "KEEP_ALL";
                     gpParam.JOIN_ONE_TO_ONE = true;
                     GPHelper.Instance.ExeGPForProces(gpParam, ref tmpGDDBLayer);
@@ -214,9 +214,9 @@ namespace IDGForNDBG
                 // Cursors are released explicitly because COM cursors hold locks on the
                 // geodatabase until freed.
                 if (cur != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cur);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(cur)) System.Runtime.InteropServices.Marshal.ReleaseComObject(cur);
                 if (inCur != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(inCur);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(inCur)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inCur);
             }
         }
 

@@ -1,5 +1,5 @@
 using ESRI.ArcGIS.Carto;
-using TALDAVEL.Framework.AE.GPHelper;
+using IDEParameter;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -126,7 +126,7 @@ namespace IDGForNDBG
             string line = string.Empty;
             try
             {
-                var str = TALDAVEL.Framework.Utils.SerializeAPI.SerializeToXML<GPParamClass>(gPParam);
+                var str = KGIS.Framework.Utils.SerializeAPI.SerializeToXML<GPParamClass>(gPParam);
                 line = ExeGPForProces(str);
                 // Locks on this, and Instance is shared, so output opening is serialized across
                 // all callers of the singleton.
@@ -155,14 +155,14 @@ namespace IDGForNDBG
                     }
                     else if (fc.ToLower().EndsWith(".shp"))
                     {
-                        TALDAVEL.Framework.AE.IWorkspaceAPI ws = new TALDAVEL.Framework.AE.WorkspaceAPI(workName, TALDAVEL.Framework.AE.Enum.WorkspaceTypeEnum.ShapeFile);
+                        KGIS.Framework.AE.IWorkspaceAPI ws = new KGIS.Framework.AE.WorkspaceAPI(workName, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.ShapeFile);
                         var fcAPI = ws.OpenFeatureClass(fc.Replace(".shp", ""));
                         result.FeatureClass = fcAPI.FeatureClass;
                     }
                     // This runs for every branch, including the shapefile one, so it reopens from
                     // a geodatabase workspace and overwrites the shapefile result.
-                    TALDAVEL.Framework.AE.IWorkspaceAPI ws2 = new TALDAVEL.Framework.AE.WorkspaceAPI(workName, TALDAVEL.Framework.AE.Enum.WorkspaceTypeEnum.Geodatabase);
-                    TALDAVEL.Framework.AE.IFeatureClassAPI fcAPI2 = ws2.OpenFeatureClass(fc);
+                    KGIS.Framework.AE.IWorkspaceAPI ws2 = new KGIS.Framework.AE.WorkspaceAPI(workName, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.Geodatabase);
+                    KGIS.Framework.AE.IFeatureClassAPI fcAPI2 = ws2.OpenFeatureClass(fc);
                     result.FeatureClass = fcAPI2.FeatureClass;
                 }
             }
@@ -182,7 +182,7 @@ namespace IDGForNDBG
             string line = string.Empty;
             try
             {
-                var paraStr = TALDAVEL.Framework.AE.GeoDBAPI.SerialzedPersist(pParam);
+                var paraStr = KGIS.Framework.AE.GeoDBAPI.SerialzedPersist(pParam);
                 line = ExeGPForProces(paraStr);
             }
             catch (Exception ex)

@@ -1,4 +1,4 @@
-using TALDAVEL.Framework.ThreadManager;
+using KGIS.Framework.ThreadManager;
 using System.Collections.Generic;
 
 namespace IDGForNDBG
@@ -19,7 +19,7 @@ namespace IDGForNDBG
         /// <summary>
         /// 工程信息
         /// </summary>
-        public Elrozo.PluginServiceInterface.ProjectInfo ProjInfo { get; set; }
+        public Kingo.PluginServiceInterface.ProjectInfo ProjInfo { get; set; }
         /// <summary>
         /// 地类图斑图层
         /// </summary>
@@ -31,6 +31,6 @@ namespace IDGForNDBG
         /// <summary>
         /// 所有的图层
         /// </summary>
-        public List<Elrozo.PluginServiceInterface.LayerCfg> Layers { get; set; }
+        public List<Kingo.PluginServiceInterface.LayerCfg> Layers { get; set; }
     }
 }

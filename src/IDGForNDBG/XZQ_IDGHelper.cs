@@ -3,17 +3,17 @@ using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
-using Elrozo.PluginServiceInterface;
-using Elrozo.PluginServiceInterface.Model;
-using Elrozo.ThreadManager;
-using TALDAVEL.Framework.AE;
-using TALDAVEL.Framework.AE.Enum;
-using TALDAVEL.Framework.AE.ExtensionMethod;
-using TALDAVEL.Framework.AE.GPHelper;
-using TALDAVEL.Framework.DBOperator;
-using TALDAVEL.Framework.Platform;
-using TALDAVEL.Framework.ThreadManager;
-using TALDAVEL.Framework.Utils;
+using Kingo.PluginServiceInterface;
+using Kingo.PluginServiceInterface.Model;
+using Kingo.ThreadManager;
+using KGIS.Framework.AE;
+using KGIS.Framework.AE.Enum;
+using KGIS.Framework.AE.ExtensionMethod;
+using IDEParameter;
+using KGIS.Framework.DBOperator;
+using KGIS.Framework.Platform;
+using KGIS.Framework.ThreadManager;
+using KGIS.Framework.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -73,7 +73,7 @@ namespace IDGForNDBG
                     // continues.
                     DBHelper = RDBFactory.CreateDbHelper(Path.Combine(parm.PrjInfo.ProjDir, "BGTJ.sqlite"), DatabaseType.Sqlite);
                     DataTable table = DBHelper.ExecuteDatatable(@"Dic", string.Format(@"SELECT * from Sys_Dicdetail where OWNERDIC=(select id from Sys_DicManage where ALIASNAME='QSDM')"), true);
-                    lstQSDic = TALDAVEL.Framework.Utils.Utility.TBToList.ToList<DataDicTionary>(table);
+                    lstQSDic = KGIS.Framework.Utils.Utility.TBToList.ToList<DataDicTionary>(table);
                 }
                 catch (Exception ex)
                 {
@@ -139,7 +139,7 @@ namespace IDGForNDBG
                 IFeatureLayer XZQDEGCLayer = null;
                 GPParamClass dgParam = new GPParamClass();
                 dgParam.FirstFeatureLayer = oldXzqlayer;
-                dgParam.GPType = EnumGPType.DissolveGP;
+                dgParam.GPType = EnumGPType.Dissolve;
                 // The dissolve result is not read again in this method.
                 GPHelper.Instance.ExeGPForProces(dgParam, ref XZQDEGCLayer);
                 #endregion
@@ -277,7 +277,7 @@ namespace IDGForNDBG
                 int idxMSSM = gxFeatureClass.FindField("MSSM");
                 int idxXZQDM1 = gxFeatureClass.FindField("XZQDM_1");
                 int idxMSSM1 = gxFeatureClass.FindField("MSSM_1");
-                int idxXZQMC1 = gxFeatureClass.FindField("XZQMC_1");
+                int idxXZQMC1_b = gxFeatureClass.FindField("XZQMC_1");
                 int idxHDMC1 = gxFeatureClass.FindField("HDMC_1");
                 while ((pFeature = fCur.NextFeature()) != null)
                 {
@@ -291,7 +291,7 @@ namespace IDGForNDBG
                             pFeature.set_Value(idxBGXW, "1");
                         pFeature.set_Value(idxXZQDM1, "");
                         pFeature.set_Value(idxMSSM1, "");
-                        pFeature.set_Value(idxXZQMC1, "");
+                        pFeature.set_Value(idxXZQMC1_b, "");
                         pFeature.set_Value(idxHDMC1, "");
                     }
                     else if (oldObjectIDs.ContainsKey(pFeature.OID) && !bgxwTemp.Contains(xzqdm) && !bgxwTemp.Contains(xzqdm1))
@@ -669,7 +669,7 @@ namespace IDGForNDBG
                         if (OBJECTID != 0)
                             valuePairs2.Add(OBJECTID, YSDM);
                     }
-                    Marshal.ReleaseComObject(feature);
+                    if (Marshal.IsComObject(feature)) Marshal.ReleaseComObject(feature);
                 }
                 IFeatureClass pTargetFeatureClass = pLayerSourceHelper.GxXzqJxLayer.FeatureClass;
                 ITable ptbl = pTargetFeatureClass as ITable;
@@ -1042,7 +1042,7 @@ namespace IDGForNDBG
                             gxfb.set_Value(key, jcfeature.get_Value(fieldlist[key]));
                         }
                         gxUpCur.InsertFeature(gxfb);
-                        Marshal.ReleaseComObject(jcfeature);
+                        if (Marshal.IsComObject(jcfeature)) Marshal.ReleaseComObject(jcfeature);
                     }
                     gxUpCur.Flush();
                 }
@@ -1142,7 +1142,7 @@ namespace IDGForNDBG
                     gxfb.set_Value(gxfb.Fields.FindField("YSDM"), "1000600200");
                     gxCur.InsertFeature(gxfb);
                     gxCur.Flush();
-                    Marshal.ReleaseComObject(gxfb);
+                    if (Marshal.IsComObject(gxfb)) Marshal.ReleaseComObject(gxfb);
                 }
             }
             catch (Exception ex)
@@ -1154,9 +1154,9 @@ namespace IDGForNDBG
             finally
             {
                 if (gxCur != null)
-                    Marshal.ReleaseComObject(gxCur);
+                    if (Marshal.IsComObject(gxCur)) Marshal.ReleaseComObject(gxCur);
                 if (gxfb != null)
-                    Marshal.ReleaseComObject(gxfb);
+                    if (Marshal.IsComObject(gxfb)) Marshal.ReleaseComObject(gxfb);
 
             }
         }

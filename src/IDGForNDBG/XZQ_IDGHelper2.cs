@@ -23,7 +23,7 @@ using KGIS.Framework.AE;
 using Kingo.PluginServiceInterface.Model;
 using KGIS.Framework.Platform;
 using KGIS.Framework.DBOperator;
-using KGIS.Framework.AE.GPHelper;
+using IDEParameter;
 using KGIS.Framework.AE.Enum;
 using KGIS.Framework.AE.ExtensionMethod;
 using KGIS.Framework.Utils;
@@ -113,7 +113,7 @@ namespace IDGForNDBG
                 gpParmClass.OutFeatureClassPath = TempGDBPath;
                 gpParmClass.IsGetOutPutFeature = true;
                 gpParmClass.FcName = "JC_XZQ";
-                gpParmClass.GPType = EnumGPType.ExportFeatures;
+                gpParmClass.GPType = EnumGPType.FcToFc;
                 gpHelper.ExeGPForProces(gpParmClass, ref pJCLayerUnsplit);
                 // All later work reads a copy of the baseline regions in the temp database, so the
                 // source data is never edited.
@@ -370,7 +370,7 @@ namespace IDGForNDBG
                 gpParamClass.IsGetOutPutFeature = true;
                 // Areas already covered by the baseline copy are erased so that only the parts
                 // left over from the change are added.
-                gpParamClass.GPType = EnumGPType.erase;
+                gpParamClass.GPType = EnumGPType.Erase;
                 GPHelper gpHelper = GPHelper.Instance;
                 gpHelper.ExeGPForProces(gpParamClass, ref pDLXZQJX);
                 pFcAPI = new FeatureClassAPI(pDLXZQJX.FeatureClass);
@@ -395,7 +395,7 @@ namespace IDGForNDBG
                 };
                 gpParamClass.OutFeatureClassPath = Path.Combine(TempGDBPath, "XZQGX_JX");
                 gpParamClass.IsGetOutPutFeature = true;
-                gpParamClass.GPType = EnumGPType.FeatureToLine;
+                gpParamClass.GPType = EnumGPType.PolygonToLine;
                 gpHelper = GPHelper.Instance;
                 gpHelper.ExeGPForProces(gpParamClass, ref pClipClipJX);
 
@@ -408,7 +408,7 @@ namespace IDGForNDBG
                 // Dissolving on the left and right FIDs joins each pair of neighbouring regions
                 // into one line.
                 gpParamClass.ListDissolveFiledName = new List<string>() { "LEFT_FID", "RIGHT_FID" };
-                gpParamClass.GPType = EnumGPType.dissolve;
+                gpParamClass.GPType = EnumGPType.UnsplitLine;
                 gpHelper = GPHelper.Instance;
                 gpHelper.ExeGPForProces(gpParamClass, ref pGXDLJXJXjoin);
 
@@ -443,7 +443,7 @@ namespace IDGForNDBG
                         if (oid != 0)
                             pJCBSMDic.Add(oid, bsm);
                     }
-                    Marshal.ReleaseComObject(jcFeature);
+                    if (Marshal.IsComObject(jcFeature)) Marshal.ReleaseComObject(jcFeature);
                 }
 
                 //重置行政区界线更新层
@@ -823,7 +823,7 @@ namespace IDGForNDBG
                             buffer.set_Value(key, gxgcFeature.get_Value(dicField[key]));
                     }
                     featureCursor.InsertFeature(buffer);
-                    Marshal.ReleaseComObject(gxgcFeature);
+                    if (Marshal.IsComObject(gxgcFeature)) Marshal.ReleaseComObject(gxgcFeature);
                 }
                 featureCursor.Flush();
             }
@@ -920,7 +920,7 @@ namespace IDGForNDBG
                     featureCursor.Flush();
                     // The buffer is released here and again in finally. Both calls guard against
                     // null only.
-                    Marshal.ReleaseComObject(featureBuffer);
+                    if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
                 }
             }
             catch (Exception ex)
@@ -932,9 +932,9 @@ namespace IDGForNDBG
             finally
             {
                 if (featureCursor != null)
-                    Marshal.ReleaseComObject(featureCursor);
+                    if (Marshal.IsComObject(featureCursor)) Marshal.ReleaseComObject(featureCursor);
                 if (featureBuffer != null)
-                    Marshal.ReleaseComObject(featureBuffer);
+                    if (Marshal.IsComObject(featureBuffer)) Marshal.ReleaseComObject(featureBuffer);
             }
         }
         #endregion
@@ -1133,7 +1133,7 @@ namespace IDGForNDBG
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(fatureDataConverter);
+                    if (Marshal.IsComObject(fatureDataConverter)) Marshal.ReleaseComObject(fatureDataConverter);
                 }
                 return true;
             }
@@ -1236,7 +1236,7 @@ namespace IDGForNDBG
                             o.IsSplit = true;
                             IFeature pGXFeature1 = pGxgcFc.GetFeature(o.gcOID);
                             o.BGMJ = (pGXFeature1.ShapeCopy as IPolygon).GetEllipseArea();
-                            Marshal.ReleaseComObject(pGXFeature1);
+                            if (Marshal.IsComObject(pGXFeature1)) Marshal.ReleaseComObject(pGXFeature1);
                         });
                     }
                     else

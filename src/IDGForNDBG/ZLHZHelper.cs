@@ -336,7 +336,7 @@ namespace IDGForNDBG
                     // Releases the COM geometry copy on each pass so memory does not build up
                     // during the cursor loop. This is skipped when an exception is thrown before
                     // this point.
-                    Marshal.ReleaseComObject(geometry);
+                    if (Marshal.IsComObject(geometry)) Marshal.ReleaseComObject(geometry);
                 }
             }
             catch (Exception ex)
@@ -599,7 +599,7 @@ namespace IDGForNDBG
                 finally
                 {
                     if (pConverter != null)
-                        Marshal.ReleaseComObject(pConverter);
+                        if (Marshal.IsComObject(pConverter)) Marshal.ReleaseComObject(pConverter);
                 }
 
                 return true;

@@ -1,5 +1,5 @@
 using KGIS.Framework.AE;
-using KGIS.Framework.AE.GPHelper;
+using IDEParameter;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Platform;
 using KGIS.Framework.Utils;
@@ -449,13 +449,13 @@ namespace IDGForNDBG.Helper
             {
                 if (featureCursor != null)
                 {
-                    Marshal.ReleaseComObject(featureCursor);
+                    if (Marshal.IsComObject(featureCursor)) Marshal.ReleaseComObject(featureCursor);
                 }
                 if (feature != null)
                 {
                     // feature holds the last object from the recycling cursor, which can be the
                     // same object the cursor reuses.
-                    Marshal.ReleaseComObject(feature);
+                    if (Marshal.IsComObject(feature)) Marshal.ReleaseComObject(feature);
                 }
                 if (obj != null)
                 {
@@ -633,11 +633,11 @@ namespace IDGForNDBG.Helper
             {
                 if (cursor != null)
                 {
-                    Marshal.ReleaseComObject(cursor);
+                    if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
                 }
                 if (row != null)
                 {
-                    Marshal.ReleaseComObject(row);
+                    if (Marshal.IsComObject(row)) Marshal.ReleaseComObject(row);
                 }
             }
         }
