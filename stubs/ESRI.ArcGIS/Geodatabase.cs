@@ -40,8 +40,11 @@ namespace ESRI.ArcGIS.Geodatabase
         IWorkspaceName WorkspaceName { get; set; }
     }
 
-    /// <summary>An identity interface with no members, as in ArcObjects.</summary>
-    public interface ITableName
+    /// <summary>
+    /// A table's name. Empty in ArcObjects; here it is an IDatasetName so that code which sets a
+    /// table name's workspace and name through ITableName compiles.
+    /// </summary>
+    public interface ITableName : IDatasetName
     {
     }
 
