@@ -1,10 +1,12 @@
 using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
-using NetTopologySuite.Geometries;
+using Kingo.PluginServiceInterface;
 using NetTopologySuite.IO;
+using Newtonsoft.Json;
 using System;
 using System.IO;
+using System.Text;
 
 namespace IDGForNDBG.Tests
 {
@@ -31,8 +33,42 @@ namespace IDGForNDBG.Tests
             return factory.OpenFromFile(wsName.PathName, 0);
         }
 
+        public static IWorkspace Open(string path)
+        {
+            return new FileGDBWorkspaceFactoryClass().OpenFromFile(path, 0);
+        }
+
         /// <summary>
-        /// A polygon class with the given fields; "NAME:S" is a string, ":I" an integer, ":D" a double.
+        /// A project folder holding JC.gdb (start of year), BG.gdb, ZL.gdb and NM.gdb; TempData names
+        /// the start-of-year layers under "年初数据", each given as "layer name=class name in JC.gdb".
+        /// </summary>
+        public static ProjectInfo NewProject(params string[] jcLayers)
+        {
+            string dir = NewDir();
+            foreach (string db in new[] { "JC.gdb", "BG.gdb", "ZL.gdb", "NM.gdb" })
+                NewWorkspace(dir, db);
+            LayerCfg jc = new LayerCfg() { LayerName = "年初数据" };
+            foreach (string layer in jcLayers)
+            {
+                string[] p = layer.Split('=');
+                jc.Layers.Add(new LayerCfg() { LayerName = p[0], FcPath = Path.Combine(dir, "JC.gdb"), FcName = p[1] });
+            }
+            LayerCfg root = new LayerCfg() { LayerName = "图层" };
+            root.Layers.Add(jc);
+            return new ProjectInfo()
+            {
+                ProjDir = dir,
+                CODE = "370116",
+                JCKPath = Path.Combine(dir, "JC.gdb"),
+                BGDatabase = Path.Combine(dir, "BG.gdb"),
+                ZLDatabase = Path.Combine(dir, "ZL.gdb"),
+                NMDatabase = Path.Combine(dir, "NM.gdb"),
+                TempData = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(root)))
+            };
+        }
+
+        /// <summary>
+        /// A polygon class with the given fields; "NAME:S" is a string, ":I" an integer, ":D" a double, ":T" a date.
         /// </summary>
         public static IFeatureClass CreatePolygonClass(IWorkspace ws, string name, params string[] fields)
         {
@@ -41,7 +77,7 @@ namespace IDGForNDBG.Tests
             foreach (string f in fields)
             {
                 string[] p = f.Split(':');
-                esriFieldType type = p[1] == "I" ? esriFieldType.esriFieldTypeInteger : p[1] == "D" ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeString;
+                esriFieldType type = p[1] == "I" ? esriFieldType.esriFieldTypeInteger : p[1] == "D" ? esriFieldType.esriFieldTypeDouble : p[1] == "T" ? esriFieldType.esriFieldTypeDate : esriFieldType.esriFieldTypeString;
                 list.AddField(new FieldClass() { Name = p[0], Type = type, Length = 255 });
             }
             return ((IFeatureWorkspace)ws).CreateFeatureClass(name, list, "SHAPE");
