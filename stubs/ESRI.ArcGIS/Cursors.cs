@@ -19,8 +19,6 @@ namespace ESRI.ArcGIS.Geodatabase
     {
         private const int PageSize = 1000;
         private const int OidChunk = 500;
-        /// <summary>An insert cursor writes its rows when this many wait (as ArcObjects' buffer does when full).</summary>
-        private const int InsertBufferSize = 5000;
 
         private readonly GdbTable table;
         private readonly string where;
@@ -96,8 +94,6 @@ namespace ESRI.ArcGIS.Geodatabase
                 throw new InvalidOperationException("Not an insert cursor.");
             int oid = table.NextOid();
             pending.Add(table.Snapshot((Row)buffer, oid));
-            if (pending.Count >= InsertBufferSize)
-                Flush();
             return oid;
         }
 
