@@ -56,21 +56,16 @@ namespace Kingo.PluginServiceInterface
         public ObservableCollection<ZLXXInfo> ListZLXXInfo { get; set; }
 
         /// <summary>
-        /// 打开工程文件；读不了时返回 null。
-        /// 文件里没写工程目录时，工程目录取工程文件所在的文件夹。
+        /// 打开工程文件（ProjectInfo 的 XML）；读不了时返回 null。
         /// </summary>
         public static ProjectInfo OpenProject(string path)
         {
             try
             {
-                ProjectInfo info;
                 using (FileStream stream = File.OpenRead(path))
                 {
-                    info = new XmlSerializer(typeof(ProjectInfo)).Deserialize(stream) as ProjectInfo;
+                    return new XmlSerializer(typeof(ProjectInfo)).Deserialize(stream) as ProjectInfo;
                 }
-                if (info != null && string.IsNullOrWhiteSpace(info.ProjDir))
-                    info.ProjDir = Path.GetDirectoryName(Path.GetFullPath(path));
-                return info;
             }
             catch (Exception)
             {

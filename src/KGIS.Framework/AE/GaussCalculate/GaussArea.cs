@@ -13,14 +13,13 @@ namespace KGIS.Framework.AE.GaussCalculate
         /// 面积只取决于各点到中央经线的距离，与中央经线是哪一条无关（绕地轴转动不改变面积），
         /// 所以只需东伪偏移：500000，X 坐标带带号（X &gt;= 1000000，如 39500000）时再加 带号*1000000；
         /// 这与空间参考名称（..._CM_117E 为 500000，..._Zone_39 为 39500000）一致，而且名称不带带号时也对。
-        /// 名称以 GCS 开头（地理坐标系）时，X/Y 就是经度/纬度（度）。
         /// </summary>
-        internal static double Calculate(Geometry geometry, string srName, Spheroid spheroid)
+        internal static double Calculate(Geometry geometry, Spheroid spheroid)
         {
             if (geometry == null || geometry.IsEmpty)
                 return 0;
             Ellipsoid ellipsoid = Ellipsoid.Of(spheroid);
-            Projection projection = Projection.From(srName, geometry.Coordinate.X, ellipsoid);
+            Projection projection = Projection.From(geometry.Coordinate.X, ellipsoid);
             return Sum(geometry, projection, ellipsoid);
         }
 
@@ -116,30 +115,22 @@ namespace KGIS.Framework.AE.GaussCalculate
 
         private class Projection
         {
-            private bool _geographic;
             private double _falseEasting;
             private Ellipsoid _ellipsoid;
 
-            public static Projection From(string srName, double firstX, Ellipsoid ellipsoid)
+            public static Projection From(double firstX, Ellipsoid ellipsoid)
             {
                 Projection projection = new Projection { _ellipsoid = ellipsoid };
-                projection._geographic = srName != null && srName.Trim().StartsWith("GCS", StringComparison.OrdinalIgnoreCase);
                 int zone = firstX >= 1000000 ? (int)Math.Floor(firstX / 1000000) : 0;
                 projection._falseEasting = zone * 1000000.0 + 500000;
                 return projection;
             }
 
             /// <summary>
-            /// 平面坐标（x 东、y 北，比例因子 1）反算纬度 b 与相对中央经线的经差 l（弧度）；地理坐标系时直接换算
+            /// 平面坐标（x 东、y 北，比例因子 1）反算纬度 b 与相对中央经线的经差 l（弧度）
             /// </summary>
             public void ToGeodetic(double x, double y, out double b, out double l)
             {
-                if (_geographic)
-                {
-                    b = y * Math.PI / 180;
-                    l = x * Math.PI / 180;
-                    return;
-                }
                 double a = _ellipsoid.A, e2 = _ellipsoid.E2;
                 double ep2 = e2 / (1 - e2);
                 double e4 = e2 * e2, e6 = e4 * e2;

@@ -18,8 +18,7 @@ namespace KGIS.Framework.AE.GaussCalculate
         {
             if (geometry == null || geometry.IsEmpty)
                 return 0;
-            string srName = geometry.SpatialReference == null ? null : geometry.SpatialReference.Name;
-            return GaussArea.Calculate(GeometryConvert.ToNts(geometry), srName, _spheroid);
+            return GaussArea.Calculate(GeometryConvert.ToNts(geometry), _spheroid);
         }
     }
 }
