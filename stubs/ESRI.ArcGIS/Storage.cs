@@ -69,45 +69,8 @@ namespace ESRI.ArcGIS.Geodatabase
         /// <summary>The SQLite file of the workspace at path (native form).</summary>
         internal static string SqliteFileOf(string path)
         {
-            string p = ResolveCase(NativePath(TrimPath(path)));
+            string p = NativePath(TrimPath(path));
             return IsGdbPath(path) ? Path.Combine(p, GdbFileName) : p;
-        }
-
-        /// <summary>
-        /// Where '/' is the separator, each existing part of the path is spelled as on disk: under
-        /// MONO_IOMAP=all System.IO ignores case, native SQLite does not.
-        /// </summary>
-        internal static string ResolveCase(string path)
-        {
-            if (Path.DirectorySeparatorChar != '/' || !path.StartsWith("/"))
-                return path;
-            string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            string current = "/";
-            for (int i = 0; i < parts.Length; i++)
-            {
-                string name = parts[i];
-                try
-                {
-                    if (Directory.Exists(current))
-                    {
-                        string[] entries = Directory.GetFileSystemEntries(current);
-                        if (!Array.Exists(entries, e => Path.GetFileName(e) == name))
-                        {
-                            string match = Array.Find(entries, e => string.Equals(Path.GetFileName(e), name, StringComparison.OrdinalIgnoreCase));
-                            if (match != null)
-                                name = Path.GetFileName(match);
-                        }
-                    }
-                }
-                catch (IOException)
-                {
-                }
-                catch (UnauthorizedAccessException)
-                {
-                }
-                current = Path.Combine(current, name);
-            }
-            return current;
         }
 
         internal static SQLiteConnection Open(string file, bool create = false)
