@@ -16,6 +16,11 @@ using KGIS.Framework.DBOperator;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.DataSourcesGDB;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Kingo.PluginServiceInterface;
+using KGIS.Framework.AE.Enum;
 namespace IDGForNDBG
 {
     /// <summary>
@@ -40,7 +45,127 @@ namespace IDGForNDBG
         /// </summary>
         private List<string> DataPaths = new List<string>();
         #endregion
+        /// <summary>
+        /// 地类图斑增量提取：按县级行政编码拆分变更图斑，每个县一个线程（DLTB_IDGForThreadHelper2）提取到各自的增量库副本；
+        /// 全部完成后清空工程增量库的地类图斑更新过程与更新层，写入各线程的结果，再给新图斑编标识码与图斑编号
+        /// </summary>
+        /// <param name="pParm">提取参数</param>
+        public void ExecuteForThread(IDGParameter pParm)
+        {
+            Parm = pParm;
+            ProjectInfo prjInfo = pParm.PrjInfo;
+            LayerCfg layerCfg = null;
+            if (!string.IsNullOrWhiteSpace(prjInfo.TempData))
+                layerCfg = SerializeAPI.DeserializeToObject<LayerCfg>(Encoding.Default.GetString(Convert.FromBase64String(prjInfo.TempData)));
+            LayerCfg jcCfg = layerCfg?.Layers.FirstOrDefault(f => f.LayerName == "年初数据");
+            JCFeatureLayer = OpenLayer(jcCfg?.GetAllItem().FirstOrDefault(f => f.LayerName == "地类图斑"));
+            BgWsAPI = new WorkspaceAPI(prjInfo.BGDatabase, WorkspaceTypeEnum.GDB);
+            ZlWsAPI = new WorkspaceAPI(prjInfo.ZLDatabase, WorkspaceTypeEnum.GDB);
+            _bgTbLayer = OpenLayer(BgWsAPI, "DLTBBG");
+            _gxgcTBLayer = OpenLayer(ZlWsAPI, "DLTBGXGC");
+            _gxTbLayer = OpenLayer(ZlWsAPI, "DLTBGX");
+            if (JCFeatureLayer == null || _bgTbLayer == null)
+                throw new Exception("Err:获取年初地类图斑或变更图斑数据失败！");
+            BGFeatureClass = _bgTbLayer.FeatureClass;
+
+            //按县级行政编码（坐落单位代码前6位）拆分变更图斑，每个县一个线程
+            List<string> codes = new List<string>();
+            IFeatureCursor pCursor = BGFeatureClass.Search(new QueryFilterClass() { SubFields = "ZLDWDM" }, true);
+            IFeature pFeature = null;
+            while ((pFeature = pCursor.NextFeature()) != null)
+            {
+                string zldwdm = pFeature.get_Value(pFeature.Fields.FindField("ZLDWDM")).ToTrim();
+                if (zldwdm.Length >= 6 && !codes.Contains(zldwdm.Substring(0, 6)))
+                    codes.Add(zldwdm.Substring(0, 6));
+            }
+            string strJcTbLayer = GeoDBAPI.SerialzedPersist(JCFeatureLayer);
+            string strBgTbLayer = GeoDBAPI.SerialzedPersist(_bgTbLayer);
+            List<Thread> threads = new List<Thread>();
+            foreach (string code in codes)
+            {
+                ThreadParam threadParam = new ThreadParam()
+                {
+                    ThreadName = code,
+                    Codes = new List<string>() { code },
+                    //线程会把 ZLDatabase 改为自己的副本，所以各给一份工程信息
+                    ProjInfo = SerializeAPI.DeserializeToObject<ProjectInfo>(SerializeAPI.SerializeToXML(prjInfo)),
+                    StrJcTbLayer = strJcTbLayer,
+                    StrBgTbLayer = strBgTbLayer
+                };
+                Thread thread = new Thread(ExecuteThread);
+                threads.Add(thread);
+                thread.Start(threadParam);
+            }
+            foreach (Thread thread in threads)
+                thread.Join();
+
+            Console.WriteLine("Msg:正在合并地类图斑提取结果...");
+            ((ITable)_gxgcTBLayer.FeatureClass).DeleteSearchedRows(null);
+            ((ITable)_gxTbLayer.FeatureClass).DeleteSearchedRows(null);
+            DataPaths.Sort();
+            foreach (string path in DataPaths)
+            {
+                IWorkspaceAPI threadWsAPI = new WorkspaceAPI(path, WorkspaceTypeEnum.GDB);
+                threadWsAPI.OpenFeatureClass("DLTBGXGC").FcToFc(_gxgcTBLayer.FeatureClass, null, false);
+                threadWsAPI.OpenFeatureClass("DLTBGX").FcToFc(_gxTbLayer.FeatureClass, null, false);
+            }
+            SetNewBSMAndTBBH(_gxTbLayer.FeatureClass);
+        }
+
+        /// <summary>
+        /// 一个线程的提取；成功后记下它的增量库副本
+        /// </summary>
+        private void ExecuteThread(object pThreadParm)
+        {
+            ThreadParam threadParam = pThreadParm as ThreadParam;
+            try
+            {
+                new DLTB_IDGForThreadHelper2(Parm).Execute(threadParam);
+                lock (DataPaths)
+                {
+                    DataPaths.Add(threadParam.ProjInfo.ZLDatabase);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(string.Format("Err:{0}地类图斑提取失败：{1}", threadParam.ThreadName, ex.Message));
+            }
+        }
+
         #region 工具方法集合
+        /// <summary>
+        /// 给更新层中没有标识码的新图斑编号：标识码接着年初、变更与更新图斑中最大的，图斑编号接着同一坐落单位中最大的
+        /// </summary>
+        /// <param name="pGxFc">地类图斑更新层</param>
+        private void SetNewBSMAndTBBH(IFeatureClass pGxFc)
+        {
+            List<IFeatureClass> fcList = new List<IFeatureClass>() { JCFeatureLayer.FeatureClass, BGFeatureClass, pGxFc };
+            Dictionary<string, int> tbbhDic = new Dictionary<string, int>();
+            foreach (IFeatureClass fc in fcList)
+                GetMaxTBBH(fc, ref tbbhDic);
+            string newBSM = GetNewBSM(fcList);
+            string bsmPrefix = newBSM.Substring(0, 10);
+            int bsmNumber = Convert.ToInt32(newBSM.Substring(10));
+
+            int bsmIndex = pGxFc.FindField("BSM");
+            int tbbhIndex = pGxFc.FindField("TBBH");
+            int zldwdmIndex = pGxFc.FindField("ZLDWDM");
+            IFeatureCursor pCursor = pGxFc.Update(new QueryFilterClass() { WhereClause = "BSM IS NULL OR BSM = ''" }, false);
+            IFeature pFeature = null;
+            while ((pFeature = pCursor.NextFeature()) != null)
+            {
+                //与 GetMaxTBBH 同样换成对应的县区编码
+                string key = pFeature.get_Value(zldwdmIndex).ToTrim();
+                key = key.Replace(key.Substring(0, 6), Parm.PrjInfo.CODE);
+                int tbbh = 0;
+                tbbhDic.TryGetValue(key, out tbbh);
+                tbbhDic[key] = ++tbbh;
+                pFeature.set_Value(bsmIndex, bsmPrefix + (bsmNumber++).ToString().PadLeft(8, '0'));
+                pFeature.set_Value(tbbhIndex, tbbh.ToString());
+                pCursor.UpdateFeature(pFeature);
+            }
+            pCursor.Flush();
+        }
         /// <summary>
         /// 使用指定的数据库打开工作空间。
         /// </summary>

@@ -200,8 +200,8 @@ namespace IDGForNDBG
                 lock (Lock)
                 {
                     // A BSM that appears on more than one overlay row was split, so its pieces
-                    // must be balanced back to TBMJ_1.
-                    DataTable shpTable = sqliteHelper.ExecuteDatatable("tab", "select BSM,TBMJ_1 from GXGC_Multipart GROUP BY BSM HAVING count(BSM)>1", true);//获取需要面积平差的地类
+                    // must be balanced back to TBMJ, the area of that start-of-year parcel.
+                    DataTable shpTable = sqliteHelper.ExecuteDatatable("tab", "select BSM,TBMJ from GXGC_Multipart GROUP BY BSM HAVING count(BSM)>1", true);//获取需要面积平差的地类
 
                     List<string> bsmlist = new List<string>();
                     if (shpTable != null && shpTable.Rows.Count > 0)
@@ -237,7 +237,7 @@ namespace IDGForNDBG
                     {
                         foreach (DataRow row in shpTable.Rows)
                         {
-                            double kzArea = ExtendMethd.ToDouble(row["TBMJ_1"]);
+                            double kzArea = ExtendMethd.ToDouble(row["TBMJ"]);
                             List<Adjustment> realAreaList = new List<Adjustment>();
                             DataRow[] rows = tptable.Select(string.Format("BSM ='{0}'", Convert.ToString(row["BSM"]).Replace("'", "''")));
                             foreach (DataRow dr in rows)
@@ -385,7 +385,7 @@ namespace IDGForNDBG
                 {
                     // The thread's folder is emptied on every run. Delete errors are swallowed,
                     // and the folder is made again if it is now gone.
-                    DelectDirect(tempDir);
+                    GDDB_IDGHelper.DelectDir(tempDir);
                 }
                 catch (Exception)
                 {
@@ -414,6 +414,22 @@ namespace IDGForNDBG
                 throw ex;
             }
             return modelPath;
+        }
+
+        /// <summary>
+        /// 把文件夹（增量库 .gdb）连同其中的文件复制到目标文件夹下的同名文件夹
+        /// </summary>
+        /// <param name="pSourceDir">源文件夹</param>
+        /// <param name="pDestDir">目标文件夹</param>
+        private void DirectoryCopy(string pSourceDir, string pDestDir)
+        {
+            DirectoryInfo sourceDir = new DirectoryInfo(pSourceDir);
+            string targetDir = Path.Combine(pDestDir, sourceDir.Name);
+            Directory.CreateDirectory(targetDir);
+            foreach (FileInfo file in sourceDir.GetFiles())
+                file.CopyTo(Path.Combine(targetDir, file.Name), true);
+            foreach (DirectoryInfo dir in sourceDir.GetDirectories())
+                DirectoryCopy(dir.FullName, targetDir);
         }
 
         private void CreateTempGDBForGP(IFeatureLayer pJCDLTBLayer, IFeatureLayer pDLTBBGLayer, string pXZQDM, string pLocation)
@@ -981,6 +997,20 @@ namespace IDGForNDBG
         }
 
         /// <summary>
+        /// 提取增量预处理：清空增量库副本中的地类图斑更新过程与更新层，再给变更图斑赋耕地坡度级别
+        /// </summary>
+        /// <param name="pLaySourceHelper">OpenDB 打开的图层</param>
+        /// <param name="pTempGDbPath">坡度赋值用的临时库，不存在时新建</param>
+        private void ProcessBGTB(DBLayerSourceHelper pLaySourceHelper, string pTempGDbPath)
+        {
+            ((ITable)pLaySourceHelper.GxgcTBLayer.FeatureClass).DeleteSearchedRows(null);
+            ((ITable)pLaySourceHelper.GxTbLayer.FeatureClass).DeleteSearchedRows(null);
+            if (!Directory.Exists(pTempGDbPath))
+                new FileGDBWorkspaceFactoryClass().Create(Path.GetDirectoryName(pTempGDbPath), Path.GetFileName(pTempGDbPath), null, 0);
+            GDPDExcute(pLaySourceHelper, pTempGDbPath);
+        }
+
+        /// <summary>
         ///图斑面积平差
         /// </summary>
         /// <param name="shpList">平差范围的地类图斑Fid集合</param>
@@ -1055,6 +1085,88 @@ namespace IDGForNDBG
         }
 
         #region//数据操作
+        /// <summary>
+        /// 生成地类图斑更新过程：pTable 中每条有变更行为的叠加记录写一个要素。BGQ 字段取年初图斑（无后缀），
+        /// BGH 字段与其余同名字段取变更图斑（_1），没有对应变更图斑（FID_DLTBBG 为 -1）的取年初的值；
+        /// BGXW 取 pTable，TBBGMJ 取平差后的面积，未平差的取其椭球面积
+        /// </summary>
+        /// <param name="FeatureClass">叠加结果（GXGC_Multipart）</param>
+        /// <param name="pFc">地类图斑更新过程</param>
+        /// <param name="pFilter">叠加结果的筛选条件</param>
+        /// <param name="pFlag">调用处为 false，不改变写入方式</param>
+        /// <param name="pTable">有变更行为的记录（FID_DLTBBG,BGXW,OBJECTID）</param>
+        /// <param name="pAreaDic">OBJECTID 对应的平差面积</param>
+        public bool GXGCFcToFc(IFeatureClass FeatureClass, IFeatureClass pFc, IQueryFilter pFilter, bool pFlag, DataTable pTable, Dictionary<int, double> pAreaDic)
+        {
+            IFeatureCursor sFeatureCursor = null;
+            IFeatureCursor tFeatureCursor = null;
+            try
+            {
+                if (FeatureClass == null || pFc == null || pTable == null)
+                    return false;
+
+                Dictionary<int, DataRow> rowDic = new Dictionary<int, DataRow>();
+                foreach (DataRow row in pTable.Rows)
+                    rowDic[ExtendMethd.ToInt(row["OBJECTID"])] = row;
+
+                int bgxwIndex = pFc.FindField("BGXW");
+                int tbbgmjIndex = pFc.FindField("TBBGMJ");
+                //目标字段 -> {年初一侧的源字段, 变更一侧的源字段}
+                Dictionary<int, int[]> fieldDic = new Dictionary<int, int[]>();
+                for (int i = 0; i < pFc.Fields.FieldCount; i++)
+                {
+                    IField pField = pFc.Fields.get_Field(i);
+                    if (pField.Name == pFc.ShapeFieldName || pField.Name.Contains(pFc.ShapeFieldName) || pField.Name == pFc.OIDFieldName || !pField.Editable || i == bgxwIndex || i == tbbgmjIndex)
+                    {
+                        continue;
+                    }
+                    // BGQDLBM -> DLBM, BGHTBBH -> TBBH, BGQTBBSM -> BSM
+                    string name = pField.Name.ToUpper();
+                    bool isBGQ = name.StartsWith("BGQ");
+                    if (isBGQ || name.StartsWith("BGH"))
+                    {
+                        name = name.Substring(3);
+                        if (FeatureClass.Fields.FindField(name) == -1 && name.StartsWith("TB")) name = name.Substring(2);
+                    }
+                    int bgqIndex = FeatureClass.Fields.FindField(name);
+                    int bghIndex = isBGQ ? bgqIndex : FeatureClass.Fields.FindField(name + "_1");
+                    if (bghIndex == -1) bghIndex = bgqIndex;
+                    if (bgqIndex == -1 && bghIndex == -1) continue;
+                    fieldDic.Add(i, new int[] { bgqIndex, bghIndex });
+                }
+
+                sFeatureCursor = FeatureClass.Search(pFilter, true);
+                IFeature Feature = null;
+                tFeatureCursor = pFc.Insert(true);
+
+                IFeatureBuffer pFeaturebuffer = pFc.CreateFeatureBuffer();
+                while ((Feature = sFeatureCursor.NextFeature()) != null)
+                {
+                    DataRow row = null;
+                    if (!rowDic.TryGetValue(Feature.OID, out row)) continue;
+                    int side = ExtendMethd.ToInt(row["FID_DLTBBG"]) == -1 ? 0 : 1;
+
+                    pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
+                    foreach (int key in fieldDic.Keys)
+                    {
+                        int index = fieldDic[key][side];
+                        pFeaturebuffer.set_Value(key, index == -1 ? DBNull.Value : Feature.get_Value(index));
+                    }
+                    if (bgxwIndex != -1) pFeaturebuffer.set_Value(bgxwIndex, row["BGXW"]);
+                    if (tbbgmjIndex != -1) pFeaturebuffer.set_Value(tbbgmjIndex, pAreaDic.ContainsKey(Feature.OID) ? pAreaDic[Feature.OID] : GetEllipseArea(Feature.ShapeCopy));
+
+                    tFeatureCursor.InsertFeature(pFeaturebuffer);
+                }
+                tFeatureCursor.Flush();
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
         public bool GXFcToFc(IFeatureClass FeatureClass, IFeatureClass pFc, IQueryFilter pFilter)
         {
             IFeatureCursor sFeatureCursor = null;

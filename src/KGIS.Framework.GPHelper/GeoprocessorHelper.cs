@@ -33,6 +33,9 @@ namespace KGIS.Framework.AE.GPHelper
                 case EnumGPType.UnsplitLine:
                     Dissolve(gPParam, false, true, out path);
                     break;
+                case EnumGPType.Intersect when IsPreChange(gPParam):
+                    PreChange(gPParam, out path);
+                    break;
                 case EnumGPType.Intersect:
                 case EnumGPType.Union:
                 case EnumGPType.Identify:
@@ -164,6 +167,37 @@ namespace KGIS.Framework.AE.GPHelper
             }
             w.Flush();
             return output;
+        }
+
+        /// <summary>
+        /// The pre-change request (预变更): an Intersect with TempGDBPath (a folder) and XZQDM and no output.
+        /// </summary>
+        private static bool IsPreChange(GPParamClass p)
+        {
+            return string.IsNullOrWhiteSpace(p.OutFeatureClassPath) && !string.IsNullOrWhiteSpace(p.TempGDBPath) && !string.IsNullOrWhiteSpace(p.XZQDM);
+        }
+
+        /// <summary>
+        /// Pre-change (预变更) in the folder TempGDBPath, named N: the start-of-year parcels (first input) and
+        /// the change parcels (second) that pass Where_clause, as DLTB and DLTBBG in N.gdb; their Identify
+        /// overlay cut into single parts as GXGC_Multipart in N.sqlite (FID_DLTB, FID_DLTBBG: OBJECTIDs in
+        /// N.gdb, -1 where no change parcel covers the piece; the fields of both; an empty BGXW).
+        /// path is GXGC_Multipart.
+        /// </summary>
+        private static void PreChange(GPParamClass p, out string path)
+        {
+            string dir = p.TempGDBPath.Trim().TrimEnd('\\', '/');
+            string name = dir.Substring(dir.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            string gdb = Join(dir, name + ".gdb");
+            if (!Directory.Exists(gdb))
+                new FileGDBWorkspaceFactoryClass().Create(dir, name + ".gdb", null, 0);
+            string dltb, dltbbg, gxgc;
+            Copy(new GPParamClass() { StrFirstFeatureLayer = p.StrFirstFeatureLayer, FirstFeatureClassPath = p.FirstFeatureClassPath, OutFeatureClassPath = Join(gdb, "DLTB") }, p.Where_clause, out dltb);
+            Copy(new GPParamClass() { StrFirstFeatureLayer = p.StrSecondFeatureLayer, FirstFeatureClassPath = p.SecondFeatureClassPath, OutFeatureClassPath = Join(gdb, "DLTBBG") }, p.Where_clause, out dltbbg);
+            Overlay(new GPParamClass() { GPType = EnumGPType.Identify, FirstFeatureClassPath = dltb, SecondFeatureClassPath = dltbbg, OutFeatureClassPath = Join(gdb, "GXGC") }, out gxgc);
+            IFeatureClass output = MultipartToSinglePath(new GPParamClass() { FirstFeatureClassPath = gxgc, OutFeatureClassPath = Join(Join(dir, name + ".sqlite"), "GXGC_Multipart") }, out path);
+            if (output.FindField("BGXW") == -1)
+                output.AddField(new FieldClass() { Name = "BGXW", Type = esriFieldType.esriFieldTypeString, Length = 255 });
         }
 
         /// <summary>Update: the first input minus the second, then the second's features; the first input's fields, filled from same-named fields of the second.</summary>
