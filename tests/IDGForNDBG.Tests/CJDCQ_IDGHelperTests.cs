@@ -20,10 +20,11 @@ namespace IDGForNDBG.Tests
         public static readonly string[] Villages = { "3701161010010000000", "3701161010020000000", "3701161010030000000" };
 
         /// <summary>
-        /// The project: JC.gdb holds jc (areas: BSM, code, name, MSSM, HDMC, DCMJ) and jc+"JX" (lines); ZL.gdb
+        /// The project: JC.gdb holds jc (areas: BSM, code, name 村A.., MSSM, HDMC, DCMJ) and jc+"JX" (lines: A|B and B|C of
+        /// type innerLine, the ring 650200); ZL.gdb
         /// the empty jc+"GX", jc+"GXGC", jc+"JXGX" and DLTBGXGC; NM.gdb DLTB_NMK (parcels with nmFields).
         /// </summary>
-        public static ProjectInfo New(string layer, string jc, string code, string name, string[] codes, params string[] nmFields)
+        public static ProjectInfo New(string layer, string jc, string code, string name, string[] codes, string innerLine, params string[] nmFields)
         {
             ProjectInfo prj = TestData.NewProject(layer + "=" + jc, layer + "界线=" + jc + "JX");
             IWorkspace jcWs = TestData.Open(prj.JCKPath), zl = TestData.Open(prj.ZLDatabase), nm = TestData.Open(prj.NMDatabase);
@@ -33,8 +34,8 @@ namespace IDGForNDBG.Tests
                 TestData.Insert(areas, TestData.Square(100 * i, 0, 100), "BSM", prj.CODE + "1210" + (i + 1).ToString().PadLeft(8, '0'), code, codes[i], name, "村" + "ABC"[i], "MSSM", "00", "DCMJ", 10000.0);
             string[] line = { "BSM:S", "JXLX:S", "JXXZ:S", "JXSM:S", "BZ:S", "YSDM:S", "BGXW:S", "GXSJ:T" };
             IFeatureClass jx = CreateLineClass(jcWs, jc + "JX", line);
-            TestData.Insert(jx, "LINESTRING(100 0, 100 100)", "BSM", prj.CODE + "1250" + "00000001", "JXLX", "670500", "JXXZ", "600001");
-            TestData.Insert(jx, "LINESTRING(200 0, 200 100)", "BSM", prj.CODE + "1250" + "00000002", "JXLX", "670500", "JXXZ", "600001");
+            TestData.Insert(jx, "LINESTRING(100 0, 100 100)", "BSM", prj.CODE + "1250" + "00000001", "JXLX", innerLine, "JXXZ", "600001");
+            TestData.Insert(jx, "LINESTRING(200 0, 200 100)", "BSM", prj.CODE + "1250" + "00000002", "JXLX", innerLine, "JXXZ", "600001");
             TestData.Insert(jx, "LINESTRING(0 0, 300 0, 300 100, 0 100, 0 0)", "BSM", prj.CODE + "1250" + "00000003", "JXLX", "650200", "JXXZ", "600001");
             TestData.CreatePolygonClass(zl, jc + "GX", area.Concat(new[] { "JSMJ:D", "YSDM:S", "GXSJ:T" }).ToArray());
             TestData.CreatePolygonClass(zl, jc + "GXGC", "BGQBSM:S", "BGQ" + code + ":S", "BGQ" + name + ":S", "BGQMSSM:S", "BGQHDMC:S",
@@ -71,6 +72,17 @@ namespace IDGForNDBG.Tests
             execute(parm);
             while (KGIS.Framework.ThreadManager.ThreadManager.Instance.ActiveCount > 0)
                 Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// The boundary update after the strip 60..100 moved from A to B: the old lines A|B, B|C and the ring (0); the new
+        /// A|B at 60, B|C and the outer lines of A and B (3); inner lines of type innerLine.
+        /// </summary>
+        public static string[] LinesAfterTheMove(string innerLine)
+        {
+            return new[] { "BGXW=0,JXLX=650200,SHAPE_Length=800", "BGXW=0,JXLX=" + innerLine + ",SHAPE_Length=100", "BGXW=0,JXLX=" + innerLine + ",SHAPE_Length=100",
+                "BGXW=3,JXLX=650200,SHAPE_Length=140", "BGXW=3,JXLX=650200,SHAPE_Length=140", "BGXW=3,JXLX=650200,SHAPE_Length=220",
+                "BGXW=3,JXLX=" + innerLine + ",SHAPE_Length=100", "BGXW=3,JXLX=" + innerLine + ",SHAPE_Length=100" };
         }
 
         /// <summary>The rows of a ZL class as "f1=v1,f2=v2,...", sorted.</summary>
@@ -112,7 +124,7 @@ namespace IDGForNDBG.Tests
     {
         private static ProjectInfo NewProject()
         {
-            return AreaProject.New("村级调查区", "CJDCQ", "ZLDWDM", "ZLDWMC", AreaProject.Villages, "ZLDWDM", "ZLDWMC");
+            return AreaProject.New("村级调查区", "CJDCQ", "ZLDWDM", "ZLDWMC", AreaProject.Villages, "670500", "ZLDWDM", "ZLDWMC");
         }
 
         private static void Parcel(ProjectInfo prj, double x, double width, int village, string name = null)
@@ -152,11 +164,7 @@ namespace IDGForNDBG.Tests
                 AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGQBSM", "BGHBSM", "BGMJ"));
             Assert.Equal(new[] { "ZLDWDM=" + a + ",BSM=370116121000000004,DCMJ=6000,SHAPE_Area=6000", "ZLDWDM=" + b + ",BSM=370116121000000005,DCMJ=14000,SHAPE_Area=14000" },
                 AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ", "SHAPE_Area"));
-            // the old lines A|B, B|C and the ring (0), the new A|B at 60, B|C and the outer lines of A and B (3)
-            Assert.Equal(new[] { "BGXW=0,JXLX=650200,SHAPE_Length=800", "BGXW=0,JXLX=670500,SHAPE_Length=100", "BGXW=0,JXLX=670500,SHAPE_Length=100",
-                "BGXW=3,JXLX=650200,SHAPE_Length=140", "BGXW=3,JXLX=650200,SHAPE_Length=140", "BGXW=3,JXLX=650200,SHAPE_Length=220",
-                "BGXW=3,JXLX=670500,SHAPE_Length=100", "BGXW=3,JXLX=670500,SHAPE_Length=100" },
-                AreaProject.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), AreaProject.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
         }
 
         [Fact]
