@@ -39,7 +39,7 @@ namespace GPHelper
         /// <summary>
         /// The change of an area layer (CJDCQBG, XZQBG). In: [0] DLTBGXGC, [1] the start-of-year areas
         /// (class CJDCQ or XZQ), [2] DLTB_NMK, [3] TempGDB.gdb, [4] Temp.sqlite. Out: gdb\gx, the year-end
-        /// areas (DLTB_NMK dissolved by the fields it holds of fields; the others added empty); gdb\gxGC,
+        /// areas (DLTB_NMK dissolved by those of fields it has; the others are added empty); gdb\gxGC,
         /// the union of [1] with them (FID_CJDCQ / FID_CJDCQGX, the after-change fields with _1) and an
         /// empty BGXW; in Temp.sqlite the table gxGC (the same rows and OBJECTIDs) and gxGC_DLTBNM, its
         /// intersection with DLTB_NMK united with DLTBGXGC (FID_gxGC, FID_DLTB_NMK, TBMJ, XZQTZLX).
