@@ -31,9 +31,12 @@ namespace ESRI.ArcGIS.DataSourcesFile
             return ws;
         }
 
+        /// <summary>Creates the (empty) folder name in parentDirectory.</summary>
         public IWorkspaceName Create(string parentDirectory, string name, object connectionProperties, int hWnd)
         {
-            throw new NotSupportedException("The stand-in only reads shapefiles.");
+            string path = Db.Combine(parentDirectory, name);
+            Directory.CreateDirectory(Db.NativePath(path));
+            return new WorkspaceName(path);
         }
 
         private static void Load(GdbWorkspace ws, string shp)
