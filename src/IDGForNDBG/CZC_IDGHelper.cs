@@ -270,9 +270,9 @@ namespace IDGForNDBG
                 FeatureClassAPI gxgcCZCT = new FeatureClassAPI(GxgcTBLayer.FeatureClass);
                 IQueryFilter qfMC = new QueryFilterClass();
                 qfMC.WhereClause = "ONLYZLBG='1'";
-                // The whole update-process parcel layer is copied. qfMC is built but not passed,
-                // so the copy is not limited to ONLYZLBG='1'.
-                gxgcCZCT.FcToFc(gxgcCZC.FeatureClass, null, false);
+                // Only the parcels that change their location unit alone are copied, so each
+                // urban-village BSM below takes the unit of such a parcel.
+                gxgcCZCT.FcToFc(gxgcCZC.FeatureClass, qfMC, false);
 
                 param = new GPParamClass()
                 {
@@ -1108,7 +1108,8 @@ namespace IDGForNDBG
                 int iBGH_CZCMC_Index = pFeatureBuffer.Fields.FindField("BGHCZCMC");
                 int iBGMJ_Index = pFeatureBuffer.Fields.FindField("BGMJ");
                 int iBGQBSM_Index2 = pFeatureBuffer.Fields.FindField("BSM");
-                int bsmCount = 0;
+                // Numbering goes on after the records GenerateGXGC wrote, so no BSM is given twice.
+                int bsmCount = pGXGCLayer.FeatureClass.FeatureCount(null);
                 while ((feature = featurecursor.NextFeature()) != null)
                 {
                     string strCZCSXM_Value = feature.get_Value(iCZCSXM_Index).ToTrim();
@@ -1196,6 +1197,7 @@ namespace IDGForNDBG
                 int iCZCLX_Index = resultLayer.FeatureClass.FindField("BGHCZCLX");
                 int iCZCDM_Index = resultLayer.FeatureClass.FindField("BGHCZCDM");
                 int iCZCMC_Index = resultLayer.FeatureClass.FindField("BGHCZCMC");
+                int iBGHBSM_Index = resultLayer.FeatureClass.FindField("BGHBSM");
                 IFeature feature = null;
                 insertCursor = pGXLayer.FeatureClass.Insert(true);
                 IFeatureBuffer pFeatureBuffer = pGXLayer.FeatureClass.CreateFeatureBuffer();
@@ -1215,6 +1217,8 @@ namespace IDGForNDBG
                     if (iLX_Index != -1) pFeatureBuffer.set_Value(iLX_Index, strCZCLX_Value);
                     if (iDM_Index != -1) pFeatureBuffer.set_Value(iDM_Index, strCZCDM_Value);
                     if (iMC_Index != -1) pFeatureBuffer.set_Value(iMC_Index, strCZCMC_Value);
+                    // ResultPress finds the update features of removed no-op records by this BSM.
+                    if (iBsm_Index != -1) pFeatureBuffer.set_Value(iBsm_Index, feature.get_Value(iBGHBSM_Index));
                     insertCursor.InsertFeature(pFeatureBuffer);
                 }
                 insertCursor.Flush();
@@ -1442,17 +1446,16 @@ namespace IDGForNDBG
                     FirstFeatureLayer = pJCCZCLayer,
                     SecondFeatureLayer = pGXTBLayer,
                     XZQDM = pParm.PrjInfo.CODE,
-                    GPType = EnumGPType.Identify,
+                    GPType = EnumGPType.Get20XDLTB,
                     IsGetOutPutFeature = true,
                     FcName = "Xz203",
                     TempGDBPath = TempGDBPath
                 };
-                // An identity of base-year urban-village land with the updated parcels gives the
-                // new 203 overlay in the temporary database.
+                // The child overlays base-year urban-village land with the updated parcels: the
+                // new 203 land goes to Xz203, the rest of the overlay to JC20X_20X beside it.
                 GPHelper.Instance.ExeGPForProces(param, ref Union203Layer);
 
-                // Reads JC20X_20X from the same temporary database. That class must already exist
-                // there.
+                // Reads JC20X_20X, which the request above wrote, from the same temporary database.
                 IWorkspaceAPI gx20XWsAj = new WorkspaceAPI(TempGDBPath, WorkspaceTypeEnum.FileGDB);
                 IFeatureClassAPI gx20X20X = gx20XWsAj.OpenFeatureClass("JC20X_20X");
                 Union20XLayer = new FeatureLayerClass() { FeatureClass = gx20X20X.FeatureClass };

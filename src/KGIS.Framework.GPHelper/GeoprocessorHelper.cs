@@ -55,6 +55,9 @@ namespace KGIS.Framework.AE.GPHelper
                 case EnumGPType.SelectLayerByAttribute:
                     Copy(gPParam, gPParam.Where_clause, out path);
                     break;
+                case EnumGPType.Get20XDLTB:
+                    Get20XDLTB(gPParam, out path);
+                    break;
                 case EnumGPType.Sort:
                     // no sort field is ever given: the rows keep the order they are read in
                     Copy(gPParam, null, out path);
@@ -298,6 +301,63 @@ namespace KGIS.Framework.AE.GPHelper
                 w.Add(FeatureAPI.Nts(f.Shape), sa.Values(w, f));
             w.Flush();
             return output;
+        }
+
+        /// <summary>
+        /// Get20XDLTB, town/village land (城镇村等用地) as CZC_IDGHelper reads it; first input: the start-of-year
+        /// land (CZCLX, CZCDM), second: the changed parcels (CZCSXM, ZLDWDM). In TempGDBPath: &lt;first class&gt;, its
+        /// features the parcels touch; TempDLTBGX, the year-end land there (those features less the parcels, with
+        /// CZCSXM = CZCLX and ZLDWDM = CZCDM, and the parcels that have a CZCSXM, ZLDWDM made the town/village code);
+        /// CZC20X, that dissolved by CZCSXM and ZLDWDM; JC20X_20X, the union of &lt;first class&gt; and CZC20X less its
+        /// new 203 land (on no start-of-year land, CZCSXM 203...), which goes to FcName (Xz203), the path returned.
+        /// </summary>
+        private static void Get20XDLTB(GPParamClass p, out string path)
+        {
+            IFeatureClass a = First(p);
+            IFeatureClass b = Second(p);
+            string gdb = p.TempGDBPath.Trim().TrimEnd('\\', '/');
+            List<IFeature> fb = Read(b);
+            Index ib = new Index(fb);
+            Schema jcSchema = new Schema();
+            Side sa = new Side(a, jcSchema, false);
+            string jcPath, yearEndPath, czcPath, unionPath;
+            Writer jc = new Writer(jcSchema.Create(new GPParamClass() { OutFeatureClassPath = Join(gdb, ClassName(a)) }, a.ShapeType, SR(a), out jcPath));
+            Schema yearEndSchema = new Schema();
+            int sxm = b.FindField("CZCSXM"), zldwdm = b.FindField("ZLDWDM"), czclx = a.FindField("CZCLX"), czcdm = a.FindField("CZCDM");
+            string sxmName = yearEndSchema.Add(b.Fields.get_Field(sxm)), dmName = yearEndSchema.Add(b.Fields.get_Field(zldwdm));
+            Writer yearEnd = new Writer(yearEndSchema.Create(new GPParamClass() { OutFeatureClassPath = Join(gdb, "TempDLTBGX") }, a.ShapeType, SR(a), out yearEndPath));
+            foreach (IFeature f in Read(a))
+            {
+                NtsGeometry g = FeatureAPI.Nts(f.Shape);
+                List<int> hits = ib.Intersecting(g);
+                if (hits.Count == 0)
+                    continue;
+                jc.Add(g, sa.Values(jc, f));
+                yearEnd.Add(FeatureAPI.Difference(g, FeatureAPI.Union(hits.Select(j => ib.Shapes[j]))), new Dictionary<string, object>() { { sxmName, f.get_Value(czclx) }, { dmName, f.get_Value(czcdm) } });
+            }
+            for (int j = 0; j < fb.Count; j++)
+            {
+                string code = Convert.ToString(fb[j].get_Value(sxm)).Trim();
+                if (code.Length > 0)
+                    yearEnd.Add(ib.Shapes[j], new Dictionary<string, object>() { { sxmName, code }, { dmName, CzcCode(code, Convert.ToString(fb[j].get_Value(zldwdm)).Trim(), p.XZQDM) } });
+            }
+            jc.Flush();
+            yearEnd.Flush();
+            Dissolve(new GPParamClass() { FirstFeatureClassPath = yearEndPath, ListDissolveFiledName = new List<string>() { sxmName, dmName }, OutFeatureClassPath = Join(gdb, "CZC20X") }, false, false, out czcPath);
+            Overlay(new GPParamClass() { FirstFeatureClassPath = jcPath, SecondFeatureClassPath = czcPath, OutFeatureClassPath = Join(gdb, "JC20X_20X"), GPType = EnumGPType.Union }, out unionPath);
+            string new203 = "FID_" + ClassName(a) + " = -1 AND CZCSXM LIKE '203%'";
+            Copy(new GPParamClass() { FirstFeatureClassPath = unionPath, TempGDBPath = gdb, FcName = p.FcName }, new203, out path);
+            ((ITable)Open(unionPath)).DeleteSearchedRows(new QueryFilterClass() { WhereClause = new203 });
+        }
+
+        /// <summary>The town/village code (城镇村代码) of a parcel: 201 the county XZQDM, 202 the town (the first 9 digits of ZLDWDM), padded with 0 to 19; else ZLDWDM.</summary>
+        private static string CzcCode(string czcsxm, string zldwdm, string xzqdm)
+        {
+            if (czcsxm.StartsWith("201"))
+                return (xzqdm ?? "").PadRight(19, '0');
+            if (czcsxm.StartsWith("202") && zldwdm.Length >= 9)
+                return zldwdm.Substring(0, 9).PadRight(19, '0');
+            return zldwdm;
         }
 
         // ---- inputs and outputs ----
