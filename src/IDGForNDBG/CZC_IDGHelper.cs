@@ -447,8 +447,9 @@ namespace IDGForNDBG
                         foreach (int iOid in dicBGQBSM_Czc[strCzcBSM])
                         {
                             IFeature gxgcFeature = jcCzcLayershape.GetFeature(iOid);
-                            // Only process pieces that touch the change extent get the new unit.
-                            if (!FeatureAPI.IsInterSect(gxgcFeature.ShapeCopy, unitGeoExt)) continue;
+                            // Only process pieces that share area with the change extent get the new
+                            // unit; a piece that merely borders it keeps its unit.
+                            if (FeatureAPI.InterSect(gxgcFeature.ShapeCopy, unitGeoExt).IsEmpty) continue;
                             string strGxgcCZCLX = gxgcFeature.get_Value(iBGHCZCLX_Index).ToTrim();
                             string[] zldwArr = dicGxgc[strCzcBSM].Split('_');
                             if (strGxgcCZCLX.StartsWith("202"))

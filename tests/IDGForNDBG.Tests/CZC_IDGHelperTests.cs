@@ -106,18 +106,19 @@ namespace IDGForNDBG.Tests
         {
             IFeatureClass jcDltb, jcCzc, dltbgx, dltbgxgc;
             ProjectInfo prj = NewCzcProject(out jcDltb, out jcCzc, out dltbgx, out dltbgxgc);
-            // village 1 (0..100), town (200..300), village 2 (400..500); P1, P2, P3 move to another unit;
-            // Q (400..450) leaves village 2, so village 2 is already in CZCDYDGXGC when ZLBGTBExt runs
+            // village 1 (0..100), town (200..300), village 2 (400..600); P1, P2, P3 (500..550) move to another unit;
+            // Q (400..450) leaves village 2 and P3 is in DLTBGX too, so village 2 is already in CZCDYDGXGC when ZLBGTBExt runs
             TestData.Insert(jcCzc, Box(0, 100), "BSM", "370116293200000011", "CZCLX", "203", "CZCDM", Village1, "CZCMC", "一村", "CZCMJ", 10000.0);
             TestData.Insert(jcCzc, Box(200, 300), "BSM", "370116293200000012", "CZCLX", "202", "CZCDM", Town, "CZCMC", "甲镇", "CZCMJ", 10000.0);
-            TestData.Insert(jcCzc, Box(400, 500), "BSM", "370116293200000013", "CZCLX", "203", "CZCDM", Village2, "CZCMC", "二村", "CZCMJ", 10000.0);
+            TestData.Insert(jcCzc, Box(400, 600), "BSM", "370116293200000013", "CZCLX", "203", "CZCDM", Village2, "CZCMC", "二村", "CZCMJ", 20000.0);
             TestData.Insert(dltbgx, Box(400, 450), "BSM", "Q1", "DLBM", "0101", "ZLDWDM", Village2, "CZCSXM", "");
+            TestData.Insert(dltbgx, Box(500, 550), "BSM", "P3", "DLBM", "0702", "ZLDWDM", Village1, "CZCSXM", "203");
             TestData.Insert(dltbgxgc, Box(400, 450), "BGQTBBSM", "Q", "BGHTBBSM", "Q1", "BGQZLDWDM", Village2, "BGHZLDWDM", Village2, "BGQZLDWMC", "二村", "BGHZLDWMC", "二村", "ONLYZLBG", "0");
             foreach (object[] p in new[]
             {
                 new object[] { "P1", 0, Village1, "一村", Village2, "二村" },
                 new object[] { "P2", 200, Village1, "一村", "3701161020010000000", "丙村" },
-                new object[] { "P3", 450, Village2, "二村", Village1, "一村" },
+                new object[] { "P3", 500, Village2, "二村", Village1, "一村" },
             })
             {
                 TestData.Insert(jcDltb, Box((int)p[1], (int)p[1] + 50), "BSM", p[0], "DLBM", "0702", "ZLDWDM", p[2]);
@@ -134,8 +135,10 @@ namespace IDGForNDBG.Tests
                 "2|203|203|" + Village1 + "|一村|5000",
                 "2|203|203|" + Village1 + "|一村|5000",
                 "2|203|203|" + Village2 + "|二村|5000",
+                "2|203|203|" + Village2 + "|二村|5000",
+                "2|203|203|" + Village2 + "|二村|5000",
             }, Rows(prj, "CZCDYDGXGC", "BGXW", "BGQCZCLX", "BGHCZCLX", "BGHCZCDM", "BGHCZCMC", "BGMJ"));
-            Assert.Equal(5, Rows(prj, "CZCDYDGX", "CZCLX").Count);
+            Assert.Equal(7, Rows(prj, "CZCDYDGX", "CZCLX").Count);
         }
     }
 }
