@@ -151,15 +151,14 @@ namespace IDGForNDBG
                         #endregion
                     }
                     // When an external village survey area file is given, the baseline layer is
-                    // intersected with it, and the result replaces gztblayer for all later steps.
+                    // updated with it, and the result replaces gztblayer for all later steps.
                     GPParamClass pi = new GPParamClass();
                     pi.FirstFeatureLayer = pLayerSourceHelper.JcCjdcqLayer;
                     pi.SecondFeatureLayer = pFlayer;
                     pi.IsGetOutPutFeature = true;
-                    pi.GPType = EnumGPType.Intersect;
+                    pi.GPType = EnumGPType.Update;
                     pi.OutFeatureClassPath = Path.Combine(TempGDBPath, "CJDCQ");
                     GPHelper.Instance.ExeGPForProces(pi, ref gztblayer);
-                    fcApi.FcToFc(gztblayer.FeatureClass, null, false);//对象转换
                     gztblayer.Name = "村级调查区";
                 } 
                 

@@ -95,8 +95,7 @@ namespace IDGForNDBG
                 IFeatureLayer oldXzqlayer = sourceHelper.JcXzqLayer;
                 string oldXzqPath = parm.PrjInfo.DR_XZQPath;
                 // When a separate start-of-year region source is set, it replaces the configured
-                // layer with an Update overlay. The result is written to TempGDB/XZQ and copied
-                // back into the source class.
+                // layer with an Update overlay. The result is written to TempGDB/XZQ.
                 if (!string.IsNullOrWhiteSpace(oldXzqPath))
                 {
                     IWorkspaceAPI DRWorkspaceAPI = null;
@@ -131,7 +130,6 @@ namespace IDGForNDBG
                     gp.GPType = EnumGPType.Update;
                     gp.OutFeatureClassPath = Path.Combine(TempGDBPath, "XZQ");
                     GPHelper.Instance.ExeGPForProces(gp, ref oldXzqlayer);
-                    drFeatureClassAPI.FcToFc(oldXzqlayer.FeatureClass, null, false);
                     oldXzqlayer.Name = "行政区";
                 }
                 #endregion

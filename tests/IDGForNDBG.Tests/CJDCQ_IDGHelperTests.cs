@@ -98,13 +98,13 @@ namespace IDGForNDBG.Tests
             return rows;
         }
 
-        /// <summary>The three start-of-year areas written as dir\dr\name.shp (with a .prj naming TestData.SR); returns its path.</summary>
-        public static string Shapefile(ProjectInfo prj, string name, string code, string areaName, string[] codes)
+        /// <summary>Areas A, B, ... of the given shapes written as dir\dr\name.shp (with a .prj naming TestData.SR); returns its path.</summary>
+        public static string Shapefile(ProjectInfo prj, string name, string code, string areaName, string[] codes, params string[] wkts)
         {
             string dir = System.IO.Path.Combine(prj.ProjDir, "dr");
             System.IO.Directory.CreateDirectory(dir);
             string path = System.IO.Path.Combine(dir, name + ".shp");
-            NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(Enumerable.Range(0, 3).Select(i => new NetTopologySuite.Features.Feature(new NetTopologySuite.IO.WKTReader().Read(TestData.Square(100 * i, 0, 100)),
+            NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(Enumerable.Range(0, wkts.Length).Select(i => new NetTopologySuite.Features.Feature(new NetTopologySuite.IO.WKTReader().Read(wkts[i]),
                 new NetTopologySuite.Features.AttributesTable(new Dictionary<string, object>() { { code, codes[i] }, { areaName, "村" + "ABC"[i] }, { "MSSM", "00" } }))),
                 path, "PROJCS[\"" + TestData.SR.Name + "\"]", System.Text.Encoding.UTF8);
             return path;
@@ -165,6 +165,30 @@ namespace IDGForNDBG.Tests
             Assert.Equal(new[] { "ZLDWDM=" + a + ",BSM=370116121000000004,DCMJ=6000,SHAPE_Area=6000", "ZLDWDM=" + b + ",BSM=370116121000000005,DCMJ=14000,SHAPE_Area=14000" },
                 AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ", "SHAPE_Area"));
             Assert.Equal(AreaProject.LinesAfterTheMove("670500"), AreaProject.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+        }
+
+        [Fact]
+        public void ExeCJDCQ_ImportedVillagesShapefile_UpdateTheStartOfYearVillagesOnce()
+        {
+            ProjectInfo prj = NewProject();
+            // imported: A 0..80 and B 80..200 (the A|B boundary moved to 80); C stays as at the start of the year
+            prj.DR_CJDCQPath = AreaProject.Shapefile(prj, "cjdcq", "ZLDWDM", "ZLDWMC", AreaProject.Villages, AreaProject.Strip(0, 80), AreaProject.Strip(80, 120));
+            Parcel(prj, 0, 60, 0);
+            Parcel(prj, 60, 20, 1);
+            Parcel(prj, 80, 120, 1);
+            Parcel(prj, 200, 100, 2);
+            AreaProject.Change(prj, AreaProject.Strip(60, 20), "0");
+
+            Run(prj);
+
+            string a = AreaProject.Villages[0], b = AreaProject.Villages[1];
+            Assert.Equal(new[] {
+                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGMJ=6000",
+                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + b + ",BGMJ=2000",
+                "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + b + ",BGMJ=12000" },
+                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
+            Assert.Equal(new[] { "ZLDWDM=" + a + ",BSM=370116121000000004,DCMJ=6000", "ZLDWDM=" + b + ",BSM=370116121000000005,DCMJ=14000" },
+                AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ"));
         }
 
         [Fact]

@@ -65,6 +65,32 @@ namespace IDGForNDBG.Tests
         }
 
         [Fact]
+        public void ExeXZQ_ImportedRegionsGdbClass_UpdateTheStartOfYearRegionsOnce()
+        {
+            ProjectInfo prj = NewProject();
+            // imported DR.gdb\XZQDR: A 0..80 and B 80..200 (the A|B boundary moved to 80); C stays as at the start of the year
+            ESRI.ArcGIS.Geodatabase.IFeatureClass dr = TestData.CreatePolygonClass(TestData.NewWorkspace(prj.ProjDir, "DR.gdb"), "XZQDR", "XZQDM:S", "XZQMC:S", "MSSM:S");
+            TestData.Insert(dr, AreaProject.Strip(0, 80), "XZQDM", Towns[0], "XZQMC", "村A", "MSSM", "00");
+            TestData.Insert(dr, AreaProject.Strip(80, 120), "XZQDM", Towns[1], "XZQMC", "村B", "MSSM", "00");
+            prj.DR_XZQPath = Path.Combine(prj.ProjDir, "DR.gdb", "XZQDR");
+            Parcel(prj, 0, 60, Towns[0]);
+            Parcel(prj, 60, 20, Towns[1]);
+            Parcel(prj, 80, 120, Towns[1]);
+            Parcel(prj, 200, 100, Towns[2]);
+            AreaProject.Change(prj, AreaProject.Strip(60, 20), "0");
+
+            Run(prj);
+
+            Assert.Equal(new[] {
+                "BGXW=2,BGQXZQDM=370116101,BGHXZQDM=370116101,BGMJ=6000",
+                "BGXW=2,BGQXZQDM=370116101,BGHXZQDM=370116102,BGMJ=2000",
+                "BGXW=2,BGQXZQDM=370116102,BGHXZQDM=370116102,BGMJ=12000" },
+                AreaProject.Rows(prj, "XZQGXGC", "BGXW", "BGQXZQDM", "BGHXZQDM", "BGMJ"));
+            Assert.Equal(new[] { "XZQDM=370116101,BSM=370116121000000004,DCMJ=6000", "XZQDM=370116102,BSM=370116121000000005,DCMJ=14000" },
+                AreaProject.Rows(prj, "XZQGX", "XZQDM", "BSM", "DCMJ"));
+        }
+
+        [Fact]
         public void ExeXZQ_NewCodeAndTerritoryLeavingAndJoiningTheCounty_FollowRules()
         {
             ProjectInfo prj = NewProject();
