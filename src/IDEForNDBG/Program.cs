@@ -271,9 +271,9 @@ namespace IDEForNDBG
             idgPar.PrjInfo.ListZLXXInfo.Add(new ZLXXInfo() { BGQDM = "370114118", BGQMC = "黄河镇", BGHDM = "370114017", BGHMC = "黄河街道" });
             if (idgPar.ExeDLTB)
             {
-                IDGForNDBG.DLTB_IDGHelper dLTB_IDGHelper = new IDGForNDBG.DLTB_IDGHelper();
+                IDGForNDBG.DLTB_IDGForThreadHelper dLTB_IDGForThreadHelper = new IDGForNDBG.DLTB_IDGForThreadHelper();
                 Console.WriteLine("Msg:正在执行地类图斑数据提取");
-                dLTB_IDGHelper.Execute(idgPar);//执行地图提取
+                dLTB_IDGForThreadHelper.ExecuteForThread(idgPar);//执行地图提取
             }
 #region 单独图层提取
             Console.WriteLine("Msg:正在单独图层提取");

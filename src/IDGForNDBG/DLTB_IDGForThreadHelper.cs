@@ -65,7 +65,10 @@ namespace IDGForNDBG
             _gxgcTBLayer = OpenLayer(ZlWsAPI, "DLTBGXGC");
             _gxTbLayer = OpenLayer(ZlWsAPI, "DLTBGX");
             if (JCFeatureLayer == null || _bgTbLayer == null)
-                throw new Exception("Err:获取年初地类图斑或变更图斑数据失败！");
+            {
+                Console.WriteLine("Err:获取年初地类图斑或变更图斑数据失败！");
+                return;
+            }
             BGFeatureClass = _bgTbLayer.FeatureClass;
 
             //按县级行政编码（坐落单位代码前6位）拆分变更图斑，每个县一个线程
