@@ -81,7 +81,7 @@ namespace IDGForNDBG
         /// <param name="obj"></param>
         public void ExeCJDCQ(object obj)
         {
-            IDGParameter parm = obj as IDGParameter;
+            IDGParameter parm = (obj as Kingo.ThreadManager.TaskParameter).Data as IDGParameter;
             IDGParm = parm;
             Console.WriteLine("Log:正在进行村级调查区数据提取，请稍候...");
             IFeatureLayer jcjx = null;
@@ -177,6 +177,7 @@ namespace IDGForNDBG
                 fcAPI.AddField("BSM", esriFieldType.esriFieldTypeString, "标识码");
                 fcAPI.AddField("GXSJ", esriFieldType.esriFieldTypeDate, "更新时间");
                 fcAPI.AddField("DCMJ", esriFieldType.esriFieldTypeDouble, "调查面积");
+                fcAPI.AddField("ZLDWMC", esriFieldType.esriFieldTypeString, "坐落单位名称");
                 
                 ZLDWMCIndex = jcjx.FeatureClass.FindField("ZLDWMC");
                 jcCjdcqCursor = jcjx.FeatureClass.Update(null, false);
@@ -1270,6 +1271,17 @@ namespace IDGForNDBG
         #region 属性挂接
 
         
+
+        /// <summary>
+        /// 生成村级调查区更新过程数据：增量库 CJDCQGX（年末村级调查区）对年初副本 JC_CJDCQ 的变化写入增量库 CJDCQGXGC，
+        /// CJDCQGX 只留有变化的村级调查区，写上标识码与调查面积（标识码、变更行为由 SetAttribue 给出）
+        /// </summary>
+        public void GenerateGxgcData(IDGParameter parm)
+        {
+            JCTBName = ((IDataset)JcCjdcqLayer.FeatureClass).Name;
+            AreaGXGCHelper.GenerateGxgc(GxCjdcqLayer, "CJDCQGX", JcCjdcqLayer, GxgcTBLayer, GxgcCjdcqLayer.FeatureClass, TempGDBPath, new[] { "ZLDWDM", "ZLDWMC", "MSSM", "HDMC" },
+                (gc, bghAttr, gxAttr) => SetAttribue(gc, JcCjdcqLayer.FeatureClass, GxCjdcqLayer.FeatureClass, ref bghAttr, ref gxAttr));
+        }
 
         /// <summary>
         /// 属性赋值

@@ -58,7 +58,7 @@ namespace IDGForNDBG
 
         public void ExeXZQ(object obj)
         {
-            IDGParameter pParm = obj as IDGParameter;
+            IDGParameter pParm = (obj as TaskParameter).Data as IDGParameter;
             IDGParm = pParm;
             Console.WriteLine("Log:正在进行行政区数据提取，请稍候...");
             IFeatureLayer nmJC = null;
@@ -1146,6 +1146,16 @@ namespace IDGForNDBG
 
 
         #region 行政区汇总
+
+        /// <summary>
+        /// 生成行政区更新过程数据：增量库 XZQGX（年末行政区）对年初副本 JC_XZQ 的变化写入增量库 XZQGXGC，
+        /// XZQGX 只留有变化的行政区，写上标识码与调查面积（标识码、变更行为由 SetAttribueForXZQ 给出）
+        /// </summary>
+        public void GenerateGxgcDataForXZQ(IDGParameter pParm)
+        {
+            AreaGXGCHelper.GenerateGxgc(GxXzqLayer, "XZQGX", JcXzqLayer, GxgcTBLayer, GxgcXzqLayer.FeatureClass, TempGDBPath, new[] { "XZQDM", "XZQMC", "MSSM", "HDMC" },
+                (gc, bghAttr, gxAttr) => SetAttribueForXZQ(gc, JcXzqLayer.FeatureClass, GxXzqLayer.FeatureClass, ref bghAttr, ref gxAttr));
+        }
 
         /// <summary>
         /// 行政区属性赋值
