@@ -8,6 +8,8 @@ using Xunit;
 
 namespace IDGForNDBG.Tests
 {
+    // Both versions empty <cwd>\Temp\CJDCQJXGX at the start of their line step: their runs must not overlap.
+    [Collection("CJDCQJXGX")]
     public class CJDCQ_IDGHelper2Tests
     {
         /// <summary>BGTJ.sqlite with the names of codes in Sys_Dicdetail (OWNERDIC 1), as the *_IDGHelper2 classes read them.</summary>

@@ -120,6 +120,8 @@ namespace IDGForNDBG.Tests
         }
     }
 
+    // Both versions empty <cwd>\Temp\CJDCQJXGX at the start of their line step: their runs must not overlap.
+    [Collection("CJDCQJXGX")]
     public class CJDCQ_IDGHelperTests
     {
         private static ProjectInfo NewProject()
