@@ -34,7 +34,10 @@ namespace IDGForNDBG
                 IFeature only = gx.Count() == 1 ? gx.First() : null;
                 string bsm = only != null && only.get_Value(bgxwIndex).ToTrim() == "1" && bsmIndex != -1 ? only.get_Value(bsmIndex).ToTrim() : "";
                 if (bsm == "" && newBSM == null)
-                    bsm = newBSM = firstNewBSM().StartsWith(code) ? firstNewBSM() : code + firstNewBSM().Substring(6);
+                {
+                    string first = firstNewBSM();
+                    bsm = newBSM = first.StartsWith(code) ? first : code + first.Substring(6);
+                }
                 else if (bsm == "")
                     bsm = newBSM = newBSM.Substring(0, 10) + (Convert.ToInt64(newBSM.Substring(10)) + 1).ToString().PadLeft(8, '0');
                 bsmOfGx.Add(gx.Key, bsm);

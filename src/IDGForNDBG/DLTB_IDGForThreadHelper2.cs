@@ -1098,73 +1098,64 @@ namespace IDGForNDBG
         /// <param name="pAreaDic">OBJECTID 对应的平差面积</param>
         public bool GXGCFcToFc(IFeatureClass FeatureClass, IFeatureClass pFc, IQueryFilter pFilter, bool pFlag, DataTable pTable, Dictionary<int, double> pAreaDic)
         {
-            IFeatureCursor sFeatureCursor = null;
-            IFeatureCursor tFeatureCursor = null;
-            try
+            if (FeatureClass == null || pFc == null || pTable == null)
+                return false;
+
+            Dictionary<int, DataRow> rowDic = new Dictionary<int, DataRow>();
+            foreach (DataRow row in pTable.Rows)
+                rowDic[ExtendMethd.ToInt(row["OBJECTID"])] = row;
+
+            int bgxwIndex = pFc.FindField("BGXW");
+            int tbbgmjIndex = pFc.FindField("TBBGMJ");
+            //目标字段 -> {年初一侧的源字段, 变更一侧的源字段}
+            Dictionary<int, int[]> fieldDic = new Dictionary<int, int[]>();
+            for (int i = 0; i < pFc.Fields.FieldCount; i++)
             {
-                if (FeatureClass == null || pFc == null || pTable == null)
-                    return false;
-
-                Dictionary<int, DataRow> rowDic = new Dictionary<int, DataRow>();
-                foreach (DataRow row in pTable.Rows)
-                    rowDic[ExtendMethd.ToInt(row["OBJECTID"])] = row;
-
-                int bgxwIndex = pFc.FindField("BGXW");
-                int tbbgmjIndex = pFc.FindField("TBBGMJ");
-                //目标字段 -> {年初一侧的源字段, 变更一侧的源字段}
-                Dictionary<int, int[]> fieldDic = new Dictionary<int, int[]>();
-                for (int i = 0; i < pFc.Fields.FieldCount; i++)
+                IField pField = pFc.Fields.get_Field(i);
+                if (pField.Name == pFc.ShapeFieldName || pField.Name.Contains(pFc.ShapeFieldName) || pField.Name == pFc.OIDFieldName || !pField.Editable || i == bgxwIndex || i == tbbgmjIndex)
                 {
-                    IField pField = pFc.Fields.get_Field(i);
-                    if (pField.Name == pFc.ShapeFieldName || pField.Name.Contains(pFc.ShapeFieldName) || pField.Name == pFc.OIDFieldName || !pField.Editable || i == bgxwIndex || i == tbbgmjIndex)
-                    {
-                        continue;
-                    }
-                    // BGQDLBM -> DLBM, BGHTBBH -> TBBH, BGQTBBSM -> BSM
-                    string name = pField.Name.ToUpper();
-                    bool isBGQ = name.StartsWith("BGQ");
-                    if (isBGQ || name.StartsWith("BGH"))
-                    {
-                        name = name.Substring(3);
-                        if (FeatureClass.Fields.FindField(name) == -1 && name.StartsWith("TB")) name = name.Substring(2);
-                    }
-                    int bgqIndex = FeatureClass.Fields.FindField(name);
-                    int bghIndex = isBGQ ? bgqIndex : FeatureClass.Fields.FindField(name + "_1");
-                    if (bghIndex == -1) bghIndex = bgqIndex;
-                    if (bgqIndex == -1 && bghIndex == -1) continue;
-                    fieldDic.Add(i, new int[] { bgqIndex, bghIndex });
+                    continue;
                 }
-
-                sFeatureCursor = FeatureClass.Search(pFilter, true);
-                IFeature Feature = null;
-                tFeatureCursor = pFc.Insert(true);
-
-                IFeatureBuffer pFeaturebuffer = pFc.CreateFeatureBuffer();
-                while ((Feature = sFeatureCursor.NextFeature()) != null)
+                // BGQDLBM -> DLBM, BGHTBBH -> TBBH, BGQTBBSM -> BSM
+                string name = pField.Name.ToUpper();
+                bool isBGQ = name.StartsWith("BGQ");
+                if (isBGQ || name.StartsWith("BGH"))
                 {
-                    DataRow row = null;
-                    if (!rowDic.TryGetValue(Feature.OID, out row)) continue;
-                    int side = ExtendMethd.ToInt(row["FID_DLTBBG"]) == -1 ? 0 : 1;
-
-                    pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
-                    foreach (int key in fieldDic.Keys)
-                    {
-                        int index = fieldDic[key][side];
-                        pFeaturebuffer.set_Value(key, index == -1 ? DBNull.Value : Feature.get_Value(index));
-                    }
-                    if (bgxwIndex != -1) pFeaturebuffer.set_Value(bgxwIndex, row["BGXW"]);
-                    if (tbbgmjIndex != -1) pFeaturebuffer.set_Value(tbbgmjIndex, pAreaDic.ContainsKey(Feature.OID) ? pAreaDic[Feature.OID] : GetEllipseArea(Feature.ShapeCopy));
-
-                    tFeatureCursor.InsertFeature(pFeaturebuffer);
+                    name = name.Substring(3);
+                    if (FeatureClass.Fields.FindField(name) == -1 && name.StartsWith("TB")) name = name.Substring(2);
                 }
-                tFeatureCursor.Flush();
-
-                return true;
+                int bgqIndex = FeatureClass.Fields.FindField(name);
+                int bghIndex = isBGQ ? bgqIndex : FeatureClass.Fields.FindField(name + "_1");
+                if (bghIndex == -1) bghIndex = bgqIndex;
+                if (bgqIndex == -1 && bghIndex == -1) continue;
+                fieldDic.Add(i, new int[] { bgqIndex, bghIndex });
             }
-            catch (Exception ex)
+
+            IFeatureCursor sFeatureCursor = FeatureClass.Search(pFilter, true);
+            IFeature Feature = null;
+            IFeatureCursor tFeatureCursor = pFc.Insert(true);
+
+            IFeatureBuffer pFeaturebuffer = pFc.CreateFeatureBuffer();
+            while ((Feature = sFeatureCursor.NextFeature()) != null)
             {
-                throw ex;
+                DataRow row = null;
+                if (!rowDic.TryGetValue(Feature.OID, out row)) continue;
+                int side = ExtendMethd.ToInt(row["FID_DLTBBG"]) == -1 ? 0 : 1;
+
+                pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
+                foreach (int key in fieldDic.Keys)
+                {
+                    int index = fieldDic[key][side];
+                    pFeaturebuffer.set_Value(key, index == -1 ? DBNull.Value : Feature.get_Value(index));
+                }
+                if (bgxwIndex != -1) pFeaturebuffer.set_Value(bgxwIndex, row["BGXW"]);
+                if (tbbgmjIndex != -1) pFeaturebuffer.set_Value(tbbgmjIndex, pAreaDic.ContainsKey(Feature.OID) ? pAreaDic[Feature.OID] : GetEllipseArea(Feature.ShapeCopy));
+
+                tFeatureCursor.InsertFeature(pFeaturebuffer);
             }
+            tFeatureCursor.Flush();
+
+            return true;
         }
 
         public bool GXFcToFc(IFeatureClass FeatureClass, IFeatureClass pFc, IQueryFilter pFilter)
