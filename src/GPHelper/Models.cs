@@ -42,7 +42,8 @@ namespace GPHelper
         /// areas (DLTB_NMK dissolved by those of fields it has; the others are added empty); gdb\gxGC,
         /// the union of [1] with them (FID_CJDCQ / FID_CJDCQGX, the after-change fields with _1) and an
         /// empty BGXW; in Temp.sqlite the table gxGC (the same rows and OBJECTIDs) and gxGC_DLTBNM, its
-        /// intersection with DLTB_NMK united with DLTBGXGC (FID_gxGC, FID_DLTB_NMK, TBMJ, XZQTZLX).
+        /// intersection with DLTB_NMK united with DLTBGXGC, one row per (gxGC piece, DLTB_NMK parcel)
+        /// (FID_gxGC, FID_DLTB_NMK, TBMJ, XZQTZLX: a non-empty one of the DLTBGXGC records under it).
         /// </summary>
         private static void BG(IVariantArray array, string gx, params string[] fields)
         {
@@ -55,7 +56,15 @@ namespace GPHelper
             new FeatureClassAPI(gc.FeatureClass).AddField("BGXW", esriFieldType.esriFieldTypeString, "变更行为");
             Run(EnumGPType.FcToFc, gc, null, Path.Combine(db, gx + "GC"));
             IFeatureLayer tb = Run(EnumGPType.Union, nm, (IFeatureLayer)array.get_Element(0), Path.Combine(gdb, "DLTB_NMK_GXGC"));
-            Run(EnumGPType.Intersect, gc, tb, Path.Combine(db, gx + "GC_DLTBNM"));
+            IFeatureClass pieces = Run(EnumGPType.Intersect, gc, tb, Path.Combine(gdb, gx + "GC_DLTBNM_GXGC")).FeatureClass;
+            int gcIndex = pieces.FindField("FID_" + gx + "GC"), nmIndex = pieces.FindField("FID_DLTB_NMK"), tzlxIndex = pieces.FindField("XZQTZLX");
+            List<IFeature> rows = new FeatureClassAPI(pieces).QueryFeatures(null).GroupBy(f => f.get_Value(gcIndex) + "_" + f.get_Value(nmIndex)).Select(g =>
+            {
+                IFeature first = FeatureAPI.MergeFeature(g.ToList());
+                first.set_Value(tzlxIndex, g.Select(f => Convert.ToString(f.get_Value(tzlxIndex)).Trim()).FirstOrDefault(t => t != "") ?? "");
+                return first;
+            }).ToList();
+            Append(new WorkspaceAPI(db, WorkspaceTypeEnum.FileGDB).CreateFeatureClass(gx + "GC_DLTBNM", ((IGeoDataset)pieces).SpatialReference, pieces.Fields).FeatureClass, rows, "", null);
         }
 
         /// <summary>

@@ -3,8 +3,10 @@ using ESRI.ArcGIS.Geodatabase;
 using IDEParameter;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.ExtensionMethod;
+using KGIS.Framework.DBOperator;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 
@@ -20,11 +22,14 @@ namespace IDGForNDBG
         /// 名称（keyFields[1]）为空且有 nameOf 时按代码（keyFields[0]）补；BGMJ 取 bgmj[OID]，没有时取图斑的椭球面积；
         /// BGHBSM 为变更后范围（FID_gxName）的标识码：只由一个属性变化（BGXW 为 1）的图斑构成的范围沿用原标识码，
         /// 其余自 firstNewBSM() 起依次新编（不以县级代码 code 开头时换上 code）。gxAttr[变更后范围 OID] = "标识码_调查面积"，调查面积取
-        /// dcmj["代码_名称_描述说明"]（keyFields 的变更后值）。
+        /// dcmj["代码_名称_描述说明"]（keyFields 的变更后值）。XZQTZLX 取临时库 tempDB 中表 gxName+"GC" 同一 OBJECTID 的值。
         /// </summary>
         internal static void Write(IFeatureClass src, IFeatureClass dst, Dictionary<int, double> bgmj, Dictionary<string, double> dcmj, string gxName, string[] keyFields,
-            Func<string, string> nameOf, string code, Func<string> firstNewBSM, Dictionary<int, string> gxAttr)
+            Func<string, string> nameOf, string code, Func<string> firstNewBSM, Dictionary<int, string> gxAttr, string tempDB)
         {
+            IRDBHelper db = RDBFactory.CreateDbHelper(tempDB, DatabaseType.SQLite);
+            Dictionary<int, string> xzqtzlx = db.ExecuteDatatable("xzqtzlx", "select OBJECTID,XZQTZLX from " + gxName + "GC", true).Rows.Cast<DataRow>().ToDictionary(r => r["OBJECTID"].ToInt(), r => r["XZQTZLX"].ToTrim());
+            db.DisConnect();
             int gxIndex = src.FindField("FID_" + gxName), bgxwIndex = src.FindField("BGXW"), bsmIndex = src.FindField("BSM"), codeIndex = src.FindField(keyFields[0] + "_1");
             List<IFeature> features = new FeatureClassAPI(src).QueryFeatures(null);
             Dictionary<int, string> bsmOfGx = new Dictionary<int, string>();
@@ -60,6 +65,7 @@ namespace IDGForNDBG
                     }
                 }
                 Set(buffer, "BGXW", f.get_Value(bgxwIndex));
+                Set(buffer, "XZQTZLX", xzqtzlx[f.OID]);
                 double mj;
                 Set(buffer, "BGMJ", bgmj.TryGetValue(f.OID, out mj) ? mj : f.ShapeCopy.GetEllipseArea());
                 int gxOID = f.get_Value(gxIndex).ToInt();

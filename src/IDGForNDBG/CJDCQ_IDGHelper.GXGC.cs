@@ -13,7 +13,7 @@ namespace IDGForNDBG
         public void GXGCFcToFc(IFeatureClass src, IFeatureClass dst, Dictionary<int, double> bghTbmjDic, Dictionary<string, double> nTBMJDIC, string code, ref Dictionary<int, string> cjdcqGXSXDic, DBLayerSourceHelper helper)
         {
             AreaGXGCHelper.Write(src, dst, bghTbmjDic, nTBMJDIC, "CJDCQGX", new[] { "ZLDWDM", "ZLDWMC", "MSSM" }, null, code,
-                () => GetNewBSM(new List<IFeatureClass>() { helper.JcCjdcqLayer.FeatureClass }), cjdcqGXSXDic);
+                () => GetNewBSM(new List<IFeatureClass>() { helper.JcCjdcqLayer.FeatureClass }), cjdcqGXSXDic, TempDBPath);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace IDGForNDBG
         {
             AreaGXGCHelper.Write(src, dst, dlTbBGTbMj, dlTbBGHMj, "XZQGX", new[] { "XZQDM", "XZQMC", "MSSM" },
                 xzqdm => lstQSDic == null ? null : lstQSDic.Where(d => d.CODE == xzqdm).Select(d => d.NAME).FirstOrDefault(), code,
-                () => GetNewBSM(new List<IFeatureClass>() { helper.JcXzqLayer.FeatureClass }), keyValuesForMssm);
+                () => GetNewBSM(new List<IFeatureClass>() { helper.JcXzqLayer.FeatureClass }), keyValuesForMssm, TempDBPath);
         }
     }
 }

@@ -1,5 +1,3 @@
-using ESRI.ArcGIS.Geodatabase;
-using KGIS.Framework.AE;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
 using System.Data.SQLite;
@@ -76,7 +74,6 @@ namespace IDGForNDBG.Tests
         public void ExeCJDCQ_RenamedVillageAndTerritoryLeavingAndJoiningTheCounty_KeepsTheBSMOfTheRenamedOne()
         {
             ProjectInfo prj = NewProject("村A", "村B2", "村C");
-            new FeatureClassAPI(((IFeatureWorkspace)TestData.Open(prj.ZLDatabase)).OpenFeatureClass("CJDCQGXGC")).AddField("XZQTZLX", esriFieldType.esriFieldTypeString, "行政区调整类型");
             Parcel(prj, 0, 60, 0);
             Parcel(prj, 100, 100, 1);
             Parcel(prj, 200, 100, 2);

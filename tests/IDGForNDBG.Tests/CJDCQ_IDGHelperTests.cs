@@ -39,7 +39,7 @@ namespace IDGForNDBG.Tests
             TestData.Insert(jx, "LINESTRING(0 0, 300 0, 300 100, 0 100, 0 0)", "BSM", prj.CODE + "1250" + "00000003", "JXLX", "650200", "JXXZ", "600001");
             TestData.CreatePolygonClass(zl, jc + "GX", area.Concat(new[] { "JSMJ:D", "YSDM:S", "GXSJ:T" }).ToArray());
             TestData.CreatePolygonClass(zl, jc + "GXGC", "BGQBSM:S", "BGQ" + code + ":S", "BGQ" + name + ":S", "BGQMSSM:S", "BGQHDMC:S",
-                "BGHBSM:S", "BGH" + code + ":S", "BGH" + name + ":S", "BGHMSSM:S", "BGHHDMC:S", "BGMJ:D", "BGXW:S");
+                "BGHBSM:S", "BGH" + code + ":S", "BGH" + name + ":S", "BGHMSSM:S", "BGHHDMC:S", "BGMJ:D", "BGXW:S", "XZQTZLX:S");
             CreateLineClass(zl, jc + "JXGX", line);
             TestData.CreatePolygonClass(zl, "DLTBGXGC", "BGQZLDWDM:S", "BGHZLDWDM:S", "BGXW:S", "XZQTZLX:S");
             TestData.CreatePolygonClass(nm, "DLTB_NMK", new[] { "BSM:S", "DLBM:S", "TBMJ:D", "MSSM:S", "HDMC:S" }.Concat(nmFields.Select(f => f + ":S")).ToArray());
@@ -170,6 +170,29 @@ namespace IDGForNDBG.Tests
         }
 
         [Fact]
+        public void ExeCJDCQ_ParcelUnderTwoDLTBGXGCRecords_CountsItsAreaOnce()
+        {
+            ProjectInfo prj = NewProject();
+            Parcel(prj, 0, 100, 0);
+            Parcel(prj, 100, 70, 1);
+            Parcel(prj, 170, 30, 2);
+            Parcel(prj, 200, 100, 2);
+            // the strip 170..200 that moved from B into C: one year-end parcel, merged from two start-of-year records
+            AreaProject.Change(prj, "POLYGON((170 0, 200 0, 200 50, 170 50, 170 0))", "0");
+            AreaProject.Change(prj, "POLYGON((170 50, 200 50, 200 100, 170 100, 170 50))", "0");
+
+            Run(prj);
+
+            string b = AreaProject.Villages[1], c = AreaProject.Villages[2];
+            Assert.Equal(new[] {
+                "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + b + ",BGMJ=7000",
+                "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + c + ",BGMJ=3000",
+                "BGXW=2,BGQZLDWDM=" + c + ",BGHZLDWDM=" + c + ",BGMJ=10000" },
+                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
+            Assert.Equal(new[] { "ZLDWDM=" + b + ",DCMJ=7000", "ZLDWDM=" + c + ",DCMJ=13000" }, AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
+        }
+
+        [Fact]
         public void ExeCJDCQ_ImportedVillagesShapefile_UpdateTheStartOfYearVillagesOnce()
         {
             ProjectInfo prj = NewProject();
@@ -225,11 +248,11 @@ namespace IDGForNDBG.Tests
             // type 2: the strip of A that left has no after-change village nor parcels (BGMJ: its ellipsoid area);
             // type 3 without a start-of-year village: BGXW 3
             Assert.Equal(new[] {
-                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=,BGHBSM=,BGMJ=3975.36",
-                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGHBSM=370116121000000004,BGMJ=6000",
-                "BGXW=2,BGQZLDWDM=" + c + ",BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=10000",
-                "BGXW=3,BGQZLDWDM=,BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=4000" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHBSM", "BGMJ"));
+                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=,BGHBSM=,BGMJ=3975.36,XZQTZLX=2",
+                "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGHBSM=370116121000000004,BGMJ=6000,XZQTZLX=",
+                "BGXW=2,BGQZLDWDM=" + c + ",BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=10000,XZQTZLX=",
+                "BGXW=3,BGQZLDWDM=,BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=4000,XZQTZLX=3" },
+                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHBSM", "BGMJ", "XZQTZLX"));
             Assert.Equal(new[] { "ZLDWDM=" + a + ",DCMJ=6000", "ZLDWDM=" + c + ",DCMJ=14000" }, AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
         }
     }
