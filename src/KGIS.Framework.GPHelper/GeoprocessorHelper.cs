@@ -99,7 +99,7 @@ namespace KGIS.Framework.AE.GPHelper
             }
             Dictionary<string, List<IFeature>> groups = new Dictionary<string, List<IFeature>>();
             List<string> order = new List<string>();
-            foreach (IFeature f in Read(input))
+            foreach (IFeature f in new FeatureClassAPI(input).QueryFeatures(null))
             {
                 string key = string.Join("\u0001", from.Select(i => f.get_Value(i) is DBNull ? "\u0002" : Convert.ToString(f.get_Value(i))));
                 if (!groups.ContainsKey(key))
@@ -142,11 +142,11 @@ namespace KGIS.Framework.AE.GPHelper
             Schema schema = new Schema();
             Side sa = new Side(a, schema, fids);
             Side sb = b == null || !fids ? null : new Side(b, schema, true);
-            List<IFeature> fb = b == null ? new List<IFeature>() : Read(b);
+            List<IFeature> fb = b == null ? new List<IFeature>() : new FeatureClassAPI(b).QueryFeatures(null);
             Index ib = new Index(fb);
             IFeatureClass output = schema.Create(p, a.ShapeType, SR(a), out path);
             Writer w = new Writer(output);
-            List<IFeature> fa = Read(a);
+            List<IFeature> fa = new FeatureClassAPI(a).QueryFeatures(null);
             foreach (IFeature f in fa)
             {
                 NtsGeometry g = FeatureAPI.Nts(f.Shape);
@@ -210,11 +210,11 @@ namespace KGIS.Framework.AE.GPHelper
             IFeatureClass b = Second(p);
             Schema schema = new Schema();
             Side sa = new Side(a, schema, false);
-            List<IFeature> fb = Read(b);
+            List<IFeature> fb = new FeatureClassAPI(b).QueryFeatures(null);
             Index ib = new Index(fb);
             IFeatureClass output = schema.Create(p, a.ShapeType, SR(a), out path);
             Writer w = new Writer(output);
-            foreach (IFeature f in Read(a))
+            foreach (IFeature f in new FeatureClassAPI(a).QueryFeatures(null))
             {
                 NtsGeometry g = FeatureAPI.Nts(f.Shape);
                 List<int> hits = ib.Intersecting(g);
@@ -243,11 +243,11 @@ namespace KGIS.Framework.AE.GPHelper
             string target = schema.Add(new FieldClass() { Name = "TARGET_FID", Type = esriFieldType.esriFieldTypeInteger });
             Side sa = new Side(a, schema, false);
             Side sb = new Side(b, schema, false);
-            List<IFeature> fb = Read(b);
+            List<IFeature> fb = new FeatureClassAPI(b).QueryFeatures(null);
             Index ib = new Index(fb);
             IFeatureClass output = schema.Create(p, a.ShapeType, SR(a), out path);
             Writer w = new Writer(output);
-            foreach (IFeature f in Read(a))
+            foreach (IFeature f in new FeatureClassAPI(a).QueryFeatures(null))
             {
                 NtsGeometry g = FeatureAPI.Nts(f.Shape);
                 int match = ib.Intersecting(g).Where(j => FeatureAPI.GetEqual(f.Shape, fb[j].Shape) && FeatureAPI.GetEqual(fb[j].Shape, f.Shape)).DefaultIfEmpty(-1).First();
@@ -265,7 +265,7 @@ namespace KGIS.Framework.AE.GPHelper
         private static IFeatureClass PolygonToLine(GPParamClass p, out string path)
         {
             IFeatureClass a = First(p);
-            List<IFeature> fa = Read(a);
+            List<IFeature> fa = new FeatureClassAPI(a).QueryFeatures(null);
             Index ia = new Index(fa);
             Schema schema = new Schema();
             string left = schema.Add(new FieldClass() { Name = "LEFT_FID", Type = esriFieldType.esriFieldTypeInteger });
@@ -312,7 +312,7 @@ namespace KGIS.Framework.AE.GPHelper
             Side sa = new Side(a, schema, false);
             IFeatureClass output = schema.Create(p, a.ShapeType, SR(a), out path);
             Writer w = new Writer(output);
-            foreach (IFeature f in Read(a))
+            foreach (IFeature f in new FeatureClassAPI(a).QueryFeatures(null))
             {
                 foreach (NtsGeometry part in FeatureAPI.Parts(FeatureAPI.Nts(f.Shape)))
                     w.Add(part, sa.Values(w, f));
@@ -350,7 +350,7 @@ namespace KGIS.Framework.AE.GPHelper
             IFeatureClass a = First(p);
             IFeatureClass b = Second(p);
             string gdb = p.TempGDBPath.Trim().TrimEnd('\\', '/');
-            List<IFeature> fb = Read(b);
+            List<IFeature> fb = new FeatureClassAPI(b).QueryFeatures(null);
             Index ib = new Index(fb);
             Schema jcSchema = new Schema();
             Side sa = new Side(a, jcSchema, false);
@@ -360,7 +360,7 @@ namespace KGIS.Framework.AE.GPHelper
             int sxm = b.FindField("CZCSXM"), zldwdm = b.FindField("ZLDWDM"), czclx = a.FindField("CZCLX"), czcdm = a.FindField("CZCDM");
             string sxmName = yearEndSchema.Add(b.Fields.get_Field(sxm)), dmName = yearEndSchema.Add(b.Fields.get_Field(zldwdm));
             Writer yearEnd = new Writer(yearEndSchema.Create(new GPParamClass() { OutFeatureClassPath = Join(gdb, "TempDLTBGX") }, a.ShapeType, SR(a), out yearEndPath));
-            foreach (IFeature f in Read(a))
+            foreach (IFeature f in new FeatureClassAPI(a).QueryFeatures(null))
             {
                 NtsGeometry g = FeatureAPI.Nts(f.Shape);
                 List<int> hits = ib.Intersecting(g);
@@ -450,16 +450,6 @@ namespace KGIS.Framework.AE.GPHelper
         private static ISpatialReference SR(IFeatureClass fc)
         {
             return ((IGeoDataset)fc).SpatialReference;
-        }
-
-        private static List<IFeature> Read(IFeatureClass fc)
-        {
-            List<IFeature> list = new List<IFeature>();
-            IFeatureCursor cursor = fc.Search(null, false);
-            IFeature f;
-            while ((f = cursor.NextFeature()) != null)
-                list.Add(f);
-            return list;
         }
 
         /// <summary>The output's fields; a name already taken gets _1 (then _2, ...).</summary>

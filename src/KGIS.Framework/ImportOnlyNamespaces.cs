@@ -1,4 +1,4 @@
-// These namespaces are only named in using lines of the first commit's code, never used;
+// These namespaces are only named in using lines of the code in src/IDGForNDBG, never used;
 // one internal type each lets the namespace exist.
 namespace KGIS.Framework.Utils.Const
 {

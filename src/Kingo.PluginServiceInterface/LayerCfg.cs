@@ -39,8 +39,6 @@ namespace Kingo.PluginServiceInterface
                 return result;
             foreach (LayerCfg item in Layers)
             {
-                if (item == null)
-                    continue;
                 result.Add(item);
                 result.AddRange(item.GetAllItem());
             }

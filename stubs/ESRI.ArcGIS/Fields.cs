@@ -50,7 +50,7 @@ namespace ESRI.ArcGIS.Geodatabase
     }
 
     /// <summary>A field list. Names are found case-insensitively; -1 when absent.</summary>
-    public class FieldsClass : IFields, IFieldsEdit
+    public class FieldsClass : IFields
     {
         private readonly List<IField> fields = new List<IField>();
 

@@ -25,7 +25,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public enum esriSpatialRelEnum
     {
-        esriSpatialRelUndefined = 0,
         esriSpatialRelIntersects = 1,
     }
 
@@ -124,11 +123,6 @@ namespace ESRI.ArcGIS.Geodatabase
         IField get_Field(int index);
         int FindField(string name);
         int FindFieldByAliasName(string name);
-    }
-
-    public interface IFieldsEdit
-    {
-        void AddField(IField field);
     }
 
     public interface IEnumFieldError

@@ -36,7 +36,6 @@ namespace ESRI.ArcGIS.Geometry
     public interface IPolyline : IGeometry
     {
         IPoint FromPoint { get; }
-        IPoint ToPoint { get; }
     }
 
     public interface IPolygon : IGeometry

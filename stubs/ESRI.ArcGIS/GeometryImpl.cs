@@ -183,15 +183,6 @@ namespace ESRI.ArcGIS.Geometry
             }
         }
 
-        public IPoint ToPoint
-        {
-            get
-            {
-                LineString last = Lines().LastOrDefault();
-                return last == null ? null : new PointWrapper(last.EndPoint, SpatialReference);
-            }
-        }
-
         private IEnumerable<LineString> Lines()
         {
             List<LineString> lines = new List<LineString>();

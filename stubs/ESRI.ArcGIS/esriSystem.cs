@@ -6,10 +6,6 @@ namespace ESRI.ArcGIS.esriSystem
 {
     public enum esriJobStatus
     {
-        esriJobNew = 0,
-        esriJobSubmitted = 1,
-        esriJobWaiting = 2,
-        esriJobExecuting = 3,
         esriJobSucceeded = 4,
         esriJobFailed = 5,
     }
@@ -43,10 +39,6 @@ namespace ESRI.ArcGIS.esriSystem
 {
     public enum esriLicenseProductCode
     {
-        esriLicenseProductCodeEngine = 10,
-        esriLicenseProductCodeEngineGeoDB = 20,
-        esriLicenseProductCodeBasic = 40,
-        esriLicenseProductCodeStandard = 50,
         esriLicenseProductCodeAdvanced = 60,
     }
 
@@ -54,12 +46,8 @@ namespace ESRI.ArcGIS.esriSystem
     {
         esriLicenseAvailable = 10,
         esriLicenseNotLicensed = 20,
-        esriLicenseUnavailable = 30,
-        esriLicenseFailure = 40,
         esriLicenseAlreadyInitialized = 50,
-        esriLicenseNotInitialized = 60,
         esriLicenseCheckedOut = 70,
-        esriLicenseCheckedIn = 80,
     }
 
     public interface IAoInitialize

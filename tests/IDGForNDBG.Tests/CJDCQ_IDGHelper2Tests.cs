@@ -64,10 +64,10 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + V[0] + ",BGHZLDWDM=" + V[0] + ",BGQBSM=370116121000000001,BGHBSM=370116121000000005,BGMJ=5963.04",
                 "BGXW=2,BGQZLDWDM=" + V[0] + ",BGHZLDWDM=" + V[1] + ",BGQBSM=370116121000000001,BGHBSM=370116121000000007,BGMJ=3975.36",
                 "BGXW=2,BGQZLDWDM=" + V[1] + ",BGHZLDWDM=" + V[1] + ",BGQBSM=370116121000000002,BGHBSM=370116121000000007,BGMJ=9938.42" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGQBSM", "BGHBSM", "BGMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGQBSM", "BGHBSM", "BGMJ"));
             Assert.Equal(new[] { "ZLDWDM=" + V[0] + ",ZLDWMC=村A,BSM=370116121000000005,DCMJ=5963.04", "ZLDWDM=" + V[1] + ",ZLDWMC=村B,BSM=370116121000000007,DCMJ=13913.78" },
-                AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "ZLDWMC", "BSM", "DCMJ"));
-            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), AreaProject.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+                TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "ZLDWMC", "BSM", "DCMJ"));
+            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), TestData.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
         }
 
         [Fact]
@@ -90,9 +90,9 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + V[0] + ",BGHZLDWDM=" + V[0] + ",BGHZLDWMC=村A,BGHBSM=370116121000000005,XZQTZLX=",
                 "BGXW=2,BGQZLDWDM=" + V[2] + ",BGHZLDWDM=" + V[2] + ",BGHZLDWMC=村C,BGHBSM=370116121000000008,XZQTZLX=",
                 "BGXW=3,BGQZLDWDM=,BGHZLDWDM=" + V[2] + ",BGHZLDWMC=村C,BGHBSM=370116121000000008,XZQTZLX=3" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHZLDWMC", "BGHBSM", "XZQTZLX"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHZLDWMC", "BGHBSM", "XZQTZLX"));
             Assert.Equal(new[] { "ZLDWDM=" + V[0] + ",BSM=370116121000000005", "ZLDWDM=" + V[1] + ",BSM=370116121000000002", "ZLDWDM=" + V[2] + ",BSM=370116121000000008" },
-                AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM"));
+                TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM"));
         }
     }
 }

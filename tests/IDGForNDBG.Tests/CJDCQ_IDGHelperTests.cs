@@ -85,19 +85,6 @@ namespace IDGForNDBG.Tests
                 "BGXW=3,JXLX=" + innerLine + ",SHAPE_Length=100", "BGXW=3,JXLX=" + innerLine + ",SHAPE_Length=100" };
         }
 
-        /// <summary>The rows of a ZL class as "f1=v1,f2=v2,...", sorted.</summary>
-        public static List<string> Rows(ProjectInfo prj, string fc, params string[] fields)
-        {
-            IFeatureClass c = ((IFeatureWorkspace)TestData.Open(prj.ZLDatabase)).OpenFeatureClass(fc);
-            List<string> rows = new List<string>();
-            IFeatureCursor cursor = c.Search(null, false);
-            IFeature f;
-            while ((f = cursor.NextFeature()) != null)
-                rows.Add(string.Join(",", fields.Select(n => n + "=" + Convert.ToString(f.get_Value(c.FindField(n)), System.Globalization.CultureInfo.InvariantCulture))));
-            rows.Sort(StringComparer.Ordinal);
-            return rows;
-        }
-
         /// <summary>Areas A, B, ... of the given shapes written as dir\dr\name.shp (with a .prj naming TestData.SR); returns its path.</summary>
         public static string Shapefile(ProjectInfo prj, string name, string code, string areaName, string[] codes, params string[] wkts)
         {
@@ -163,10 +150,10 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGQBSM=370116121000000001,BGHBSM=370116121000000004,BGMJ=6000",
                 "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + b + ",BGQBSM=370116121000000001,BGHBSM=370116121000000005,BGMJ=4000",
                 "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + b + ",BGQBSM=370116121000000002,BGHBSM=370116121000000005,BGMJ=10000" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGQBSM", "BGHBSM", "BGMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGQBSM", "BGHBSM", "BGMJ"));
             Assert.Equal(new[] { "ZLDWDM=" + a + ",BSM=370116121000000004,DCMJ=6000,SHAPE_Area=6000", "ZLDWDM=" + b + ",BSM=370116121000000005,DCMJ=14000,SHAPE_Area=14000" },
-                AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ", "SHAPE_Area"));
-            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), AreaProject.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+                TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ", "SHAPE_Area"));
+            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), TestData.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
         }
 
         [Fact]
@@ -188,8 +175,8 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + b + ",BGMJ=7000",
                 "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + c + ",BGMJ=3000",
                 "BGXW=2,BGQZLDWDM=" + c + ",BGHZLDWDM=" + c + ",BGMJ=10000" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
-            Assert.Equal(new[] { "ZLDWDM=" + b + ",DCMJ=7000", "ZLDWDM=" + c + ",DCMJ=13000" }, AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
+            Assert.Equal(new[] { "ZLDWDM=" + b + ",DCMJ=7000", "ZLDWDM=" + c + ",DCMJ=13000" }, TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
         }
 
         [Fact]
@@ -211,9 +198,9 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGMJ=6000",
                 "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + b + ",BGMJ=2000",
                 "BGXW=2,BGQZLDWDM=" + b + ",BGHZLDWDM=" + b + ",BGMJ=12000" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGMJ"));
             Assert.Equal(new[] { "ZLDWDM=" + a + ",BSM=370116121000000004,DCMJ=6000", "ZLDWDM=" + b + ",BSM=370116121000000005,DCMJ=14000" },
-                AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ"));
+                TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "BSM", "DCMJ"));
         }
 
         [Fact]
@@ -227,8 +214,8 @@ namespace IDGForNDBG.Tests
             Run(prj);
 
             Assert.Equal(new[] { "BGXW=1,BGQZLDWMC=村C,BGHZLDWMC=村C2,BGHBSM=370116121000000003,BGMJ=10000" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWMC", "BGHZLDWMC", "BGHBSM", "BGMJ"));
-            Assert.Equal(new[] { "ZLDWMC=村C2,BSM=370116121000000003,DCMJ=10000" }, AreaProject.Rows(prj, "CJDCQGX", "ZLDWMC", "BSM", "DCMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWMC", "BGHZLDWMC", "BGHBSM", "BGMJ"));
+            Assert.Equal(new[] { "ZLDWMC=村C2,BSM=370116121000000003,DCMJ=10000" }, TestData.Rows(prj, "CJDCQGX", "ZLDWMC", "BSM", "DCMJ"));
         }
 
         [Fact]
@@ -252,8 +239,8 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQZLDWDM=" + a + ",BGHZLDWDM=" + a + ",BGHBSM=370116121000000004,BGMJ=6000,XZQTZLX=",
                 "BGXW=2,BGQZLDWDM=" + c + ",BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=10000,XZQTZLX=",
                 "BGXW=3,BGQZLDWDM=,BGHZLDWDM=" + c + ",BGHBSM=370116121000000005,BGMJ=4000,XZQTZLX=3" },
-                AreaProject.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHBSM", "BGMJ", "XZQTZLX"));
-            Assert.Equal(new[] { "ZLDWDM=" + a + ",DCMJ=6000", "ZLDWDM=" + c + ",DCMJ=14000" }, AreaProject.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
+                TestData.Rows(prj, "CJDCQGXGC", "BGXW", "BGQZLDWDM", "BGHZLDWDM", "BGHBSM", "BGMJ", "XZQTZLX"));
+            Assert.Equal(new[] { "ZLDWDM=" + a + ",DCMJ=6000", "ZLDWDM=" + c + ",DCMJ=14000" }, TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "DCMJ"));
         }
     }
 }

@@ -1,8 +1,6 @@
 using ESRI.ArcGIS.Geodatabase;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
-using System;
-using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -61,19 +59,6 @@ namespace IDGForNDBG.Tests
                 Thread.Sleep(50);
         }
 
-        /// <summary>Each feature of the ZL class as its fields joined by '|' (a double rounded to whole square metres), sorted.</summary>
-        private static List<string> Rows(ProjectInfo prj, string name, params string[] fields)
-        {
-            IFeatureClass fc = ((IFeatureWorkspace)TestData.Open(prj.ZLDatabase)).OpenFeatureClass(name);
-            List<string> rows = new List<string>();
-            IFeatureCursor cursor = fc.Search(null, false);
-            IFeature f;
-            while ((f = cursor.NextFeature()) != null)
-                rows.Add(string.Join("|", fields.Select(n => f.get_Value(fc.FindField(n))).Select(v => v is double ? Math.Round((double)v).ToString() : Convert.ToString(v))));
-            rows.Sort(StringComparer.Ordinal);
-            return rows;
-        }
-
         [Fact]
         public void Execute_VillageLosesOneParcelAndGainsAnother_WritesCZCDYDGXGCAndCZCDYDGX()
         {
@@ -93,12 +78,12 @@ namespace IDGForNDBG.Tests
 
             Assert.Equal(new[]
             {
-                "0|203||||5000",
-                "2|203|203|" + Village1 + "|一村|5000",
-                "3||203|" + Village1 + "|一村|5000",
-            }, Rows(prj, "CZCDYDGXGC", "BGXW", "BGQCZCLX", "BGHCZCLX", "BGHCZCDM", "BGHCZCMC", "BGMJ"));
-            Assert.Equal(new[] { "203|" + Village1 + "|一村", "203|" + Village1 + "|一村" }, Rows(prj, "CZCDYDGX", "CZCLX", "CZCDM", "CZCMC"));
-            Assert.Equal(3, Rows(prj, "CZCDYDGXGC", "BSM").Distinct().Count());
+                "BGXW=0,BGQCZCLX=203,BGHCZCLX=,BGHCZCDM=,BGHCZCMC=,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village1 + ",BGHCZCMC=一村,BGMJ=5000",
+                "BGXW=3,BGQCZCLX=,BGHCZCLX=203,BGHCZCDM=" + Village1 + ",BGHCZCMC=一村,BGMJ=5000",
+            }, TestData.Rows(prj, "CZCDYDGXGC", "BGXW", "BGQCZCLX", "BGHCZCLX", "BGHCZCDM", "BGHCZCMC", "BGMJ"));
+            Assert.Equal(new[] { "CZCLX=203,CZCDM=" + Village1 + ",CZCMC=一村", "CZCLX=203,CZCDM=" + Village1 + ",CZCMC=一村" }, TestData.Rows(prj, "CZCDYDGX", "CZCLX", "CZCDM", "CZCMC"));
+            Assert.Equal(3, TestData.Rows(prj, "CZCDYDGXGC", "BSM").Distinct().Count());
         }
 
         [Fact]
@@ -129,16 +114,16 @@ namespace IDGForNDBG.Tests
 
             Assert.Equal(new[]
             {
-                "0|203||||5000",
-                "2|202|202|" + Town + "|甲镇|5000",
-                "2|202|202|3701161020000000000|乙镇|5000",
-                "2|203|203|" + Village1 + "|一村|5000",
-                "2|203|203|" + Village1 + "|一村|5000",
-                "2|203|203|" + Village2 + "|二村|5000",
-                "2|203|203|" + Village2 + "|二村|5000",
-                "2|203|203|" + Village2 + "|二村|5000",
-            }, Rows(prj, "CZCDYDGXGC", "BGXW", "BGQCZCLX", "BGHCZCLX", "BGHCZCDM", "BGHCZCMC", "BGMJ"));
-            Assert.Equal(7, Rows(prj, "CZCDYDGX", "CZCLX").Count);
+                "BGXW=0,BGQCZCLX=203,BGHCZCLX=,BGHCZCDM=,BGHCZCMC=,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=202,BGHCZCLX=202,BGHCZCDM=" + Town + ",BGHCZCMC=甲镇,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=202,BGHCZCLX=202,BGHCZCDM=3701161020000000000,BGHCZCMC=乙镇,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village1 + ",BGHCZCMC=一村,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village1 + ",BGHCZCMC=一村,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village2 + ",BGHCZCMC=二村,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village2 + ",BGHCZCMC=二村,BGMJ=5000",
+                "BGXW=2,BGQCZCLX=203,BGHCZCLX=203,BGHCZCDM=" + Village2 + ",BGHCZCMC=二村,BGMJ=5000",
+            }, TestData.Rows(prj, "CZCDYDGXGC", "BGXW", "BGQCZCLX", "BGHCZCLX", "BGHCZCDM", "BGHCZCMC", "BGMJ"));
+            Assert.Equal(7, TestData.Rows(prj, "CZCDYDGX", "CZCLX").Count);
         }
     }
 }

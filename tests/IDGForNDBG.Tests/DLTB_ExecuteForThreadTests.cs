@@ -15,17 +15,7 @@ namespace IDGForNDBG.Tests
         /// <summary>Village units in county 370116 and county 370117.</summary>
         private const string ZlA = "3701161010010000000", ZlB = "3701171020020000000";
 
-        private static readonly string[] TbFields = { "BSM:S", "TBBH:S", "TBMJ:D", "DLBM:S", "DLMC:S", "QSXZ:S", "QSDWDM:S", "QSDWMC:S", "ZLDWDM:S", "ZLDWMC:S", "KCDLBM:S", "KCXS:D", "GDLX:S", "GDPDJB:S", "XZDWKD:D", "TBXHDM:S", "TBXHMC:S", "ZZSXDM:S", "ZZSXMC:S", "GDDB:I", "FRDBS:S", "CZCSXM:S", "MSSM:S", "HDMC:S" };
         private static readonly string[] GxgcFields = { "BGXW:S", "TBBGMJ:D", "BGQTBBSM:S", "BGQDLBM:S", "BGQZLDWDM:S", "BGQMSSM:S", "BGHTBBSM:S", "BGHDLBM:S", "BGHZLDWDM:S", "BGHGDPDJB:S", "BGHGDLX:S", "BGHKCXS:D", "BGHMSSM:S" };
-
-        /// <summary>
-        /// A rectangle in Gauss-Krüger zone 39, x and y in metres from (39600000, 4000000): 100 km east of the
-        /// central meridian, where the ellipsoidal area of a piece falls short of its plane area.
-        /// </summary>
-        private static string Rect(double x, double y, double w, double h)
-        {
-            return string.Format(CultureInfo.InvariantCulture, "POLYGON(({0} {1}, {2} {1}, {2} {3}, {0} {3}, {0} {1}))", 39600000 + x, 4000000 + y, 39600000 + x + w, 4000000 + y + h);
-        }
 
         /// <summary>
         /// A project whose start-of-year DLTB, DLTBBG (BG.gdb), slope layer PDT and empty ZL DLTBGXGC / DLTBGX
@@ -35,13 +25,13 @@ namespace IDGForNDBG.Tests
         {
             ProjectInfo prj = TestData.NewProject("地类图斑=DLTB");
             IWorkspace jc = TestData.Open(prj.JCKPath), zl = TestData.Open(prj.ZLDatabase);
-            dltb = TestData.CreatePolygonClass(jc, "DLTB", TbFields);
-            dltbbg = TestData.CreatePolygonClass(TestData.Open(prj.BGDatabase), "DLTBBG", TbFields);
+            dltb = TestData.CreatePolygonClass(jc, "DLTB", TestData.TbFields);
+            dltbbg = TestData.CreatePolygonClass(TestData.Open(prj.BGDatabase), "DLTBBG", TestData.TbFields);
             IFeatureClass pdt = TestData.CreatePolygonClass(jc, "PDT", "PDJB:S");
-            TestData.Insert(pdt, Rect(0, 0, 60, 300), "PDJB", "3");
-            TestData.Insert(pdt, Rect(60, 0, 240, 300), "PDJB", "2");
+            TestData.Insert(pdt, TestData.Rect(0, 0, 60, 300), "PDJB", "3");
+            TestData.Insert(pdt, TestData.Rect(60, 0, 240, 300), "PDJB", "2");
             TestData.CreatePolygonClass(zl, "DLTBGXGC", GxgcFields);
-            TestData.CreatePolygonClass(zl, "DLTBGX", TbFields);
+            TestData.CreatePolygonClass(zl, "DLTBGX", TestData.TbFields);
             return prj;
         }
 
@@ -49,28 +39,6 @@ namespace IDGForNDBG.Tests
         {
             var kcxs = new Dictionary<string, decimal>() { { "TT-2", 0.027m }, { "TT-3", 0.062m }, { "PD-2", 0.034m }, { "PD-3", 0.079m } };
             new DLTB_IDGForThreadHelper().ExecuteForThread(new IDGParameter() { PrjInfo = prj, ExeDLTB = true, KCXSDic = kcxs });
-        }
-
-        /// <summary>The rows of a ZL class as field name -> value, in OBJECTID order.</summary>
-        private static List<Dictionary<string, object>> Rows(ProjectInfo prj, string name)
-        {
-            IFeatureClass fc = ((IFeatureWorkspace)TestData.Open(prj.ZLDatabase)).OpenFeatureClass(name);
-            var rows = new List<Dictionary<string, object>>();
-            IFeatureCursor cursor = fc.Search(null, false);
-            IFeature f;
-            while ((f = cursor.NextFeature()) != null)
-            {
-                var row = new Dictionary<string, object>();
-                for (int i = 0; i < fc.Fields.FieldCount; i++)
-                    row[fc.Fields.get_Field(i).Name] = f.get_Value(i);
-                rows.Add(row);
-            }
-            return rows;
-        }
-
-        private static string Key(Dictionary<string, object> row, params string[] fields)
-        {
-            return string.Join(",", fields.Select(n => Convert.ToString(row[n], CultureInfo.InvariantCulture)));
         }
 
         /// <summary>
@@ -84,39 +52,37 @@ namespace IDGForNDBG.Tests
             IFeatureClass dltb, dltbbg;
             ProjectInfo prj = NewProject(out dltb, out dltbbg);
             string[] bsm = Enumerable.Range(1, 6).Select(i => "37011612100000000" + i).ToArray();
-            TestData.Insert(dltb, Rect(0, 0, 100, 100), "BSM", bsm[0], "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlA);
-            TestData.Insert(dltb, Rect(100, 0, 100, 100), "BSM", bsm[1], "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0103", "ZLDWDM", ZlA, "GDPDJB", "2", "GDLX", "PD");
-            TestData.Insert(dltb, Rect(200, 0, 100, 100), "BSM", bsm[2], "TBBH", "3", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA);
-            TestData.Insert(dltb, Rect(0, 200, 100, 100), "BSM", bsm[3], "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlB);
-            TestData.Insert(dltb, Rect(100, 200, 100, 100), "BSM", bsm[4], "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0202", "ZLDWDM", ZlB);
-            TestData.Insert(dltb, Rect(200, 200, 100, 100), "BSM", bsm[5], "TBBH", "3", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlB);
-            TestData.Insert(dltbbg, Rect(0, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlA);
-            TestData.Insert(dltbbg, Rect(100, 0, 40, 100), "TBMJ", 4000.0, "DLBM", "0301", "ZLDWDM", ZlA);
-            TestData.Insert(dltbbg, Rect(0, 200, 200, 100), "TBMJ", 20000.0, "DLBM", "0201", "ZLDWDM", ZlB);
+            TestData.Insert(dltb, TestData.Rect(0, 0, 100, 100), "BSM", bsm[0], "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlA);
+            TestData.Insert(dltb, TestData.Rect(100, 0, 100, 100), "BSM", bsm[1], "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0103", "ZLDWDM", ZlA, "GDPDJB", "2", "GDLX", "PD");
+            TestData.Insert(dltb, TestData.Rect(200, 0, 100, 100), "BSM", bsm[2], "TBBH", "3", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA);
+            TestData.Insert(dltb, TestData.Rect(0, 200, 100, 100), "BSM", bsm[3], "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlB);
+            TestData.Insert(dltb, TestData.Rect(100, 200, 100, 100), "BSM", bsm[4], "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0202", "ZLDWDM", ZlB);
+            TestData.Insert(dltb, TestData.Rect(200, 200, 100, 100), "BSM", bsm[5], "TBBH", "3", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlB);
+            TestData.Insert(dltbbg, TestData.Rect(0, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlA);
+            TestData.Insert(dltbbg, TestData.Rect(100, 0, 40, 100), "TBMJ", 4000.0, "DLBM", "0301", "ZLDWDM", ZlA);
+            TestData.Insert(dltbbg, TestData.Rect(0, 200, 200, 100), "TBMJ", 20000.0, "DLBM", "0201", "ZLDWDM", ZlB);
 
             Run(prj);
 
-            var gxgc = Rows(prj, "DLTBGXGC");
             Assert.Equal(new[]
             {
-                "1,370116121000000001,0201,0101,3,TT",
-                "2,370116121000000002,0103,0103,2,PD",
-                "2,370116121000000002,0103,0301,,",
-                "2,370116121000000004,0201,0201,,",
-                "2,370116121000000005,0202,0201,,",
-            }, gxgc.Select(r => Key(r, "BGXW", "BGQTBBSM", "BGQDLBM", "BGHDLBM", "BGHGDPDJB", "BGHGDLX")).OrderBy(k => k, StringComparer.Ordinal));
+                "BGXW=1,BGQTBBSM=370116121000000001,BGQDLBM=0201,BGHDLBM=0101,BGHGDPDJB=3,BGHGDLX=TT",
+                "BGXW=2,BGQTBBSM=370116121000000002,BGQDLBM=0103,BGHDLBM=0103,BGHGDPDJB=2,BGHGDLX=PD",
+                "BGXW=2,BGQTBBSM=370116121000000002,BGQDLBM=0103,BGHDLBM=0301,BGHGDPDJB=,BGHGDLX=",
+                "BGXW=2,BGQTBBSM=370116121000000004,BGQDLBM=0201,BGHDLBM=0201,BGHGDPDJB=,BGHGDLX=",
+                "BGXW=2,BGQTBBSM=370116121000000005,BGQDLBM=0202,BGHDLBM=0201,BGHGDPDJB=,BGHGDLX=",
+            }, TestData.Rows(prj, "DLTBGXGC", "BGXW", "BGQTBBSM", "BGQDLBM", "BGHDLBM", "BGHGDPDJB", "BGHGDLX"));
             // The pieces of the split parcel are balanced to its TBMJ.
-            Assert.Equal(10000.0, Math.Round(gxgc.Where(r => (string)r["BGQTBBSM"] == bsm[1]).Sum(r => (double)r["TBBGMJ"]), 2));
+            Assert.Equal(10000.0, Math.Round(TestData.Rows(prj, "DLTBGXGC", "BGQTBBSM", "TBBGMJ").Where(r => r.StartsWith("BGQTBBSM=" + bsm[1])).Sum(r => double.Parse(r.Split('=').Last(), CultureInfo.InvariantCulture)), 2));
 
             // The merged pieces dissolve into one parcel; the new parcels follow the highest BSM and, per village, TBBH.
-            var gx = Rows(prj, "DLTBGX");
             Assert.Equal(new[]
             {
-                "370116121000000007,4,0101," + ZlA,
-                "370116121000000008,5,0301," + ZlA,
-                "370116121000000009,6,0103," + ZlA,
-                "370116121000000010,4,0201," + ZlB,
-            }, gx.Select(r => Key(r, "BSM", "TBBH", "DLBM", "ZLDWDM")).OrderBy(k => k, StringComparer.Ordinal));
+                "BSM=370116121000000007,TBBH=4,DLBM=0101,ZLDWDM=" + ZlA,
+                "BSM=370116121000000008,TBBH=5,DLBM=0301,ZLDWDM=" + ZlA,
+                "BSM=370116121000000009,TBBH=6,DLBM=0103,ZLDWDM=" + ZlA,
+                "BSM=370116121000000010,TBBH=4,DLBM=0201,ZLDWDM=" + ZlB,
+            }, TestData.Rows(prj, "DLTBGX", "BSM", "TBBH", "DLBM", "ZLDWDM"));
         }
 
         /// <summary>
@@ -128,15 +94,15 @@ namespace IDGForNDBG.Tests
         {
             IFeatureClass dltb, dltbbg;
             ProjectInfo prj = NewProject(out dltb, out dltbbg);
-            TestData.Insert(dltb, Rect(200, 0, 100, 100), "BSM", "370116121000000001", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "QSDWMC", " ", "GDDB", 0, "MSSM", "00");
-            TestData.Insert(dltb, Rect(200, 100, 100, 100), "BSM", "370116121000000002", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "MSSM", "00");
-            TestData.Insert(dltbbg, Rect(200, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "XZDWKD", 0.0, "MSSM", "00");
-            TestData.Insert(dltbbg, Rect(200, 100, 100, 100), "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "MSSM", "01");
+            TestData.Insert(dltb, TestData.Rect(200, 0, 100, 100), "BSM", "370116121000000001", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "QSDWMC", " ", "GDDB", 0, "MSSM", "00");
+            TestData.Insert(dltb, TestData.Rect(200, 100, 100, 100), "BSM", "370116121000000002", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "MSSM", "00");
+            TestData.Insert(dltbbg, TestData.Rect(200, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "XZDWKD", 0.0, "MSSM", "00");
+            TestData.Insert(dltbbg, TestData.Rect(200, 100, 100, 100), "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlA, "MSSM", "01");
 
             Run(prj);
 
-            Assert.Equal(new[] { "1,370116121000000002,00,01" }, Rows(prj, "DLTBGXGC").Select(r => Key(r, "BGXW", "BGQTBBSM", "BGQMSSM", "BGHMSSM")));
-            Assert.Equal(new[] { "370116121000000003,1,01" }, Rows(prj, "DLTBGX").Select(r => Key(r, "BSM", "TBBH", "MSSM")));
+            Assert.Equal(new[] { "BGXW=1,BGQTBBSM=370116121000000002,BGQMSSM=00,BGHMSSM=01" }, TestData.Rows(prj, "DLTBGXGC", "BGXW", "BGQTBBSM", "BGQMSSM", "BGHMSSM"));
+            Assert.Equal(new[] { "BSM=370116121000000003,TBBH=1,MSSM=01" }, TestData.Rows(prj, "DLTBGX", "BSM", "TBBH", "MSSM"));
         }
     }
 }

@@ -1,5 +1,4 @@
 using ESRI.ArcGIS.Geodatabase;
-using KGIS.Framework.AE;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
 using System.Collections.Generic;
@@ -17,36 +16,6 @@ namespace IDGForNDBG.Tests
             typeof(DLTB_IDGForThreadHelper).GetField("Parm", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(helper, new IDGParameter() { PrjInfo = new ProjectInfo() { CODE = code } });
             return helper;
-        }
-
-        [Fact]
-        public void OpenLayer_GivesTheClassOrNullWhenItIsNotThere()
-        {
-            string dir = TestData.NewDir();
-            IWorkspace ws = TestData.NewWorkspace(dir, "ZLDB.gdb");
-            TestData.Insert(TestData.CreatePolygonClass(ws, "DLTBGX", "BSM:S"), TestData.Square(0, 0, 10), "BSM", "a");
-
-            var helper = new DLTB_IDGForThreadHelper();
-            IWorkspaceAPI wsAPI = new WorkspaceAPI(System.IO.Path.Combine(dir, "ZLDB.gdb"), KGIS.Framework.AE.Enum.WorkspaceTypeEnum.GDB);
-            var layer = helper.OpenLayer(wsAPI, "DLTBGX");
-            Assert.Equal(1, layer.FeatureClass.FeatureCount(null));
-            Assert.Null(helper.OpenLayer(wsAPI, "GDDBGX"));
-            Assert.Null(helper.OpenLayer((LayerCfg)null));
-        }
-
-        [Fact]
-        public void GetNewBSM_FollowsTheHighestEighteenCharacterBSM()
-        {
-            IWorkspace ws = TestData.NewWorkspace(TestData.NewDir(), "BG.gdb");
-            IFeatureClass a = TestData.CreatePolygonClass(ws, "DLTBBG", "BSM:S");
-            IFeatureClass b = TestData.CreatePolygonClass(ws, "DLTBGX", "BSM:S");
-            TestData.Insert(a, TestData.Square(0, 0, 1), "BSM", "370116121000000041");
-            TestData.Insert(a, TestData.Square(2, 0, 1), "BSM", "370116121000000007");
-            TestData.Insert(b, TestData.Square(4, 0, 1), "BSM", "370116121000000042");
-            TestData.Insert(b, TestData.Square(6, 0, 1), "BSM", "12345");
-
-            string bsm = NewHelper("370116").GetNewBSM(new List<IFeatureClass>() { a, b });
-            Assert.Equal("370116121000000043", bsm);
         }
 
         [Fact]

@@ -22,7 +22,6 @@ namespace IDGForNDBG.Tests
         private const string ZlA = "3701161010010000000", ZlB = "3701171020020000000";
         /// <summary>The year-end workspace test3 and test4 read (DLTB_NMK) and write (XZQ), as their code names it.</summary>
         private const string NmdbDir = @"D:\测试\年度变更建库\莱芜区(370116)\工程目录\莱芜1102";
-        private static readonly string[] TbFields = { "BSM:S", "TBBH:S", "TBMJ:D", "DLBM:S", "DLMC:S", "QSXZ:S", "QSDWDM:S", "QSDWMC:S", "ZLDWDM:S", "ZLDWMC:S", "KCDLBM:S", "KCXS:D", "GDLX:S", "GDPDJB:S", "XZDWKD:D", "TBXHDM:S", "TBXHMC:S", "ZZSXDM:S", "ZZSXMC:S", "GDDB:I", "FRDBS:S", "CZCSXM:S", "MSSM:S", "HDMC:S" };
         private static readonly string[] GxgcFields = { "BGXW:S", "TBBGMJ:D", "BGQTBBSM:S", "BGQDLBM:S", "BGQZLDWDM:S", "BGQMSSM:S", "BGQCZCSXM:S", "BGHTBBSM:S", "BGHDLBM:S", "BGHZLDWDM:S", "BGHGDPDJB:S", "BGHGDLX:S", "BGHKCXS:D", "BGHMSSM:S", "BGHCZCSXM:S" };
         private static readonly string[] GddbFields = { "BSM:S", "ZLDWDM:S", "GDDB:S", "LYD:S", "KCDLMJ:D", "TBDLMJ:D" };
 
@@ -30,12 +29,6 @@ namespace IDGForNDBG.Tests
         {
             Type program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IDEForNDBG.exe")).GetType("IDEForNDBG.Program");
             return program.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-        }
-
-        /// <summary>A rectangle in Gauss-Krüger zone 39, x and y in metres from (39600000, 4000000).</summary>
-        private static string Rect(double x, double y, double w, double h)
-        {
-            return string.Format(CultureInfo.InvariantCulture, "POLYGON(({0} {1}, {2} {1}, {2} {3}, {0} {3}, {0} {1}))", 39600000 + x, 4000000 + y, 39600000 + x + w, 4000000 + y + h);
         }
 
         /// <summary>
@@ -47,27 +40,27 @@ namespace IDGForNDBG.Tests
         {
             prj = TestData.NewProject("地类图斑=DLTB", "耕地等别=GDDB", "城镇村等用地=CZCDYD");
             IWorkspace jc = TestData.Open(prj.JCKPath), zl = TestData.Open(prj.ZLDatabase);
-            IFeatureClass dltb = TestData.CreatePolygonClass(jc, "DLTB", TbFields);
-            TestData.Insert(dltb, Rect(0, 0, 100, 100), "BSM", "370116121000000001", "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlA);
-            TestData.Insert(dltb, Rect(100, 0, 100, 100), "BSM", "370116121000000002", "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0103", "ZLDWDM", ZlA, "GDPDJB", "2", "GDLX", "PD");
-            TestData.Insert(dltb, Rect(0, 200, 100, 100), "BSM", "370116121000000003", "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlB);
-            TestData.Insert(dltb, Rect(100, 200, 100, 100), "BSM", "370116121000000004", "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlB);
-            TestData.Insert(TestData.CreatePolygonClass(jc, "PDT", "PDJB:S"), Rect(0, 0, 300, 300), "PDJB", "2");
+            IFeatureClass dltb = TestData.CreatePolygonClass(jc, "DLTB", TestData.TbFields);
+            TestData.Insert(dltb, TestData.Rect(0, 0, 100, 100), "BSM", "370116121000000001", "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlA);
+            TestData.Insert(dltb, TestData.Rect(100, 0, 100, 100), "BSM", "370116121000000002", "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0103", "ZLDWDM", ZlA, "GDPDJB", "2", "GDLX", "PD");
+            TestData.Insert(dltb, TestData.Rect(0, 200, 100, 100), "BSM", "370116121000000003", "TBBH", "1", "TBMJ", 10000.0, "DLBM", "0201", "ZLDWDM", ZlB);
+            TestData.Insert(dltb, TestData.Rect(100, 200, 100, 100), "BSM", "370116121000000004", "TBBH", "2", "TBMJ", 10000.0, "DLBM", "0301", "ZLDWDM", ZlB);
+            TestData.Insert(TestData.CreatePolygonClass(jc, "PDT", "PDJB:S"), TestData.Rect(0, 0, 300, 300), "PDJB", "2");
             IFeatureClass gddb = TestData.CreatePolygonClass(jc, "GDDB", GddbFields);
-            TestData.Insert(gddb, Rect(0, 0, 100, 100), "BSM", "G1", "GDDB", "3");
-            TestData.Insert(gddb, Rect(0, 200, 100, 100), "BSM", "G2", "GDDB", "5");
-            TestData.Insert(TestData.CreatePolygonClass(jc, "CZCDYD", "BSM:S", "CZCLX:S", "CZCMC:S"), Rect(0, 0, 50, 100), "BSM", "C1", "CZCLX", "202", "CZCMC", "镇");
-            IFeatureClass bg = TestData.CreatePolygonClass(TestData.Open(prj.BGDatabase), "DLTBBG", TbFields);
-            TestData.Insert(bg, Rect(0, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlA);
-            TestData.Insert(bg, Rect(0, 200, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlB);
+            TestData.Insert(gddb, TestData.Rect(0, 0, 100, 100), "BSM", "G1", "GDDB", "3");
+            TestData.Insert(gddb, TestData.Rect(0, 200, 100, 100), "BSM", "G2", "GDDB", "5");
+            TestData.Insert(TestData.CreatePolygonClass(jc, "CZCDYD", "BSM:S", "CZCLX:S", "CZCMC:S"), TestData.Rect(0, 0, 50, 100), "BSM", "C1", "CZCLX", "202", "CZCMC", "镇");
+            IFeatureClass bg = TestData.CreatePolygonClass(TestData.Open(prj.BGDatabase), "DLTBBG", TestData.TbFields);
+            TestData.Insert(bg, TestData.Rect(0, 0, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlA);
+            TestData.Insert(bg, TestData.Rect(0, 200, 100, 100), "TBMJ", 10000.0, "DLBM", "0101", "ZLDWDM", ZlB);
             TestData.CreatePolygonClass(zl, "DLTBGXGC", GxgcFields);
-            TestData.CreatePolygonClass(zl, "DLTBGX", TbFields);
+            TestData.CreatePolygonClass(zl, "DLTBGX", TestData.TbFields);
             TestData.CreatePolygonClass(zl, "GDDBGX", GddbFields.Concat(new[] { "GXSJ:T" }).ToArray());
             IFeatureClass nmk = TestData.CreatePolygonClass(TestData.Open(prj.NMDatabase), "DLTB_NMK", "BSM:S", "DLBM:S", "ZLDWDM:S", "TBMJ:D", "KCMJ:D");
-            TestData.Insert(nmk, Rect(0, 0, 100, 100), "BSM", "370116121000000005", "DLBM", "0101", "ZLDWDM", ZlA, "TBMJ", 10000.0, "KCMJ", 0.0);
-            TestData.Insert(nmk, Rect(100, 0, 100, 100), "BSM", "370116121000000002", "DLBM", "0103", "ZLDWDM", ZlA, "TBMJ", 10000.0, "KCMJ", 340.0);
-            TestData.Insert(nmk, Rect(0, 200, 100, 100), "BSM", "370116121000000006", "DLBM", "0101", "ZLDWDM", ZlB, "TBMJ", 10000.0, "KCMJ", 0.0);
-            TestData.Insert(nmk, Rect(100, 200, 100, 100), "BSM", "370116121000000004", "DLBM", "0301", "ZLDWDM", ZlB, "TBMJ", 10000.0, "KCMJ", 0.0);
+            TestData.Insert(nmk, TestData.Rect(0, 0, 100, 100), "BSM", "370116121000000005", "DLBM", "0101", "ZLDWDM", ZlA, "TBMJ", 10000.0, "KCMJ", 0.0);
+            TestData.Insert(nmk, TestData.Rect(100, 0, 100, 100), "BSM", "370116121000000002", "DLBM", "0103", "ZLDWDM", ZlA, "TBMJ", 10000.0, "KCMJ", 340.0);
+            TestData.Insert(nmk, TestData.Rect(0, 200, 100, 100), "BSM", "370116121000000006", "DLBM", "0101", "ZLDWDM", ZlB, "TBMJ", 10000.0, "KCMJ", 0.0);
+            TestData.Insert(nmk, TestData.Rect(100, 200, 100, 100), "BSM", "370116121000000004", "DLBM", "0301", "ZLDWDM", ZlB, "TBMJ", 10000.0, "KCMJ", 0.0);
             string file = Path.Combine(prj.ProjDir, "project.xml");
             File.WriteAllText(file, SerializeAPI.SerializeToXML(prj), Encoding.UTF8);
             return file;
@@ -78,17 +71,6 @@ namespace IDGForNDBG.Tests
         {
             string xml = SerializeAPI.SerializeToXML(new IDGParameter() { StrProjInfo = projectFile, ExeDLTB = true, ExeGDDB = true, ExeZLHZ = true });
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(xml));
-        }
-
-        private static List<string> Rows(IFeatureClass fc, params string[] fields)
-        {
-            List<string> rows = new List<string>();
-            IFeatureCursor cursor = fc.Search(null, false);
-            IFeature f;
-            while ((f = cursor.NextFeature()) != null)
-                rows.Add(string.Join("|", fields.Select(n => Convert.ToString(f.get_Value(fc.FindField(n)), CultureInfo.InvariantCulture))));
-            rows.Sort(StringComparer.Ordinal);
-            return rows;
         }
 
         /// <summary>The ZLHZ rows of the first summary database under Temp, made after since, that names one of the start-of-year parcels bsm; areas to 100 m².</summary>
@@ -120,11 +102,10 @@ namespace IDGForNDBG.Tests
 
             Call("Exe", Job(file));
 
-            IFeatureWorkspace zl = (IFeatureWorkspace)TestData.Open(prj.ZLDatabase);
-            Assert.Equal(new[] { "370116121000000001|0201|0101|2|TT", "370116121000000003|0201|0101|2|TT" }, Rows(zl.OpenFeatureClass("DLTBGXGC"), "BGQTBBSM", "BGQDLBM", "BGHDLBM", "BGHGDPDJB", "BGHGDLX"));
-            List<string> gx = Rows(zl.OpenFeatureClass("DLTBGX"), "BSM", "TBBH", "DLBM", "ZLDWDM");
-            Assert.Equal(new[] { "370116121000000005|3|0101|" + ZlA, "370116121000000006|3|0101|" + ZlB }, gx);
-            Assert.Equal(new[] { "370116121000000002|", "370116121000000005|3", "370116121000000006|5" }, Rows(zl.OpenFeatureClass("GDDBGX"), "BSM", "LYD"));
+            Assert.Equal(new[] { "BGQTBBSM=370116121000000001,BGQDLBM=0201,BGHDLBM=0101,BGHGDPDJB=2,BGHGDLX=TT", "BGQTBBSM=370116121000000003,BGQDLBM=0201,BGHDLBM=0101,BGHGDPDJB=2,BGHGDLX=TT" },
+                TestData.Rows(prj, "DLTBGXGC", "BGQTBBSM", "BGQDLBM", "BGHDLBM", "BGHGDPDJB", "BGHGDLX"));
+            Assert.Equal(new[] { "BSM=370116121000000005,TBBH=3,DLBM=0101,ZLDWDM=" + ZlA, "BSM=370116121000000006,TBBH=3,DLBM=0101,ZLDWDM=" + ZlB }, TestData.Rows(prj, "DLTBGX", "BSM", "TBBH", "DLBM", "ZLDWDM"));
+            Assert.Equal(new[] { "BSM=370116121000000002,LYD=", "BSM=370116121000000005,LYD=3", "BSM=370116121000000006,LYD=5" }, TestData.Rows(prj, "GDDBGX", "BSM", "LYD"));
             // The change parcel A1 cut by the town: half its area inside (202), half outside.
             Assert.Equal(new[] { "370116121000000001|202|1|5000", "370116121000000001||0|5000", "370116121000000003||0|10000" },
                 ZlhzRows(start, new[] { "370116121000000001", "370116121000000003" }));
@@ -153,8 +134,8 @@ namespace IDGForNDBG.Tests
         /// process, one feature per part.
         /// </summary>
         [Theory]
-        [InlineData("test3", new[] { "370116001|00|20000", "370116001|01|10000", "370116002|00|22500" })]
-        [InlineData("test4", new[] { "370116001|00|20000", "370116001|01|10000", "370116002|00|20000", "370116002|00|2500" })]
+        [InlineData("test3", new[] { "XZQDM=370116001,MSSM=00,SHAPE_Area=20000", "XZQDM=370116001,MSSM=01,SHAPE_Area=10000", "XZQDM=370116002,MSSM=00,SHAPE_Area=22500" })]
+        [InlineData("test4", new[] { "XZQDM=370116001,MSSM=00,SHAPE_Area=20000", "XZQDM=370116001,MSSM=01,SHAPE_Area=10000", "XZQDM=370116002,MSSM=00,SHAPE_Area=20000", "XZQDM=370116002,MSSM=00,SHAPE_Area=2500" })]
         public void Test_DissolvesDLTB_NMKByXZQDMAndMSSMIntoXZQ(string command, string[] expected)
         {
             PutDltbNmk();
@@ -170,7 +151,7 @@ namespace IDGForNDBG.Tests
             }
 
             IFeatureClass xzq = ((IFeatureWorkspace)TestData.Open(Path.Combine(NmdbDir, "NMDB.gdb"))).OpenFeatureClass("XZQ");
-            Assert.Equal(expected, Rows(xzq, "XZQDM", "MSSM", "SHAPE_Area"));
+            Assert.Equal(expected, TestData.Rows(xzq, "XZQDM", "MSSM", "SHAPE_Area"));
         }
     }
 }

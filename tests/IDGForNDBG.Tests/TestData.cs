@@ -5,7 +5,10 @@ using Kingo.PluginServiceInterface;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace IDGForNDBG.Tests
@@ -16,6 +19,9 @@ namespace IDGForNDBG.Tests
     internal static class TestData
     {
         public static readonly ISpatialReference SR = new SpatialReferenceClass("CGCS2000_3_Degree_GK_Zone_39");
+
+        /// <summary>The fields of a parcel class (DLTB, DLTBBG, DLTBGX).</summary>
+        public static readonly string[] TbFields = { "BSM:S", "TBBH:S", "TBMJ:D", "DLBM:S", "DLMC:S", "QSXZ:S", "QSDWDM:S", "QSDWMC:S", "ZLDWDM:S", "ZLDWMC:S", "KCDLBM:S", "KCXS:D", "GDLX:S", "GDPDJB:S", "XZDWKD:D", "TBXHDM:S", "TBXHMC:S", "ZZSXDM:S", "ZZSXMC:S", "GDDB:I", "FRDBS:S", "CZCSXM:S", "MSSM:S", "HDMC:S" };
 
         /// <summary>A new empty folder under the system temp folder.</summary>
         public static string NewDir()
@@ -94,6 +100,33 @@ namespace IDGForNDBG.Tests
             int oid = Convert.ToInt32(cursor.InsertFeature(buffer));
             cursor.Flush();
             return oid;
+        }
+
+        /// <summary>
+        /// A rectangle in Gauss-Krüger zone 39, x and y in metres from (39600000, 4000000): 100 km east of the
+        /// central meridian, where the ellipsoidal area of a piece falls short of its plane area.
+        /// </summary>
+        public static string Rect(double x, double y, double w, double h)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "POLYGON(({0} {1}, {2} {1}, {2} {3}, {0} {3}, {0} {1}))", 39600000 + x, 4000000 + y, 39600000 + x + w, 4000000 + y + h);
+        }
+
+        /// <summary>The rows of a class as "f1=v1,f2=v2,...", sorted.</summary>
+        public static List<string> Rows(IFeatureClass fc, params string[] fields)
+        {
+            List<string> rows = new List<string>();
+            IFeatureCursor cursor = fc.Search(null, false);
+            IFeature f;
+            while ((f = cursor.NextFeature()) != null)
+                rows.Add(string.Join(",", fields.Select(n => n + "=" + Convert.ToString(f.get_Value(fc.FindField(n)), CultureInfo.InvariantCulture))));
+            rows.Sort(StringComparer.Ordinal);
+            return rows;
+        }
+
+        /// <summary>The rows of the project's ZL class name.</summary>
+        public static List<string> Rows(ProjectInfo prj, string name, params string[] fields)
+        {
+            return Rows(((IFeatureWorkspace)Open(prj.ZLDatabase)).OpenFeatureClass(name), fields);
         }
 
         /// <summary>An axis-parallel square as WKT.</summary>

@@ -30,10 +30,10 @@ namespace IDGForNDBG.Tests
                 "BGXW=2,BGQXZQDM=370116101,BGHXZQDM=370116101,BGHXZQMC=村A,BGQBSM=370116121000000001,BGHBSM=370116121000000005",
                 "BGXW=2,BGQXZQDM=370116101,BGHXZQDM=370116102,BGHXZQMC=村B,BGQBSM=370116121000000001,BGHBSM=370116121000000007",
                 "BGXW=2,BGQXZQDM=370116102,BGHXZQDM=370116102,BGHXZQMC=村B,BGQBSM=370116121000000002,BGHBSM=370116121000000007" },
-                AreaProject.Rows(prj, "XZQGXGC", "BGXW", "BGQXZQDM", "BGHXZQDM", "BGHXZQMC", "BGQBSM", "BGHBSM"));
+                TestData.Rows(prj, "XZQGXGC", "BGXW", "BGQXZQDM", "BGHXZQDM", "BGHXZQMC", "BGQBSM", "BGHBSM"));
             Assert.Equal(new[] { "XZQDM=370116101,XZQMC=村A,BSM=370116121000000005", "XZQDM=370116102,XZQMC=村B,BSM=370116121000000007" },
-                AreaProject.Rows(prj, "XZQGX", "XZQDM", "XZQMC", "BSM"));
-            Assert.Equal(AreaProject.LinesAfterTheMove("660200"), AreaProject.Rows(prj, "XZQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+                TestData.Rows(prj, "XZQGX", "XZQDM", "XZQMC", "BSM"));
+            Assert.Equal(AreaProject.LinesAfterTheMove("660200"), TestData.Rows(prj, "XZQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace KGIS.Framework.DBOperator
     {
         /// <summary>
         /// 查询，结果为名为 tableName 的 DataTable；出错时抛出。
-        /// release（原框架：查询后不在内存里保留该表）：这里从不保留，故不起作用。
+        /// release：查询后不在内存里保留该表；这里从不保留，故不起作用。
         /// </summary>
         DataTable ExecuteDatatable(string tableName, string sql, bool release = false);
 

@@ -65,8 +65,6 @@ namespace Kingo.ThreadManager
             List<Thread> threads = new List<Thread>();
             foreach (TaskInfo task in tasks)
             {
-                if (task == null || task.ExeFun == null)
-                    continue;
                 TaskInfo current = task;
                 Thread thread = new Thread(() =>
                 {
@@ -77,7 +75,6 @@ namespace Kingo.ThreadManager
                     catch (Exception ex)
                     {
                         Console.WriteLine("Err:任务执行失败：" + ex.Message);
-                        Console.Error.WriteLine(ex);
                     }
                 });
                 thread.IsBackground = true;
