@@ -158,7 +158,9 @@ namespace IDEForNDBG
 
                 }
 
-                Console.Clear();
+                // A redirected console cannot be cleared (the caller reads the lines).
+                if (!Console.IsOutputRedirected)
+                    Console.Clear();
                 Console.WriteLine("执行完成，耗时：" + GetTime(start) + "秒");
                 // Waits for a key so the console output stays visible; a caller reading output
                 // must close stdin or send a key.

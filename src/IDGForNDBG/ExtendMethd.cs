@@ -55,10 +55,10 @@ namespace IDGForNDBG
         /// <returns>返回Double值，如果为null转换失败，返回0</returns>
         public static double ToDouble(this object value, int w)
         {
-            // Only positive values are rounded; negatives and failed parses (0) come back
-            // unrounded, e.g. 2.345 with w=2 gives 2.35 but -2.345 stays -2.345.
+            // Values of either sign are rounded away from zero at the midpoint, e.g. 2.345 with
+            // w=2 gives 2.35 and -2.346 gives -2.35; a failed parse gives 0.
             if (value == null) return 0;
-            else { double v; double.TryParse(value.ToString(), out v); if (v > 0d) { v = Math.Round(v, w, MidpointRounding.AwayFromZero); } return v; }
+            else { double v; double.TryParse(value.ToString(), out v); if (v != 0d) { v = Math.Round(v, w, MidpointRounding.AwayFromZero); } return v; }
         }
 
         /// <summary>
@@ -105,9 +105,8 @@ namespace IDGForNDBG
             else
             {
                 decimal decStr; decimal.TryParse(value.ToString(), out decStr);
-                // As with the double overload, rounding applies only above zero, so negative
-                // amounts keep all their digits.
-                if (decStr > decimal.Zero)
+                // As with the double overload, amounts of either sign are rounded.
+                if (decStr != decimal.Zero)
                 {
                     decStr = Math.Round(decStr, w, MidpointRounding.AwayFromZero);
                 }

@@ -43,9 +43,10 @@ namespace IDGForNDBG
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             var process = Process.Start(info);
+            // Standard error is drained in the background, so a child that writes a lot to it
+            // cannot fill the pipe and stall.
+            process.BeginErrorReadLine();
             StringBuilder sb = new StringBuilder();
-            // Only standard output is drained. Standard error is redirected but never read, so a
-            // child that writes a lot to it can fill the pipe and stall.
             StreamReader reader = process.StandardOutput;//截取输出流
             while (!reader.EndOfStream)
             {
@@ -98,6 +99,7 @@ namespace IDGForNDBG
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             var process = Process.Start(info);
+            process.BeginErrorReadLine();
             StringBuilder sb = new StringBuilder();
             StreamReader reader = process.StandardOutput;//截取输出流
             while (!reader.EndOfStream)
@@ -140,7 +142,7 @@ namespace IDGForNDBG
                     // result location.
                     if (string.IsNullOrWhiteSpace(line))
                         line = gPParam.OutFeatureClassPath;
-                    result = new FeatureLayerClass();
+                    IFeatureLayer layer = new FeatureLayerClass();
                     // The printed path ends with a newline, which must be removed before it is
                     // treated as a file path.
                     var info = new FileInfo(line.Replace("\r\n", ""));
@@ -157,13 +159,15 @@ namespace IDGForNDBG
                     {
                         KGIS.Framework.AE.IWorkspaceAPI ws = new KGIS.Framework.AE.WorkspaceAPI(workName, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.ShapeFile);
                         var fcAPI = ws.OpenFeatureClass(fc.Replace(".shp", ""));
-                        result.FeatureClass = fcAPI.FeatureClass;
+                        layer.FeatureClass = fcAPI.FeatureClass;
                     }
-                    // This runs for every branch, including the shapefile one, so it reopens from
-                    // a geodatabase workspace and overwrites the shapefile result.
-                    KGIS.Framework.AE.IWorkspaceAPI ws2 = new KGIS.Framework.AE.WorkspaceAPI(workName, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.Geodatabase);
-                    KGIS.Framework.AE.IFeatureClassAPI fcAPI2 = ws2.OpenFeatureClass(fc);
-                    result.FeatureClass = fcAPI2.FeatureClass;
+                    if (!fc.ToLower().EndsWith(".shp"))
+                    {
+                        KGIS.Framework.AE.IWorkspaceAPI ws2 = new KGIS.Framework.AE.WorkspaceAPI(workName, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.Geodatabase);
+                        KGIS.Framework.AE.IFeatureClassAPI fcAPI2 = ws2.OpenFeatureClass(fc);
+                        layer.FeatureClass = fcAPI2.FeatureClass;
+                    }
+                    result = layer;
                 }
             }
             catch (Exception ex)

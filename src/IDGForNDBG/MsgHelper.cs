@@ -75,9 +75,8 @@ namespace IDGForNDBG
         // 返回抛出异常
         public void Throw()
         {
-            // This reading of GetTime is discarded, but it still resets ItemStartTime, so the Err
-            // that follows reports a near-zero duration.
-            string pTime = GetTime(InitTime);
+            // Read without GetTime, which would reset ItemStartTime before the Err that follows.
+            string pTime = (DateTime.Now - InitTime).TotalSeconds.ToString();
 
             string pMsg = string.Empty;
             for (int i = 0; i < MsgNum; i++)

@@ -100,6 +100,7 @@ namespace IDGForNDBG.Helper
                 // The template result.db is overwritten on every run, so the CREATE TABLE inside
                 // SetFeatureEllipsoidArea starts on a database without this table.
                 File.Copy(text6, dbPath, true);
+                obj.DisConnect();
                 obj = RDBFactory.CreateDbHelper($"Data Source={dbPath};Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;", KGIS.Framework.DBOperator.DatabaseType.SQLite);
                 // Stages every intersect row into a SQLite table named text so the per-parcel
                 // lookups below run against a DataTable and not the geodatabase.

@@ -1,3 +1,4 @@
+using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.DataSourcesGDB;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
@@ -29,8 +30,10 @@ namespace KGIS.Framework.AE
         {
             try
             {
-                // 文件地理数据库与 SQLite 库（.sqlite/.db/.mdb）都由工厂按路径识别。
-                if (type != WorkspaceTypeEnum.ShapeFile && !string.IsNullOrWhiteSpace(path))
+                // Shapefile 目录由 Shapefile 工厂打开；文件地理数据库与 SQLite 库（.sqlite/.db/.mdb）都由工厂按路径识别。
+                if (type == WorkspaceTypeEnum.ShapeFile)
+                    CurrentWorkspace = new ShapefileWorkspaceFactoryClass().OpenFromFile(path, 0);
+                else if (!string.IsNullOrWhiteSpace(path))
                     CurrentWorkspace = new FileGDBWorkspaceFactoryClass().OpenFromFile(path, 0);
             }
             catch (Exception ex)
