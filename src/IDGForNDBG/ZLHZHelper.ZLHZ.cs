@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
 using Kingo.PluginServiceInterface.Model;
@@ -80,6 +81,7 @@ namespace IDGForNDBG
             {
                 oidList.Add(feature.OID);
             }
+            if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
 
             string strGxgcLayer = GeoDBAPI.SerialzedPersist(GxgcTBLayer);
             string strUnionLayer = GeoDBAPI.SerialzedPersist(unionLayer);

@@ -146,6 +146,7 @@ namespace IDGForNDBG
                         AreaList.Add(feature.OID, area.ToDouble());
                     }
                 }
+                if (Marshal.IsComObject(gfc)) Marshal.ReleaseComObject(gfc);
             }
             catch (Exception)
             {
@@ -338,6 +339,7 @@ namespace IDGForNDBG
                     // this point.
                     if (Marshal.IsComObject(geometry)) Marshal.ReleaseComObject(geometry);
                 }
+                if (Marshal.IsComObject(fc)) Marshal.ReleaseComObject(fc);
             }
             catch (Exception ex)
             {
@@ -423,7 +425,7 @@ namespace IDGForNDBG
                 {
                     conn.Open();
                     // All statements run in one transaction, so a failure rolls back the whole
-                    // batch. The error is only logged, not rethrown.
+                    // batch. The error is logged and rethrown to the caller.
                     using (SQLiteTransaction sqlTransaction = conn.BeginTransaction())
                     {
                         using (SQLiteCommand cmd = new SQLiteCommand(conn))
@@ -442,6 +444,7 @@ namespace IDGForNDBG
             catch (Exception ex)
             {
                 LogAPI.Debug("批量插入SQLite数据(地址:" + dbPath + ") 执行失败,异常原因: " + ex + " ; ");
+                throw;
             }
         }
 
@@ -543,9 +546,9 @@ namespace IDGForNDBG
                 IWorkspace2 pInWork1 = pInWork as IWorkspace2;
                 if (pInWork1 != null)
                 {
-                    // Returns false when the name does not exist as a feature class in the input
-                    // workspace, even if a plain table with that name exists.
-                    if (!pInWork1.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    // Returns false when the name exists neither as a feature class nor as a plain
+                    // table in the input workspace.
+                    if (!pInWork1.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName) && !pInWork1.get_NameExists(esriDatasetType.esriDTTable, tableName))
                     {
                         return false;
                     }
