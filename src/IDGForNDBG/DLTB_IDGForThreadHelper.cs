@@ -81,6 +81,7 @@ namespace IDGForNDBG
                 if (zldwdm.Length >= 6 && !codes.Contains(zldwdm.Substring(0, 6)))
                     codes.Add(zldwdm.Substring(0, 6));
             }
+            if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
             string strJcTbLayer = GeoDBAPI.SerialzedPersist(JCFeatureLayer);
             string strBgTbLayer = GeoDBAPI.SerialzedPersist(_bgTbLayer);
             List<Thread> threads = new List<Thread>();
@@ -159,7 +160,7 @@ namespace IDGForNDBG
             {
                 //与 GetMaxTBBH 同样换成对应的县区编码
                 string key = pFeature.get_Value(zldwdmIndex).ToTrim();
-                key = key.Replace(key.Substring(0, 6), Parm.PrjInfo.CODE);
+                key = Parm.PrjInfo.CODE + key.Substring(6);
                 int tbbh = 0;
                 tbbhDic.TryGetValue(key, out tbbh);
                 tbbhDic[key] = ++tbbh;
@@ -168,6 +169,7 @@ namespace IDGForNDBG
                 pCursor.UpdateFeature(pFeature);
             }
             pCursor.Flush();
+            if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
         }
         /// <summary>
         /// 使用指定的数据库打开工作空间。
@@ -212,9 +214,9 @@ namespace IDGForNDBG
                 if (pInWork is IWorkspace2)
                 {
                     IWorkspace2 pInWork2 = pInWork as IWorkspace2;
-                    // The name is checked as a feature class even though it is then opened as a
-                    // table. Names that exist only as plain tables return false here.
-                    if (!pInWork2.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // opened and copied as a table.
+                    if (!pInWork2.get_NameExists(esriDatasetType.esriDTAny, tableName))
                     {
                         return false;
                     }
@@ -301,10 +303,9 @@ namespace IDGForNDBG
                     continue;
 
                 string key = row.get_Value(indexof_DKBM).ToTrim();
-                // String.Replace swaps every occurrence of the first six characters for the
-                // project code, not only the leading ones. A ZLDWDM shorter than six characters
-                // throws here.
-                key = key.Replace(key.Substring(0, 6), Parm.PrjInfo.CODE); //替换地块编码为对应的县区编码
+                // The first six characters are swapped for the project code. A ZLDWDM shorter than
+                // six characters throws here.
+                key = Parm.PrjInfo.CODE + key.Substring(6); //替换地块编码为对应的县区编码
                 int value = 0;
                 // A TBBH that cannot be parsed counts as 0, so the unit is still recorded.
                 int.TryParse(row.get_Value(indexof_TBBM).ToString(), out value);
@@ -318,6 +319,7 @@ namespace IDGForNDBG
                     result.Add(key, value);
                 }
             }
+            if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
         }
         /// <summary>
         /// 获得地类图斑数据中最大的标识码
@@ -376,6 +378,7 @@ namespace IDGForNDBG
             pTableSort.Sort(null);
             ICursor pcursor = pTableSort.Rows;
             IRow pRow = pcursor.NextRow();
+            if (Marshal.IsComObject(pcursor)) Marshal.ReleaseComObject(pcursor);
             if (pRow != null)
             {
                 int out_bsm = 0, out_in = 0;

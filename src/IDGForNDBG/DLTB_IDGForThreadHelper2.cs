@@ -230,6 +230,7 @@ namespace IDGForNDBG
                         double mianji = GetEllipseArea(pGXFeature.ShapeCopy) ;
                         fidBgmjDic.Add(pGXFeature.OID, ExtendMethd.ToDouble(mianji));
                     }
+                    if (Marshal.IsComObject(pJCCursor)) Marshal.ReleaseComObject(pJCCursor);
 
                     DataTable tptable = sqliteHelper.ExecuteDatatable("tab", "select OBJECTID,BSM,TBMJ,TBMJ_1 from GXGC_Multipart ", true);
                     Dictionary<int, double> fidMj_zlKzdic = new Dictionary<int, double>();
@@ -513,10 +514,7 @@ namespace IDGForNDBG
                 layerHelper.BgWsAPI = new WorkspaceAPI(bgWsPath, WorkspaceTypeEnum.GDB);
                 if (layerHelper.BgWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开变更数据库失败！");
-                    // Returning early leaves the later layers null, and the caller must cope with
-                    // that.
-                    return layerHelper;
+                    throw new Exception("打开变更数据库失败！");
                 }
                 #endregion
 
@@ -524,8 +522,7 @@ namespace IDGForNDBG
                 layerHelper.ZlWsAPI = new WorkspaceAPI(gxWsPath, WorkspaceTypeEnum.GDB);
                 if (layerHelper.ZlWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开增量数据库失败！");
-                    return layerHelper;
+                    throw new Exception("打开增量数据库失败！");
                 }
                 #endregion
 
@@ -664,6 +661,8 @@ namespace IDGForNDBG
             IWorkspaceName workspaceName = null;
             IFeatureLayer pPDTBGXLayer = null;
             IFeatureClassAPI pPDTTempFCAPI = null;
+            IFeatureCursor pFeatureInsertCursor = null;
+            IFeatureCursor pDLTBCursor = null;
             try
             {
                 Console.WriteLine("Msg:正在进行耕地坡度级别赋值，请稍后...");
@@ -724,7 +723,7 @@ namespace IDGForNDBG
 
 
                 IFeatureBuffer pFeatureBuffer = pDLTBTempFc.CreateFeatureBuffer();
-                IFeatureCursor pFeatureInsertCursor = pDLTBTempFc.Insert(true);
+                pFeatureInsertCursor = pDLTBTempFc.Insert(true);
                 int oldFidIndex = pDLTBTempFc.FindField("OLDOBJECTID");
                 if (oldFidIndex == -1)
                     return;
@@ -737,7 +736,7 @@ namespace IDGForNDBG
                 if (totalFeatureCount == 0)
                     return;
                 IFeature pDLTBFeature = null;
-                IFeatureCursor pDLTBCursor = pLaySourceHelper.BgTbLayer.FeatureClass.Search(queryFilter, true);
+                pDLTBCursor = pLaySourceHelper.BgTbLayer.FeatureClass.Search(queryFilter, true);
                 int fidIndexDLTB = pLaySourceHelper.BgTbLayer.FeatureClass.FindField("OBJECTID");
 
                 int i0 = 0;
@@ -866,6 +865,7 @@ namespace IDGForNDBG
                 var pFeatureClassBG = pLaySourceHelper.BgTbLayer.FeatureClass;
                 QueryFilterClass pQFbg = new QueryFilterClass();
                 pQFbg.WhereClause = "DLBM like '01%' ";
+                if (Marshal.IsComObject(pFeatureCursor)) Marshal.ReleaseComObject(pFeatureCursor);
                 pFeatureCursor = pFeatureClassBG.Update(pQFbg, false);
 
 
@@ -986,6 +986,10 @@ namespace IDGForNDBG
                     if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
                 if (pFeatureCursor != null)
                     if (Marshal.IsComObject(pFeatureCursor)) Marshal.ReleaseComObject(pFeatureCursor);
+                if (pFeatureInsertCursor != null)
+                    if (Marshal.IsComObject(pFeatureInsertCursor)) Marshal.ReleaseComObject(pFeatureInsertCursor);
+                if (pDLTBCursor != null)
+                    if (Marshal.IsComObject(pDLTBCursor)) Marshal.ReleaseComObject(pDLTBCursor);
 
                 if (workspaceFactory != null)
                     if (Marshal.IsComObject(workspaceFactory)) Marshal.ReleaseComObject(workspaceFactory);
@@ -1153,7 +1157,9 @@ namespace IDGForNDBG
 
                 tFeatureCursor.InsertFeature(pFeaturebuffer);
             }
+            if (Marshal.IsComObject(sFeatureCursor)) Marshal.ReleaseComObject(sFeatureCursor);
             tFeatureCursor.Flush();
+            if (Marshal.IsComObject(tFeatureCursor)) Marshal.ReleaseComObject(tFeatureCursor);
 
             return true;
         }
@@ -1188,8 +1194,8 @@ namespace IDGForNDBG
                 }
 
                 IFeatureClassLoad pLoad = pFc as IFeatureClassLoad;
-                // Load-only mode speeds up bulk inserts. If an exception is thrown, it stays on,
-                // because the reset below is not in a finally block.
+                // Load-only mode speeds up bulk inserts. It is switched off again after the copy,
+                // and by the catch when the copy fails.
                 if (pLoad != null) pLoad.LoadOnlyMode = true;
 
                 sFeatureCursor = FeatureClass.Search(pFilter, true);
@@ -1208,7 +1214,9 @@ namespace IDGForNDBG
 
                     tFeatureCursor.InsertFeature(pFeaturebuffer);
                 }
+                if (Marshal.IsComObject(sFeatureCursor)) Marshal.ReleaseComObject(sFeatureCursor);
                 tFeatureCursor.Flush();
+                if (Marshal.IsComObject(tFeatureCursor)) Marshal.ReleaseComObject(tFeatureCursor);
 
                 if (pLoad != null) pLoad.LoadOnlyMode = false;
 
@@ -1216,6 +1224,7 @@ namespace IDGForNDBG
             }
             catch (Exception ex)
             {
+                if (pFc is IFeatureClassLoad) ((IFeatureClassLoad)pFc).LoadOnlyMode = false;
                 throw ex;
             }
         }
@@ -1276,7 +1285,9 @@ namespace IDGForNDBG
 
                     tFeatureCursor.InsertFeature(pFeaturebuffer);
                 }
+                if (Marshal.IsComObject(sFeatureCursor)) Marshal.ReleaseComObject(sFeatureCursor);
                 tFeatureCursor.Flush();
+                if (Marshal.IsComObject(tFeatureCursor)) Marshal.ReleaseComObject(tFeatureCursor);
 
                 if (pLoad != null) pLoad.LoadOnlyMode = false;
 
@@ -1285,6 +1296,7 @@ namespace IDGForNDBG
             }
             catch (Exception)
             {
+                if (pFc is IFeatureClassLoad) ((IFeatureClassLoad)pFc).LoadOnlyMode = false;
                 throw;
             }
 

@@ -72,16 +72,18 @@ namespace IDGForNDBG
                         continue;
                     double pTBMJ = GetEllipseArea(pFeature.ShapeCopy);
                     // AreaList is shared between threads running this method, so adds are
-                    // serialized. A duplicate OID throws and is swallowed by the catch below,
-                    // which also ends the loop.
+                    // serialized. A duplicate OID throws, and the catch below passes it on to the
+                    // caller.
                     lock (AreaList)
                     {
                         AreaList.Add(pFeature.OID, pTBMJ.ToDouble());
                     }
                 }
+                if (Marshal.IsComObject(oFCursor)) Marshal.ReleaseComObject(oFCursor);
             }
             catch (Exception ee)
             {
+                throw;
             }
         }
 
@@ -377,6 +379,7 @@ namespace IDGForNDBG
                 IFeatureClass pBgTbFeatureClass = BgTbLayer.FeatureClass;
                 QueryFilterClass queryFilter = new QueryFilterClass();
                 ((IQueryFilter)queryFilter).WhereClause = "DLBM like '01%' ";
+                if (Marshal.IsComObject(pFeatCursor)) Marshal.ReleaseComObject(pFeatCursor);
                 pFeatCursor = pBgTbFeatureClass.Update(queryFilter, false);
                 int objIndex = BgTbLayer.FeatureClass.FindField("objectid");
                 int bsmindex = BgTbLayer.FeatureClass.FindField("BSM");
@@ -527,7 +530,7 @@ namespace IDGForNDBG
                 // The first six characters of the location code are replaced by the project CODE,
                 // so counts from different source codes merge under one key. Codes shorter than
                 // six characters throw here.
-                zwdwdm = zwdwdm.Replace(zwdwdm.Substring(0, 6), Parm.PrjInfo.CODE);
+                zwdwdm = Parm.PrjInfo.CODE + zwdwdm.Substring(6);
 
                 int tbbh = 0;
                 // TBBH values that do not parse count as 0.
@@ -543,6 +546,7 @@ namespace IDGForNDBG
                     result.Add(zwdwdm, tbbh);
                 }
             }
+            if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
 
         }
 
@@ -609,6 +613,7 @@ namespace IDGForNDBG
             ICursor orsor = tabSort.Rows;
 
             IRow tmpRow = orsor.NextRow();
+            if (Marshal.IsComObject(orsor)) Marshal.ReleaseComObject(orsor);
             if (tmpRow != null)
             {
                 int maxIndex = 0;
@@ -777,7 +782,8 @@ namespace IDGForNDBG
                 }
 
                 IFeatureClassLoad featureClassLoad = pFc as IFeatureClassLoad;
-                // Load-only mode speeds up bulk inserts. It is switched off again only on success.
+                // Load-only mode speeds up bulk inserts. It is switched off again after the copy,
+                // and by the catch when the copy fails.
                 if (featureClassLoad != null) featureClassLoad.LoadOnlyMode = true;
 
                 pFeatureCursor = FeatureClass.Search(pFilter, true);
@@ -795,14 +801,17 @@ namespace IDGForNDBG
                     }
                     pInsertFeatureCursor.InsertFeature(inFeatureBuffer);
                 }
+                if (Marshal.IsComObject(pFeatureCursor)) Marshal.ReleaseComObject(pFeatureCursor);
                 // A buffered insert cursor writes only on Flush, so rows are not guaranteed to be
                 // stored until this call.
                 pInsertFeatureCursor.Flush();
+                if (Marshal.IsComObject(pInsertFeatureCursor)) Marshal.ReleaseComObject(pInsertFeatureCursor);
                 if (featureClassLoad != null) featureClassLoad.LoadOnlyMode = false;
                 return true;
             }
             catch (Exception ee1)
             {
+                if (pFc is IFeatureClassLoad) ((IFeatureClassLoad)pFc).LoadOnlyMode = false;
                 throw;
             }
         }
@@ -859,12 +868,15 @@ namespace IDGForNDBG
                     }
                     pInsertFeatureCursor.InsertFeature(inFeatureBuffer);
                 }
+                if (Marshal.IsComObject(pFeatureCursor)) Marshal.ReleaseComObject(pFeatureCursor);
                 pInsertFeatureCursor.Flush();
+                if (Marshal.IsComObject(pInsertFeatureCursor)) Marshal.ReleaseComObject(pInsertFeatureCursor);
                 if (featureClassLoad != null) featureClassLoad.LoadOnlyMode = false;
                 return true;
             }
             catch (Exception ee1)
             {
+                if (pFc is IFeatureClassLoad) ((IFeatureClassLoad)pFc).LoadOnlyMode = false;
                 throw;
             }
         }
@@ -889,9 +901,9 @@ namespace IDGForNDBG
                 IWorkspace2 ws = pInWork as IWorkspace2;
                 if (ws != null)
                 {
-                    // The existence check uses the feature-class dataset type, so a name that
-                    // exists only as a plain table returns false.
-                    if (!ws.NameExists[esriDatasetType.esriDTFeatureClass, tableName])
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!ws.NameExists[esriDatasetType.esriDTAny, tableName])
                     {
                         return false;
                     }

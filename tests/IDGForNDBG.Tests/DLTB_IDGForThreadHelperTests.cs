@@ -2,6 +2,8 @@ using ESRI.ArcGIS.Geodatabase;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -48,6 +50,23 @@ namespace IDGForNDBG.Tests
             Assert.Null(cursor.NextRow());
 
             Assert.False(helper.TableToTable((IFeatureWorkspace)source, target, "CZCDYDGX"));
+        }
+
+        [Fact]
+        public void TableToTable_CopiesAPlainTableOfTheTemporaryDatabase()
+        {
+            string dir = TestData.NewDir();
+            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite");
+            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Temp.sqlite")))
+            {
+                c.Open();
+                new SQLiteCommand("CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')", c).ExecuteNonQuery();
+            }
+            IWorkspace target = TestData.NewWorkspace(dir, "ZL.gdb");
+
+            Assert.True(new DLTB_IDGForThreadHelper().TableToTable((IFeatureWorkspace)source, target, "ZLHZ"));
+            ITable copy = ((IFeatureWorkspace)target).OpenTable("ZLHZ");
+            Assert.Equal("0101", copy.Search(null, false).NextRow().get_Value(copy.FindField("DLBM")));
         }
     }
 }

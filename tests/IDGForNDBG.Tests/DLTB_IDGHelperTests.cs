@@ -1,4 +1,10 @@
+using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
+using KGIS.Framework.AE;
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
 using Xunit;
 
 namespace IDGForNDBG.Tests
@@ -30,6 +36,34 @@ namespace IDGForNDBG.Tests
             Assert.Equal("0101", f.get_Value(copy.FindField("DLBM")));
             Assert.Equal("old", f.get_Value(copy.FindField("ZLDWDM")));
             Assert.Equal(System.DBNull.Value, f.get_Value(copy.FindField("BSM")));
+        }
+
+        [Fact]
+        public void TableToTable_CopiesAPlainTable()
+        {
+            string dir = TestData.NewDir();
+            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite");
+            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Temp.sqlite")))
+            {
+                c.Open();
+                new SQLiteCommand("CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')", c).ExecuteNonQuery();
+            }
+            IWorkspace target = TestData.NewWorkspace(dir, "ZL.gdb");
+
+            Assert.True(new DLTB_IDGHelper().TableToTable((IFeatureWorkspace)source, target, "ZLHZ"));
+            ITable copy = ((IFeatureWorkspace)target).OpenTable("ZLHZ");
+            Assert.Equal("0101", copy.Search(null, false).NextRow().get_Value(copy.FindField("DLBM")));
+        }
+
+        /// <summary>A class without BSM cannot be measured: the error reaches the caller.</summary>
+        [Fact]
+        public void CalculateArea_AClassWithoutBSM_ThrowsToTheCaller()
+        {
+            IFeatureClass fc = TestData.CreatePolygonClass(TestData.NewWorkspace(TestData.NewDir(), "ZL.gdb"), "DLTBGX", "TBMJ:D");
+            TestData.Insert(fc, TestData.Rect(0, 0, 10, 10), "TBMJ", 100.0);
+            var parm = new DLTB_IDGHelper.CalcAreaParm() { StrLayer = GeoDBAPI.SerialzedPersist(new FeatureLayerClass() { FeatureClass = fc }), BsmList = new List<string>() { "" } };
+
+            Assert.ThrowsAny<Exception>(() => new DLTB_IDGHelper().CalculateArea(parm));
         }
     }
 }
