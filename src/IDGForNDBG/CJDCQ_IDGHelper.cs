@@ -144,9 +144,9 @@ namespace IDGForNDBG
                         IWorkspaceFactory wsFactory = new ShapefileWorkspaceFactoryClass();
                         IWorkspace ws = wsFactory.OpenFromFile(fi.DirectoryName, 0);
                         wsApi = new WorkspaceAPI(ws);
-                        // The class name is the file name up to its first dot. For example,
+                        // The class name is the file name without its extension. For example,
                         // "cjdcq.shp" opens "cjdcq".
-                        fcApi = wsApi.OpenFeatureClass2(fi.Name.Split('.')[0]);
+                        fcApi = wsApi.OpenFeatureClass2(Path.GetFileNameWithoutExtension(fi.Name));
                         pFlayer = new FeatureLayerClass() { FeatureClass = fcApi.FeatureClass };
                         #endregion
                     }
@@ -298,6 +298,7 @@ namespace IDGForNDBG
                 // Flush must happen before DeleteSearchedRows. Otherwise buffered BGXW edits may
                 // not be visible to the delete query.
                 pCursor.Flush();
+                if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
 
                 //删没变化的
                 pFilter = new QueryFilterClass();                
@@ -331,6 +332,7 @@ namespace IDGForNDBG
                     }
                 }
                 pCursor.Flush();
+                if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
 
                 //村级调查区界面删除变化的数据
                 pFilterQsUpdate.WhereClause = "HDMC = '-1'";
@@ -382,6 +384,7 @@ namespace IDGForNDBG
                         }
                     }
                 }
+                db.DisConnect();
                 //清空工程数据库的数据
                 ((pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(null);
                 //更新过程数据
@@ -543,13 +546,13 @@ namespace IDGForNDBG
                 pLayerSourceHelper.BgWsAPI = new WorkspaceAPI(bgdatabase, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDB);
                 if (pLayerSourceHelper.BgWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开变更数据库失败！"); return pLayerSourceHelper;
+                    throw new Exception("Err:打开变更数据库失败！");
 
                 }
                 pLayerSourceHelper.ZlWsAPI = new WorkspaceAPI(zldatabase, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDB);
                 if (pLayerSourceHelper.ZlWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开增量数据库失败！"); return pLayerSourceHelper;
+                    throw new Exception("Err:打开增量数据库失败！");
 
                 }
                 pLayerSourceHelper.NmWsAPI = new WorkspaceAPI(nmdatabase, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDB);
@@ -664,6 +667,7 @@ namespace IDGForNDBG
                 KGIS.Framework.Utils.LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 KGIS.Framework.Utils.LogAPI.Debug(ex);
                 KGIS.Framework.Utils.LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -1304,6 +1308,7 @@ namespace IDGForNDBG
                 KGIS.Framework.Utils.LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 KGIS.Framework.Utils.LogAPI.Debug(ex);
                 KGIS.Framework.Utils.LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -1362,9 +1367,7 @@ namespace IDGForNDBG
                 IWorkspace2 pWorkspace2 = pInWork as IWorkspace2;
                 if (pWorkspace2 != null)
                 {
-                    // The existence check asks for a feature class with that name. A plain table
-                    // with the name returns false here.
-                    if (!pWorkspace2.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    if (!pWorkspace2.get_NameExists(esriDatasetType.esriDTTable, tableName))
                     {
                         return false;
                     }
@@ -1679,6 +1682,7 @@ namespace IDGForNDBG
             {
                 KGIS.Framework.Utils.LogAPI.Debug("属性赋值失败：");
                 KGIS.Framework.Utils.LogAPI.Debug(ex);
+                throw;
             }
         }
 

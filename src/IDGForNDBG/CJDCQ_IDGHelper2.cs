@@ -143,8 +143,8 @@ namespace IDGForNDBG
 
                 IFeatureCursor jcCjdcqCursor = null;
 
-                // These indexes are read before BSM, GXSJ and DCMJ are added. Only ZLDWMC is read
-                // again afterwards at the next index lookup, and it is the only index used in the
+                // These indexes are read before BSM, GXSJ, DCMJ and ZLDWMC are added. Only ZLDWMC is
+                // read again afterwards at the next index lookup, and it is the only index used in the
                 // loop.
                 int ZLDWDMIndex = jcjx.FeatureClass.FindField("ZLDWDM");
                 int ZLDWMCIndex = jcjx.FeatureClass.FindField("ZLDWMC");
@@ -201,6 +201,7 @@ namespace IDGForNDBG
                     }
                 }
                 jcCjdcqCursor.Flush();
+                if (Marshal.IsComObject(jcCjdcqCursor)) Marshal.ReleaseComObject(jcCjdcqCursor);
 
                 fcAPI.FcToFc(GxCjdcqLayer.FeatureClass, null, false); //append 
                 GenerateGxgcData(parm);
@@ -251,18 +252,14 @@ namespace IDGForNDBG
                 string zldb = parm.PrjInfo.ZLDatabase;//增量变化库
                 string nmdb = parm.PrjInfo.NMDatabase;//内业数据库
                 BgWsAPI = new WorkspaceAPI(bgdb, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDBWorkspaceFactory);
-                // When the change or increment database cannot be opened, the method returns
-                // without throwing, and the layer fields stay unset.
                 if (this.BgWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开变更数据库失败！");
-                    return;
+                    throw new Exception("Err:打开变更数据库失败！");
                 }
                 ZlWsAPI = new WorkspaceAPI(zldb, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDBWorkspaceFactory);
                 if (this.ZlWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开增量数据库失败！");
-                    return;
+                    throw new Exception("Err:打开增量数据库失败！");
                 }
                 NmWsAPI = new WorkspaceAPI(nmdb, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDBWorkspaceFactory);
                 var cfTB = layercfg.Layers.FirstOrDefault(f => f.LayerName == "年初数据");
@@ -288,7 +285,7 @@ namespace IDGForNDBG
                     if (_jcCjdcqLayer == null) throw new Exception("Err:获取年初村级调查区数据失败！");
                     LayerCfg cjdcqjx = layers.FirstOrDefault(f => f.LayerName == "村级调查区界线");
                     _jcCjdcqJxLayer = OpenLayer(cjdcqjx);
-                    if (cjdcqjx == null) throw new Exception("Err:获取年初村级调查区界线数据失败！");
+                    if (_jcCjdcqJxLayer == null) throw new Exception("Err:获取年初村级调查区界线数据失败！");
                     _gxCjdcqLayer = OpenLayer(ZlWsAPI, "CJDCQGX");
                     _gxgcCjdcqLayer = OpenLayer(ZlWsAPI, "CJDCQGXGC");
                     _gxCjdcqJxLayer = OpenLayer(ZlWsAPI, "CJDCQJXGX");
@@ -379,6 +376,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 LogAPI.Debug(e);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -390,9 +388,10 @@ namespace IDGForNDBG
         private string SetMaxBSM(IFeatureClass JC_XZQJX, IFeatureClass XZQJXGC)
         {
             // The largest valid BSM over both classes is taken, then its counter is increased by 1
-            // and it is re-prefixed with the project CODE. An empty result from GetMaxBSM makes
-            // Substring throw, and the caller's catch then logs the error and skips the insert.
+            // and it is re-prefixed with the project CODE. An empty result from GetMaxBSM is
+            // returned as it is, and the callers then start the numbering from CODE.
             string maxBSM = GetMaxBSM(new List<IFeatureClass> { JC_XZQJX, XZQJXGC });
+            if (maxBSM.Length != 18) return maxBSM;
             string prefix1 = IDGParm.PrjInfo.CODE + maxBSM.Substring(6, 4);
             int num1 = Convert.ToInt32(maxBSM.Substring(9));
             maxBSM = prefix1 + (num1 + 1).ToString().PadLeft(8, '0');
@@ -925,7 +924,8 @@ namespace IDGForNDBG
                     {
                         if (string.IsNullOrWhiteSpace(jcfeature.get_Value(fieldMapping[field]).ToTrim()))
                             pFeatureBuffer.set_Value(field, System.DBNull.Value);
-                        pFeatureBuffer.set_Value(field, jcfeature.get_Value(fieldMapping[field]));
+                        else
+                            pFeatureBuffer.set_Value(field, jcfeature.get_Value(fieldMapping[field]));
                     }
                     if (isjctb != -1)
                     {
@@ -936,6 +936,7 @@ namespace IDGForNDBG
                     rowCursor.InsertFeature(pFeatureBuffer);
                 }
                 rowCursor.Flush();
+                if (Marshal.IsComObject(rowCursor)) Marshal.ReleaseComObject(rowCursor);
             }
             catch (Exception ex)
             {
@@ -978,12 +979,15 @@ namespace IDGForNDBG
                     {
                         if (string.IsNullOrWhiteSpace(insertFeature.get_Value(fieldMapping[field]).ToTrim()))
                             pFeatureBuffer.set_Value(field, System.DBNull.Value);
-                        pFeatureBuffer.set_Value(field, insertFeature.get_Value(fieldMapping[field]));
+                        else
+                            pFeatureBuffer.set_Value(field, insertFeature.get_Value(fieldMapping[field]));
                     }
                     rowCursor.InsertFeature(pFeatureBuffer);
                     if (Marshal.IsComObject(insertFeature)) Marshal.ReleaseComObject(insertFeature);
                 }
                 rowCursor.Flush();
+                if (Marshal.IsComObject(rowCursor)) Marshal.ReleaseComObject(rowCursor);
+                if (Marshal.IsComObject(insertCursor)) Marshal.ReleaseComObject(insertCursor);
             }
             catch (Exception ex)
             {
@@ -1076,6 +1080,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 LogAPI.Debug(e);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -1138,9 +1143,7 @@ namespace IDGForNDBG
                 IWorkspace2 _ws = pInWork as IWorkspace2;
                 if (_ws != null)
                 {
-                    // Only a name registered as a feature class counts as existing, although the
-                    // source is then opened as a table.
-                    if (!_ws.NameExists[esriDatasetType.esriDTFeatureClass, tableName])
+                    if (!_ws.NameExists[esriDatasetType.esriDTTable, tableName])
                     {
                         return false;
                     }
@@ -1495,6 +1498,7 @@ namespace IDGForNDBG
             {
                 LogAPI.Debug("属性赋值失败：");
                 LogAPI.Debug(ex);
+                throw;
             }
         }
         #endregion

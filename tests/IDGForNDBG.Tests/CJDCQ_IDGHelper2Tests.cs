@@ -1,5 +1,7 @@
+using ESRI.ArcGIS.Geodatabase;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
+using System;
 using System.Data.SQLite;
 using System.IO;
 using Xunit;
@@ -47,8 +49,8 @@ namespace IDGForNDBG.Tests
             AreaProject.Run(new CJDCQ_IDGHelper2().Execute, new IDGParameter() { PrjInfo = prj, ExeCJDCQ = true });
         }
 
-        [Fact]
-        public void ExeCJDCQ_StripOfAMovedIntoB_WritesTheSplitAndMergeWithNewBSMsAndTheirLines()
+        /// <summary>The year-end parcels after the strip 60..100 of A moved into B.</summary>
+        private static ProjectInfo StripOfAMovedIntoB()
         {
             ProjectInfo prj = NewProject("村A", "村B", "村C");
             Parcel(prj, 0, 60, 0);
@@ -56,6 +58,13 @@ namespace IDGForNDBG.Tests
             Parcel(prj, 100, 100, 1);
             Parcel(prj, 200, 100, 2);
             AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            return prj;
+        }
+
+        [Fact]
+        public void ExeCJDCQ_StripOfAMovedIntoB_WritesTheSplitAndMergeWithNewBSMsAndTheirLines()
+        {
+            ProjectInfo prj = StripOfAMovedIntoB();
 
             Run(prj);
 
@@ -68,6 +77,33 @@ namespace IDGForNDBG.Tests
             Assert.Equal(new[] { "ZLDWDM=" + V[0] + ",ZLDWMC=村A,BSM=370116121000000005,DCMJ=5963.04", "ZLDWDM=" + V[1] + ",ZLDWMC=村B,BSM=370116121000000007,DCMJ=13913.78" },
                 TestData.Rows(prj, "CJDCQGX", "ZLDWDM", "ZLDWMC", "BSM", "DCMJ"));
             Assert.Equal(AreaProject.LinesAfterTheMove("670500"), TestData.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+        }
+
+        [Fact]
+        public void ExeCJDCQ_StartOfYearLinesWithoutBSM_WritesTheLinesWithBSMsFromTheCode()
+        {
+            ProjectInfo prj = StripOfAMovedIntoB();
+            IFeatureClass jx = ((IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass("CJDCQJX");
+            IFeatureCursor cursor = jx.Update(null, false);
+            for (IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
+                f.set_Value(jx.FindField("BSM"), DBNull.Value);
+            cursor.Flush();
+
+            Run(prj);
+
+            Assert.Equal(AreaProject.LinesAfterTheMove("670500"), TestData.Rows(prj, "CJDCQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+            Assert.All(TestData.Rows(prj, "CJDCQJXGX", "BGXW", "BSM").FindAll(r => r.StartsWith("BGXW=3")), r => Assert.StartsWith("BGXW=3,BSM=3701161250", r));
+        }
+
+        [Fact]
+        public void ExeCJDCQ_LineUpdateLayerWithoutBZ_Fails()
+        {
+            ProjectInfo prj = StripOfAMovedIntoB();
+            IWorkspace zl = TestData.Open(prj.ZLDatabase);
+            ((IDataset)((IFeatureWorkspace)zl).OpenFeatureClass("CJDCQJXGX")).Delete();
+            AreaProject.CreateLineClass(zl, "CJDCQJXGX", "BSM:S", "JXLX:S", "JXXZ:S", "JXSM:S", "YSDM:S", "BGXW:S", "GXSJ:T");
+
+            Assert.ThrowsAny<Exception>(() => new CJDCQ_IDGHelper2().ExeCJDCQ(new Kingo.ThreadManager.TaskParameter() { Data = new IDGParameter() { PrjInfo = prj, ExeCJDCQ = true } }));
         }
 
         [Fact]
