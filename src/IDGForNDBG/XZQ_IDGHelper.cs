@@ -301,6 +301,7 @@ namespace IDGForNDBG
                     fCur.UpdateFeature(pFeature);
                 }
                 fCur.Flush();
+                if (Marshal.IsComObject(fCur)) Marshal.ReleaseComObject(fCur);
                 filter = new QueryFilterClass();
                 filter.WhereClause = "BGXW = '0'";
                 (gxFeatureClass as ITable).DeleteSearchedRows(filter);
@@ -327,6 +328,7 @@ namespace IDGForNDBG
                     }
                 }
                 fCur.Flush();
+                if (Marshal.IsComObject(fCur)) Marshal.ReleaseComObject(fCur);
                 filter.WhereClause = "HDMC = '-1'";
                 (sourceFeatureClass.FeatureClass as ITable).DeleteSearchedRows(filter);
                 #endregion
@@ -389,6 +391,7 @@ namespace IDGForNDBG
 
                     }
                 }
+                DBHelper.DisConnect();
                 #endregion
 
                 #region 生成变更过程图层数据
@@ -462,8 +465,8 @@ namespace IDGForNDBG
                     fieldIndexs.Add(i, index);
                 }
                 IFeatureClassLoad pFcLoad = pFc as IFeatureClassLoad;
-                // Load-only mode speeds up the bulk insert. It is switched back off only on the
-                // success path.
+                // Load-only mode speeds up the bulk insert. It is switched back off after the
+                // insert, and on an error too.
                 if (pFcLoad != null)
                     pFcLoad.LoadOnlyMode = true;
                 pCursor = FeatureClass.Search(null, true);
@@ -512,13 +515,17 @@ namespace IDGForNDBG
                     }
                     pInsertCursor.InsertFeature(buffer);
                 }
+                if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
                 pInsertCursor.Flush();
+                if (Marshal.IsComObject(pInsertCursor)) Marshal.ReleaseComObject(pInsertCursor);
                 if (pFcLoad != null)
                     pFcLoad.LoadOnlyMode = false;
                 return true;
             }
             catch (Exception)
             {
+                if (pFc is IFeatureClassLoad)
+                    (pFc as IFeatureClassLoad).LoadOnlyMode = false;
                 throw;
             }
         }
@@ -669,6 +676,7 @@ namespace IDGForNDBG
                     }
                     if (Marshal.IsComObject(feature)) Marshal.ReleaseComObject(feature);
                 }
+                if (Marshal.IsComObject(pfeaturecursor)) Marshal.ReleaseComObject(pfeaturecursor);
                 IFeatureClass pTargetFeatureClass = pLayerSourceHelper.GxXzqJxLayer.FeatureClass;
                 ITable ptbl = pTargetFeatureClass as ITable;
                 // The line update layer is cleared, then rebuilt completely from the steps below.
@@ -694,6 +702,7 @@ namespace IDGForNDBG
                             unComparedOID.Add(itemfeature.OID);
                     }
                 }
+                if (Marshal.IsComObject(dlxzqgxCursor)) Marshal.ReleaseComObject(dlxzqgxCursor);
 
                 #region 处理缓冲区界线有多条线叠加的问题
                 while ((sourceFeature = sourceCursor.NextFeature()) != null)
@@ -743,6 +752,7 @@ namespace IDGForNDBG
                 }
                 #endregion
 
+                if (Marshal.IsComObject(sourceCursor)) Marshal.ReleaseComObject(sourceCursor);
                 sourceCursor = xzqjxgxunsplittApi.FeatureClass.Search(null, true);
                 while ((sourceFeature = sourceCursor.NextFeature()) != null)
                 {
@@ -847,7 +857,8 @@ namespace IDGForNDBG
                         }
                         else if (tempIfeatures.Count == 0)
                         {
-                            InsertXZQGXFeature(sourceFeature, 3, JXType, "600001", pLayerSourceHelper.JcXzqJxLayer.FeatureClass, pTargetFeatureClass);
+                            if (!string.IsNullOrWhiteSpace(JXType))
+                                InsertXZQGXFeature(sourceFeature, 3, JXType, "600001", pLayerSourceHelper.JcXzqJxLayer.FeatureClass, pTargetFeatureClass);
                         }
                         else
                         {
@@ -932,6 +943,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("行政区数据提取发生异常！异常信息如下：");
                 LogAPI.Debug(ex);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
         }
         /// <summary>
@@ -1148,6 +1160,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 LogAPI.Debug(ex);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -1171,8 +1184,10 @@ namespace IDGForNDBG
         {
             // The BSM is taken from the highest value in both the start-of-year line class and the
             // update layer, so new codes cannot collide with either. If GetMaxBSM finds no
-            // 18-character BSM it returns an empty string, and Substring(6, 4) then throws.
+            // 18-character BSM, its empty result is returned as it is and the caller numbers from
+            // CODE + "1220".
             string bsm = GetMaxBSM(new List<IFeatureClass>() { JC_XZQJX, XZQJXGC });
+            if (bsm.Length != 18) return bsm;
             string region = IDGParm.PrjInfo.CODE + bsm.Substring(6, 4);
             // Example: for an 18-character bsm, Substring(9) is the last 9 digits. Adding one and
             // padding to 8 digits keeps the total at 18 characters as long as the serial stays

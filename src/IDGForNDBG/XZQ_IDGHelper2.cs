@@ -264,13 +264,13 @@ namespace IDGForNDBG
 
                 var JCXZQ = pLayerCgfs.FirstOrDefault(f => f.LayerName == "行政区");
                 _jcXzqLayer = OpenLayer(JCXZQ);
-                if (JCXZQ == null)
+                if (_jcXzqLayer == null)
                     throw new Exception("Err:获取年初行政区数据失败！");
 
 
                 var JCXZQJX = pLayerCgfs.FirstOrDefault(f => f.LayerName == "行政区界线");
                 _jcXzqJxLayer = OpenLayer(JCXZQJX);
-                if (JCXZQJX == null)
+                if (_jcXzqJxLayer == null)
                     throw new Exception("Err:获取年初行政区界线数据失败！");
 
                 _gxXzqLayer = OpenLayer(ZlWsAPI, "XZQGX");
@@ -620,7 +620,8 @@ namespace IDGForNDBG
                     }
                     else if (pIDFeatures.Count == 0)
                     {
-                        InsertXZQGXFeature(pGxDLJXJXFeature, 3, isChanged, "600001", pJCJXLayer.FeatureClass, pTMPXZQJX);
+                        if (!string.IsNullOrWhiteSpace(isChanged))
+                            InsertXZQGXFeature(pGxDLJXJXFeature, 3, isChanged, "600001", pJCJXLayer.FeatureClass, pTMPXZQJX);
                         continue;
                     }
 
@@ -703,6 +704,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("行政区数据提取发生异常！异常信息如下：");
                 LogAPI.Debug(ex);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
         }
 
@@ -767,6 +769,7 @@ namespace IDGForNDBG
                     featureCursor.InsertFeature(buffer);
                 }
                 featureCursor.Flush();
+                if (Marshal.IsComObject(featureCursor)) Marshal.ReleaseComObject(featureCursor);
             }
             catch (Exception ex)
             {
@@ -825,7 +828,9 @@ namespace IDGForNDBG
                     featureCursor.InsertFeature(buffer);
                     if (Marshal.IsComObject(gxgcFeature)) Marshal.ReleaseComObject(gxgcFeature);
                 }
+                if (Marshal.IsComObject(featureSearch)) Marshal.ReleaseComObject(featureSearch);
                 featureCursor.Flush();
+                if (Marshal.IsComObject(featureCursor)) Marshal.ReleaseComObject(featureCursor);
             }
             catch (Exception ex)
             {
@@ -928,6 +933,7 @@ namespace IDGForNDBG
                 LogAPI.Debug("写入村级调查区界线更新层数据时发生异常，异常信息如下：");
                 LogAPI.Debug(ex);
                 LogAPI.Debug("异常信息结束");
+                throw;
             }
             finally
             {
@@ -949,6 +955,7 @@ namespace IDGForNDBG
         private string SetMaxBSM(IFeatureClass JC_XZQJX, IFeatureClass XZQJXGC)
         {
             string MaxBSM = GetMaxBSM(new List<IFeatureClass>() { JC_XZQJX, XZQJXGC });
+            if (MaxBSM.Length != 18) return MaxBSM;
             string fCODE = IDGParm.PrjInfo.CODE + MaxBSM.Substring(6, 4);
             int maxCODE = Convert.ToInt32(MaxBSM.Substring(9));
             // The value returned is already one past the maximum. The first new line uses it as it
@@ -1082,7 +1089,7 @@ namespace IDGForNDBG
                 IWorkspace2 tmpInwork = pInWork as IWorkspace2;
                 if (tmpInwork != null)
                 {
-                    if (!tmpInwork.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    if (!tmpInwork.get_NameExists(esriDatasetType.esriDTTable, tableName))
                     {
                         return false;
                     }
@@ -1251,6 +1258,9 @@ namespace IDGForNDBG
                     }
                     else
                     {
+                        IFeature pGXFeature1 = pGxgcFc.GetFeature(list1[0].gcOID);
+                        list1[0].BGMJ = (pGXFeature1.ShapeCopy as IPolygon).GetEllipseArea();
+                        if (Marshal.IsComObject(pGXFeature1)) Marshal.ReleaseComObject(pGXFeature1);
                         // A region kept whole gets a new BSM only when its old BSM is not under
                         // the current project code.
                         if (!list1[0].bgqTBBSM.StartsWith(IDGParm.PrjInfo.CODE))

@@ -65,6 +65,26 @@ namespace IDGForNDBG.Tests
         }
 
         [Fact]
+        public void ExeXZQ_StartOfYearLinesWithoutAnEighteenCharacterBSM_NumberTheNewLinesFromTheCode()
+        {
+            ProjectInfo prj = NewProject();
+            ESRI.ArcGIS.Geodatabase.IFeatureClass jx = ((ESRI.ArcGIS.Geodatabase.IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass("XZQJX");
+            ESRI.ArcGIS.Geodatabase.IFeatureCursor cursor = jx.Update(null, false);
+            for (ESRI.ArcGIS.Geodatabase.IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
+                f.set_Value(jx.FindField("BSM"), "J" + f.OID);
+            Parcel(prj, 0, 60, Towns[0]);
+            Parcel(prj, 60, 40, Towns[1]);
+            Parcel(prj, 100, 100, Towns[1]);
+            Parcel(prj, 200, 100, Towns[2]);
+            AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+
+            Run(prj);
+
+            Assert.Equal(AreaProject.LinesAfterTheMove("660200"), TestData.Rows(prj, "XZQJXGX", "BGXW", "JXLX", "SHAPE_Length"));
+            Assert.All(TestData.Rows(prj, "XZQJXGX", "BGXW", "BSM").FindAll(r => r.StartsWith("BGXW=3")), r => Assert.StartsWith("BGXW=3,BSM=3701161220", r));
+        }
+
+        [Fact]
         public void ExeXZQ_ImportedRegionsGdbClass_UpdateTheStartOfYearRegionsOnce()
         {
             ProjectInfo prj = NewProject();
