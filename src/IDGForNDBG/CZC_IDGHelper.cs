@@ -345,6 +345,7 @@ namespace IDGForNDBG
                         dicBGQBSM_Czc[strBGQBSM].Add(rowExt.OID);
                     }
                 }
+                if (Marshal.IsComObject(tableCursorExt)) Marshal.ReleaseComObject(tableCursorExt);
                 IFeatureClass fc = JcCzcLayer.FeatureClass;
                 IFeatureClass insertfc = GxCzcLayer.FeatureClass;
 
@@ -584,11 +585,11 @@ namespace IDGForNDBG
                                     pFeatureBuffer.set_Value(iBGHCZCDM_Index, zldwArr[0]);
                                     pFeatureBuffer.set_Value(iBGHCZCMC_Index, zldwArr[1]);
                                 }
-                                else if (strBGHCZCLX == "202" || strBGHCZCLX == "202A")
+                                else if ((strBGHCZCLX == "202" || strBGHCZCLX == "202A") && dicGxgc[strCzcBSM].Split('_')[0].Length >= 9)
                                 {
-                                    // The 202 code comes from the first 9 characters of the stored
-                                    // "code_name" string. This assumes the code is at least 9
-                                    // characters long.
+                                    // The 202 code comes from the first 9 characters of the unit code
+                                    // in the stored "code_name" string. A shorter code leaves the piece
+                                    // its pre-change code and name, as for pieces already in the layer.
                                     strCZCDM = dicGxgc[strCzcBSM].Substring(0, 9).PadRight(19, '0');
                                     pFeatureBuffer.set_Value(iBGHCZCDM_Index, strCZCDM);
                                     if (pQSDic != null)
@@ -648,7 +649,7 @@ namespace IDGForNDBG
                                     pFeatureBuffer.set_Value(iBGHCZCDM_Index, zldwArr[0]);
                                     pFeatureBuffer.set_Value(iBGHCZCMC_Index, zldwArr[1]);
                                 }
-                                else if (strBGHCZCLX == "202" || strBGHCZCLX == "202A")
+                                else if ((strBGHCZCLX == "202" || strBGHCZCLX == "202A") && dicGxgc[strCzcBSM].Split('_')[0].Length >= 9)
                                 {
                                     strCZCDM = dicGxgc[strCzcBSM].Substring(0, 9).PadRight(19, '0');
                                     pFeatureBuffer.set_Value(iBGHCZCDM_Index, strCZCDM);
@@ -711,6 +712,7 @@ namespace IDGForNDBG
                             dicExistBGQBSM.Add(strBGQBSM, 0);
                         }
                     }
+                    if (Marshal.IsComObject(tableCursorExt)) Marshal.ReleaseComObject(tableCursorExt);
                     czcCursor = fc.Search(null, true);
                     feature = null;
                     while ((feature = czcCursor.NextFeature()) != null)
@@ -744,6 +746,8 @@ namespace IDGForNDBG
                     }
                     fcursor.Flush();
                 }
+                if (Marshal.IsComObject(fcursor)) Marshal.ReleaseComObject(fcursor);
+                if (Marshal.IsComObject(insertcursor)) Marshal.ReleaseComObject(insertcursor);
             }
             catch (Exception ex)
             {
@@ -775,6 +779,7 @@ namespace IDGForNDBG
                     if (dicBGQBSM.ContainsKey(strBGQBSM)) dicBGQBSM[strBGQBSM] = dicBGQBSM[strBGQBSM] + 1; else dicBGQBSM.Add(strBGQBSM, 1);
                     if (dicBGHBSM.ContainsKey(strBGHBSM)) dicBGHBSM[strBGHBSM] = dicBGHBSM[strBGHBSM] + 1; else dicBGHBSM.Add(strBGHBSM, 1);
                 }
+                if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
                 IQueryFilter qf = new QueryFilterClass();
                 qf.WhereClause = "BGQCZCLX = BGHCZCLX and BGQCZCDM = BGHCZCDM and BGQCZCMC = BGHCZCMC";
                 featurecursor = pGxgcLayer.FeatureClass.Update(qf, true);
@@ -797,6 +802,7 @@ namespace IDGForNDBG
                     }
                 }
                 featurecursor.Flush();
+                if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
 
                 qf.WhereClause = "BGXW='9'";
                 (pGxgcLayer.FeatureClass as ITable).DeleteSearchedRows(qf);
@@ -815,6 +821,7 @@ namespace IDGForNDBG
                     }
                 }
                 featurecursor.Flush();
+                if (Marshal.IsComObject(featurecursor)) Marshal.ReleaseComObject(featurecursor);
 
                 qf.WhereClause = "BSM='-1'";
                 (pGxLayer.FeatureClass as ITable).DeleteSearchedRows(qf);
@@ -949,6 +956,8 @@ namespace IDGForNDBG
                     if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, strBGHBSM_Value);
                     if (iBGQ_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGQ_CZCMC_Index, strBGQCZCMC_Value);
                     if (iBGMJ_Index != -1) pFeatureBuffer.set_Value(iBGMJ_Index, dMJ);
+                    // No code, or one the dictionary lacks, gives no name rather than the last piece's.
+                    if (iBGH_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCMC_Index, "");
                     if (iBGH_CZCMC_Index != -1 && !String.IsNullOrWhiteSpace(strCZCDM_Vlaue))
                     {
 
@@ -1039,6 +1048,8 @@ namespace IDGForNDBG
                     }
                     if (iBGH_CZCDM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCDM_Index, bghCZCDM);
                     if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, bghCZCDM_gxgc);
+                    // No code, or one the dictionary lacks, gives no name rather than the last piece's.
+                    if (iBGH_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCMC_Index, "");
                     if (iBGH_CZCMC_Index != -1 && !String.IsNullOrWhiteSpace(bghCZCDM))
                     {
 
@@ -1137,6 +1148,8 @@ namespace IDGForNDBG
                     if (iBGH_CZCDM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCDM_Index, strCZCDM_Vlaue);
                     if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, bghCZCDM_gxgc);
                     if (iBGMJ_Index != -1) pFeatureBuffer.set_Value(iBGMJ_Index, dMJ);
+                    // No code, or one the dictionary lacks, gives no name rather than the last piece's.
+                    if (iBGH_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCMC_Index, "");
                     if (iBGH_CZCMC_Index != -1 && !String.IsNullOrWhiteSpace(strCZCDM_Vlaue))
                     {
 
@@ -1330,9 +1343,8 @@ namespace IDGForNDBG
                 IWorkspace2 pInWorkspace2 = pInWork as IWorkspace2;
                 if (pInWorkspace2 != null)
                 {
-                    // Only feature class names are checked. A plain table with this name fails the
-                    // check and returns false.
-                    if (!pInWorkspace2.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName))
+                    // The name must exist as a plain table, the kind this method copies.
+                    if (!pInWorkspace2.get_NameExists(esriDatasetType.esriDTTable, tableName))
                     {
                         return false;
                     }
@@ -1471,10 +1483,11 @@ namespace IDGForNDBG
             }
             catch (Exception ex)
             {
-                // Failures are only logged, so the ref layers may be left null or partly set.
-                // GenerateGXGC returns early when its overlay is null.
+                // A failure goes on to ExtractExe, which reports it, rather than leaving the ref
+                // layers null for a run that writes nothing.
                 LogAPI.Debug("获取城镇村范围数据失败：" + ex.Message);
                 LogAPI.Debug(ex);
+                throw;
             }
         }
         public void CalculateArea(object pParm)

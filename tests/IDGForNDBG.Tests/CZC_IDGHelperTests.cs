@@ -87,6 +87,61 @@ namespace IDGForNDBG.Tests
         }
 
         [Fact]
+        public void Execute_UnitCodesTheDictionaryLacks_WriteNoNameOfAnotherPiece()
+        {
+            IFeatureClass jcDltb, jcCzc, dltbgx, dltbgxgc;
+            ProjectInfo prj = NewCzcProject(out jcDltb, out jcCzc, out dltbgx, out dltbgxgc);
+            // village 1 (0..100) keeps its east half, its west half goes to a village the dictionary lacks;
+            // new 203 land (200..250) of village 2, then (300..350) of another village it lacks
+            TestData.Insert(jcCzc, Box(0, 100), "BSM", "370116293200000021", "CZCLX", "203", "CZCDM", Village1, "CZCMC", "一村", "CZCMJ", 10000.0);
+            TestData.Insert(dltbgx, Box(0, 50), "BSM", "P1", "DLBM", "0702", "ZLDWDM", "3701161010080000000", "CZCSXM", "203");
+            TestData.Insert(dltbgx, Box(200, 250), "BSM", "N1", "DLBM", "0702", "ZLDWDM", Village2, "CZCSXM", "203");
+            TestData.Insert(dltbgx, Box(300, 350), "BSM", "N2", "DLBM", "0702", "ZLDWDM", "3701161010090000000", "CZCSXM", "203");
+
+            Run(prj);
+
+            Assert.Equal(new[]
+            {
+                "BGXW=2,BGHCZCDM=" + Village1 + ",BGHCZCMC=一村",
+                "BGXW=2,BGHCZCDM=3701161010080000000,BGHCZCMC=",
+                "BGXW=3,BGHCZCDM=" + Village2 + ",BGHCZCMC=二村",
+                "BGXW=3,BGHCZCDM=3701161010090000000,BGHCZCMC=",
+            }, TestData.Rows(prj, "CZCDYDGXGC", "BGXW", "BGHCZCDM", "BGHCZCMC"));
+        }
+
+        [Fact]
+        public void Execute_OverlayFails_StopsBeforeClearingTheEarlierResult()
+        {
+            IFeatureClass jcDltb, jcCzc, dltbgx, dltbgxgc;
+            ProjectInfo prj = NewCzcProject(out jcDltb, out jcCzc, out dltbgx, out dltbgxgc);
+            TestData.Insert(jcCzc, Box(0, 100), "BSM", "370116293200000031", "CZCLX", "203", "CZCDM", Village1, "CZCMC", "一村", "CZCMJ", 10000.0);
+            // a self-intersecting parcel, which the overlay of the child program cannot take
+            string bowTie = string.Format(System.Globalization.CultureInfo.InvariantCulture, "POLYGON(({0} {2}, {1} {3}, {1} {2}, {0} {3}, {0} {2}))", X + 50, X + 150, Y, Y + 100);
+            TestData.Insert(dltbgx, bowTie, "BSM", "A1", "ZLDWDM", Village2, "CZCSXM", "203");
+            TestData.Insert(((IFeatureWorkspace)TestData.Open(prj.ZLDatabase)).OpenFeatureClass("CZCDYDGX"), Box(0, 100), "CZCLX", "203");
+
+            Run(prj);
+
+            Assert.Single(TestData.Rows(prj, "CZCDYDGX", "CZCLX"));
+        }
+
+        [Fact]
+        public void TableToTable_CopiesAPlainTable()
+        {
+            string dir = TestData.NewDir();
+            IWorkspace source = TestData.NewWorkspace(dir, "In.sqlite"), target = TestData.NewWorkspace(dir, "Out.sqlite");
+            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + Path.Combine(dir, "In.sqlite")))
+            {
+                con.Open();
+                new SQLiteCommand("CREATE TABLE Sys_Dicdetail (OBJECTID INTEGER PRIMARY KEY, CODE TEXT); INSERT INTO Sys_Dicdetail (CODE) VALUES ('370116')", con).ExecuteNonQuery();
+            }
+
+            Assert.True(new CZC_IDGHelper().TableToTable((IFeatureWorkspace)source, target, "Sys_Dicdetail"));
+            IRow row = ((IFeatureWorkspace)target).OpenTable("Sys_Dicdetail").Search(null, false).NextRow();
+            Assert.Equal("370116", row.get_Value(row.Fields.FindField("CODE")));
+        }
+
+        [Fact]
         public void Execute_ParcelsThatChangeOnlyTheirLocationUnit_GiveTheirTownAndVillageLandTheNewUnit()
         {
             IFeatureClass jcDltb, jcCzc, dltbgx, dltbgxgc;
