@@ -1367,7 +1367,9 @@ namespace IDGForNDBG
                 IWorkspace2 pWorkspace2 = pInWork as IWorkspace2;
                 if (pWorkspace2 != null)
                 {
-                    if (!pWorkspace2.get_NameExists(esriDatasetType.esriDTTable, tableName))
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!pWorkspace2.get_NameExists(esriDatasetType.esriDTAny, tableName))
                     {
                         return false;
                     }

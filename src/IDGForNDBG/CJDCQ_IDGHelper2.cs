@@ -1143,7 +1143,9 @@ namespace IDGForNDBG
                 IWorkspace2 _ws = pInWork as IWorkspace2;
                 if (_ws != null)
                 {
-                    if (!_ws.NameExists[esriDatasetType.esriDTTable, tableName])
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!_ws.NameExists[esriDatasetType.esriDTAny, tableName])
                     {
                         return false;
                     }

@@ -1343,8 +1343,9 @@ namespace IDGForNDBG
                 IWorkspace2 pInWorkspace2 = pInWork as IWorkspace2;
                 if (pInWorkspace2 != null)
                 {
-                    // The name must exist as a plain table, the kind this method copies.
-                    if (!pInWorkspace2.get_NameExists(esriDatasetType.esriDTTable, tableName))
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!pInWorkspace2.get_NameExists(esriDatasetType.esriDTAny, tableName))
                     {
                         return false;
                     }

@@ -120,7 +120,7 @@ namespace IDGForNDBG
                         IWorkspace pWorkspace = factory.OpenFromFile(finfo.DirectoryName, 0);
                         DRWorkspaceAPI = new WorkspaceAPI(pWorkspace);
                         // A shapefile class is opened by its file name without the extension.
-                        drFeatureClassAPI = DRWorkspaceAPI.OpenFeatureClass2(finfo.Name.Split('.')[0]);
+                        drFeatureClassAPI = DRWorkspaceAPI.OpenFeatureClass2(Path.GetFileNameWithoutExtension(finfo.Name));
                         drFeatureLayer = new FeatureLayerClass() { FeatureClass = drFeatureClassAPI.FeatureClass };
                     }
                     GPParamClass gp = new GPParamClass();
@@ -561,16 +561,12 @@ namespace IDGForNDBG
                 pLayerSourceHelper.BgWsAPI = new WorkspaceAPI(BGPath, WorkspaceTypeEnum.PersonalGeodatabase);
                 if (pLayerSourceHelper.BgWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开变更数据库失败！");
-                    // If the change or incremental database fails to open, the helper is returned
-                    // with its layers unset and no error is raised.
-                    return pLayerSourceHelper;
+                    throw new Exception("Err:打开变更数据库失败！");
                 }
                 pLayerSourceHelper.ZlWsAPI = new WorkspaceAPI(ZLPath, WorkspaceTypeEnum.PersonalGeodatabase);
                 if (pLayerSourceHelper.ZlWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开增量数据库失败！");
-                    return pLayerSourceHelper;
+                    throw new Exception("Err:打开增量数据库失败！");
                 }
                 pLayerSourceHelper.NmWsAPI = new WorkspaceAPI(NMPath, WorkspaceTypeEnum.PersonalGeodatabase);
 

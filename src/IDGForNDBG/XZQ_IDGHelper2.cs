@@ -228,17 +228,13 @@ namespace IDGForNDBG
                 BgWsAPI = new WorkspaceAPI(bgDataBaseDir, WorkspaceTypeEnum.FileGDB);
                 if (BgWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开变更数据库失败！");
-                    // Returning here leaves the layers unopened. The caller then fails when it
-                    // reads them.
-                    return;
+                    throw new Exception("Err:打开变更数据库失败！");
                 }
 
                 ZlWsAPI = new WorkspaceAPI(zlDataBaseDir, WorkspaceTypeEnum.FileGDB);
                 if (ZlWsAPI.CurrentWorkspace == null)
                 {
-                    Console.WriteLine("打开增量数据库失败！");
-                    return;
+                    throw new Exception("Err:打开增量数据库失败！");
                 }
 
                 NmWsAPI = new WorkspaceAPI(nmDataBaseDir, WorkspaceTypeEnum.FileGDB);
@@ -1089,7 +1085,9 @@ namespace IDGForNDBG
                 IWorkspace2 tmpInwork = pInWork as IWorkspace2;
                 if (tmpInwork != null)
                 {
-                    if (!tmpInwork.get_NameExists(esriDatasetType.esriDTTable, tableName))
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!tmpInwork.get_NameExists(esriDatasetType.esriDTAny, tableName))
                     {
                         return false;
                     }

@@ -546,9 +546,9 @@ namespace IDGForNDBG
                 IWorkspace2 pInWork1 = pInWork as IWorkspace2;
                 if (pInWork1 != null)
                 {
-                    // Returns false when the name exists neither as a feature class nor as a plain
-                    // table in the input workspace.
-                    if (!pInWork1.get_NameExists(esriDatasetType.esriDTFeatureClass, tableName) && !pInWork1.get_NameExists(esriDatasetType.esriDTTable, tableName))
+                    // Any dataset type is accepted: a plain table as well as a feature class is
+                    // copied as a table.
+                    if (!pInWork1.get_NameExists(esriDatasetType.esriDTAny, tableName))
                     {
                         return false;
                     }
