@@ -83,11 +83,7 @@ namespace IDGForNDBG.Tests
         public void ExeCJDCQ_StartOfYearLinesWithoutBSM_WritesTheLinesWithBSMsFromTheCode()
         {
             ProjectInfo prj = StripOfAMovedIntoB();
-            IFeatureClass jx = ((IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass("CJDCQJX");
-            IFeatureCursor cursor = jx.Update(null, false);
-            for (IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
-                f.set_Value(jx.FindField("BSM"), DBNull.Value);
-            cursor.Flush();
+            AreaProject.LineBSMs(prj, "CJDCQJX", oid => DBNull.Value);
 
             Run(prj);
 

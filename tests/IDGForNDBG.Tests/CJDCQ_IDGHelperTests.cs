@@ -97,6 +97,16 @@ namespace IDGForNDBG.Tests
             return path;
         }
 
+        /// <summary>Gives every start-of-year line of class jx (in JC.gdb) the BSM bsm(OID).</summary>
+        public static void LineBSMs(ProjectInfo prj, string jx, Func<int, object> bsm)
+        {
+            IFeatureClass fc = ((IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass(jx);
+            IFeatureCursor cursor = fc.Update(null, false);
+            for (IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
+                f.set_Value(fc.FindField("BSM"), bsm(f.OID));
+            cursor.Flush();
+        }
+
         public static IFeatureClass CreateLineClass(IWorkspace ws, string name, params string[] fields)
         {
             FieldsClass list = new FieldsClass();

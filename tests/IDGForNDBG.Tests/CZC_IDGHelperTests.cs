@@ -129,12 +129,7 @@ namespace IDGForNDBG.Tests
         public void TableToTable_CopiesAPlainTable()
         {
             string dir = TestData.NewDir();
-            IWorkspace source = TestData.NewWorkspace(dir, "In.sqlite"), target = TestData.NewWorkspace(dir, "Out.sqlite");
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + Path.Combine(dir, "In.sqlite")))
-            {
-                con.Open();
-                new SQLiteCommand("CREATE TABLE Sys_Dicdetail (OBJECTID INTEGER PRIMARY KEY, CODE TEXT); INSERT INTO Sys_Dicdetail (CODE) VALUES ('370116')", con).ExecuteNonQuery();
-            }
+            IWorkspace source = TestData.NewWorkspace(dir, "In.sqlite", "CREATE TABLE Sys_Dicdetail (OBJECTID INTEGER PRIMARY KEY, CODE TEXT); INSERT INTO Sys_Dicdetail (CODE) VALUES ('370116')"), target = TestData.NewWorkspace(dir, "Out.sqlite");
 
             Assert.True(new CZC_IDGHelper().TableToTable((IFeatureWorkspace)source, target, "Sys_Dicdetail"));
             IRow row = ((IFeatureWorkspace)target).OpenTable("Sys_Dicdetail").Search(null, false).NextRow();

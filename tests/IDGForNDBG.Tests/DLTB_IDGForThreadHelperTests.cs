@@ -2,8 +2,6 @@ using ESRI.ArcGIS.Geodatabase;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
 using System.Collections.Generic;
-using System.Data.SQLite;
-using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -56,12 +54,7 @@ namespace IDGForNDBG.Tests
         public void TableToTable_CopiesAPlainTableOfTheTemporaryDatabase()
         {
             string dir = TestData.NewDir();
-            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite");
-            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Temp.sqlite")))
-            {
-                c.Open();
-                new SQLiteCommand("CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')", c).ExecuteNonQuery();
-            }
+            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite", "CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')");
             IWorkspace target = TestData.NewWorkspace(dir, "ZL.gdb");
 
             Assert.True(new DLTB_IDGForThreadHelper().TableToTable((IFeatureWorkspace)source, target, "ZLHZ"));

@@ -3,8 +3,6 @@ using ESRI.ArcGIS.Geodatabase;
 using KGIS.Framework.AE;
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
-using System.IO;
 using Xunit;
 
 namespace IDGForNDBG.Tests
@@ -42,12 +40,7 @@ namespace IDGForNDBG.Tests
         public void TableToTable_CopiesAPlainTable()
         {
             string dir = TestData.NewDir();
-            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite");
-            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, "Temp.sqlite")))
-            {
-                c.Open();
-                new SQLiteCommand("CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')", c).ExecuteNonQuery();
-            }
+            IWorkspace source = TestData.NewWorkspace(dir, "Temp.sqlite", "CREATE TABLE ZLHZ (OBJECTID INTEGER PRIMARY KEY, DLBM TEXT); INSERT INTO ZLHZ (DLBM) VALUES ('0101')");
             IWorkspace target = TestData.NewWorkspace(dir, "ZL.gdb");
 
             Assert.True(new DLTB_IDGHelper().TableToTable((IFeatureWorkspace)source, target, "ZLHZ"));

@@ -6,6 +6,7 @@ using NetTopologySuite.IO;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,18 @@ namespace IDGForNDBG.Tests
             IWorkspaceFactory factory = name.EndsWith(".gdb") ? (IWorkspaceFactory)new FileGDBWorkspaceFactoryClass() : new SqlWorkspaceFactoryClass();
             IWorkspaceName wsName = factory.Create(dir, name, null, 0);
             return factory.OpenFromFile(wsName.PathName, 0);
+        }
+
+        /// <summary>Creates the SQLite workspace dir/name and runs sql in it (a plain table for the copy tests).</summary>
+        public static IWorkspace NewWorkspace(string dir, string name, string sql)
+        {
+            IWorkspace ws = NewWorkspace(dir, name);
+            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, name)))
+            {
+                c.Open();
+                new SQLiteCommand(sql, c).ExecuteNonQuery();
+            }
+            return ws;
         }
 
         public static IWorkspace Open(string path)

@@ -3,8 +3,6 @@ using KGIS.Framework.AE.ExtensionMethod;
 using Kingo.PluginServiceInterface;
 using Kingo.PluginServiceInterface.Model;
 using System.Collections.Generic;
-using System.Data.SQLite;
-using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -19,8 +17,8 @@ namespace IDGForNDBG.Tests
             AreaProject.Parcel(prj, AreaProject.Strip(x, width), width * 100, "XZQDM", xzqdm);
         }
 
-        [Fact]
-        public void ExeXZQ_StripOfAMovedIntoB_WritesTheSplitAndMergeWithNewBSMsAndTheirLines()
+        /// <summary>The year-end parcels after the strip 60..100 of A moved into B.</summary>
+        private static ProjectInfo StripOfAMovedIntoB()
         {
             ProjectInfo prj = AreaProject.New("行政区", "XZQ", "XZQDM", "XZQMC", Towns, "660200", "XZQDM");
             CJDCQ_IDGHelper2Tests.Dictionary(prj, Towns, "村A", "村B", "村C");
@@ -29,6 +27,13 @@ namespace IDGForNDBG.Tests
             Parcel(prj, 100, 100, Towns[1]);
             Parcel(prj, 200, 100, Towns[2]);
             AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            return prj;
+        }
+
+        [Fact]
+        public void ExeXZQ_StripOfAMovedIntoB_WritesTheSplitAndMergeWithNewBSMsAndTheirLines()
+        {
+            ProjectInfo prj = StripOfAMovedIntoB();
 
             AreaProject.Run(new XZQ_IDGHelper2().Execute, new IDGParameter() { PrjInfo = prj, ExeXZQ = true });
 
@@ -68,12 +73,7 @@ namespace IDGForNDBG.Tests
         public void TableToTable_AnAttributeTable_IsCopied()
         {
             string dir = TestData.NewDir();
-            IWorkspace source = TestData.NewWorkspace(dir, "In.sqlite"), target = TestData.NewWorkspace(dir, "Out.sqlite");
-            using (SQLiteConnection c = new SQLiteConnection("Data Source=" + Path.Combine(dir, "In.sqlite")))
-            {
-                c.Open();
-                new SQLiteCommand("CREATE TABLE XZQDIC (OBJECTID INTEGER PRIMARY KEY, XZQDM TEXT); INSERT INTO XZQDIC (XZQDM) VALUES ('370116101')", c).ExecuteNonQuery();
-            }
+            IWorkspace source = TestData.NewWorkspace(dir, "In.sqlite", "CREATE TABLE XZQDIC (OBJECTID INTEGER PRIMARY KEY, XZQDM TEXT); INSERT INTO XZQDIC (XZQDM) VALUES ('370116101')"), target = TestData.NewWorkspace(dir, "Out.sqlite");
 
             Assert.True(XZQ_IDGHelper2.TableToTable((IFeatureWorkspace)source, target, "XZQDIC"));
             ITable copy = ((IFeatureWorkspace)target).OpenTable("XZQDIC");
@@ -83,17 +83,8 @@ namespace IDGForNDBG.Tests
         [Fact]
         public void ExeXZQ_StartOfYearLinesWithoutAnEighteenCharacterBSM_StillWritesTheLines()
         {
-            ProjectInfo prj = AreaProject.New("行政区", "XZQ", "XZQDM", "XZQMC", Towns, "660200", "XZQDM");
-            CJDCQ_IDGHelper2Tests.Dictionary(prj, Towns, "村A", "村B", "村C");
-            IFeatureClass jx = ((IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass("XZQJX");
-            IFeatureCursor cursor = jx.Update(null, false);
-            for (IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
-                f.set_Value(jx.FindField("BSM"), "J" + f.OID);
-            Parcel(prj, 0, 60, Towns[0]);
-            Parcel(prj, 60, 40, Towns[1]);
-            Parcel(prj, 100, 100, Towns[1]);
-            Parcel(prj, 200, 100, Towns[2]);
-            AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            ProjectInfo prj = StripOfAMovedIntoB();
+            AreaProject.LineBSMs(prj, "XZQJX", oid => "J" + oid);
 
             AreaProject.Run(new XZQ_IDGHelper2().Execute, new IDGParameter() { PrjInfo = prj, ExeXZQ = true });
 

@@ -37,6 +37,18 @@ namespace IDGForNDBG.Tests
             AreaProject.Parcel(prj, AreaProject.Strip(x, width), width * 100, "XZQDM", xzqdm);
         }
 
+        /// <summary>The year-end parcels after the strip 60..100 of A moved into B.</summary>
+        private static ProjectInfo StripOfAMovedIntoB()
+        {
+            ProjectInfo prj = NewProject();
+            Parcel(prj, 0, 60, Towns[0]);
+            Parcel(prj, 60, 40, Towns[1]);
+            Parcel(prj, 100, 100, Towns[1]);
+            Parcel(prj, 200, 100, Towns[2]);
+            AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            return prj;
+        }
+
         private static void Run(ProjectInfo prj)
         {
             AreaProject.Run(new XZQ_IDGHelper().Execute, new IDGParameter() { PrjInfo = prj, ExeXZQ = true });
@@ -45,12 +57,7 @@ namespace IDGForNDBG.Tests
         [Fact]
         public void ExeXZQ_AsTest2RunsIt_WritesTheChangeOfTheTwoRegionsAndTheirLines()
         {
-            ProjectInfo prj = NewProject();
-            Parcel(prj, 0, 60, Towns[0]);
-            Parcel(prj, 60, 40, Towns[1]);
-            Parcel(prj, 100, 100, Towns[1]);
-            Parcel(prj, 200, 100, Towns[2]);
-            AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            ProjectInfo prj = StripOfAMovedIntoB();
 
             Run(prj);
 
@@ -67,16 +74,8 @@ namespace IDGForNDBG.Tests
         [Fact]
         public void ExeXZQ_StartOfYearLinesWithoutAnEighteenCharacterBSM_NumberTheNewLinesFromTheCode()
         {
-            ProjectInfo prj = NewProject();
-            ESRI.ArcGIS.Geodatabase.IFeatureClass jx = ((ESRI.ArcGIS.Geodatabase.IFeatureWorkspace)TestData.Open(prj.JCKPath)).OpenFeatureClass("XZQJX");
-            ESRI.ArcGIS.Geodatabase.IFeatureCursor cursor = jx.Update(null, false);
-            for (ESRI.ArcGIS.Geodatabase.IFeature f; (f = cursor.NextFeature()) != null; cursor.UpdateFeature(f))
-                f.set_Value(jx.FindField("BSM"), "J" + f.OID);
-            Parcel(prj, 0, 60, Towns[0]);
-            Parcel(prj, 60, 40, Towns[1]);
-            Parcel(prj, 100, 100, Towns[1]);
-            Parcel(prj, 200, 100, Towns[2]);
-            AreaProject.Change(prj, AreaProject.Strip(60, 40), "0");
+            ProjectInfo prj = StripOfAMovedIntoB();
+            AreaProject.LineBSMs(prj, "XZQJX", oid => "J" + oid);
 
             Run(prj);
 
