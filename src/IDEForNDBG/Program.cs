@@ -82,8 +82,8 @@ namespace IDEForNDBG
             {
                 var start = DateTime.Now;
                 byte[] bytes = Convert.FromBase64String(pParm);
-                string customerName = Encoding.UTF8.GetString(bytes);
-                var idgPar = SerializeAPI.DeserializeToObject<IDGParameter>(customerName);
+                string xml = Encoding.UTF8.GetString(bytes);
+                var idgPar = SerializeAPI.DeserializeToObject<IDGParameter>(xml);
                 if (idgPar == null)
                     return;
                 #region 封装PrjInfo
@@ -111,14 +111,14 @@ namespace IDEForNDBG
                     var kcdlxs = element.Attributes("KCDLXS").Single().Value;
                     // Convert.ToDecimal uses the current culture, so the separator written in the
                     // config must match it.
-                    var value = Convert.ToDecimal(element.Attributes("KCDLXS").Single().Value == "" ? "0" : element.Attributes("KCDLXS").Single().Value);
+                    var value = Convert.ToDecimal(kcdlxs == "" ? "0" : kcdlxs);
                     var key = $"{gdlx}-{gdpdjb}";
                     dic.Add(key, value);
                 }
                 idgPar.KCXSDic = dic;
                 if (idgPar.PrjInfo.ListZLXXInfo == null) {
                     idgPar.PrjInfo.ListZLXXInfo=new System.Collections.ObjectModel.ObservableCollection<ZLXXInfo>();
-                };
+                }
                 #region 获取临时GBD名称
                 // Saved because DLTB extraction can change ZLDatabase; it is restored right after
                 // that step.
@@ -203,13 +203,12 @@ namespace IDEForNDBG
             List<string> par = new List<string>();
             par.Add("XZQDM");
             par.Add("MSSM");
-            string[] str1 = new string[5];
-            string str2 = @"D:\测试\年度变更建库\莱芜区(370116)\工程目录\莱芜1102\NMDB.gdb\DLTB_NMK";
-            string str3 =  "aa";
-            string str4 = @"D:\测试\年度变更建库\莱芜区(370116)\工程目录\莱芜1102\NMDB.gdb\XZQ";
-            var str5 = string.Join(";",par);
-            string str6 = "Dissolve";
-           string res= IDGForNDBG.GPHelper.Instance.ExeGPForProces(str2,str3,str4,str5,str6);
+            string inputPath = @"D:\测试\年度变更建库\莱芜区(370116)\工程目录\莱芜1102\NMDB.gdb\DLTB_NMK";
+            string inputPath2 =  "aa";
+            string outputPath = @"D:\测试\年度变更建库\莱芜区(370116)\工程目录\莱芜1102\NMDB.gdb\XZQ";
+            var fields = string.Join(";",par);
+            string gpType = "Dissolve";
+           string res= IDGForNDBG.GPHelper.Instance.ExeGPForProces(inputPath,inputPath2,outputPath,fields,gpType);
             Console.WriteLine(res);
 
             Console.WriteLine("执行完成，耗时：" + GetTime(start) + "秒");
@@ -261,7 +260,7 @@ namespace IDEForNDBG
                 var gdlx = element.Attributes("GDLX").Single().Value;
                 var gdpdjb = element.Attributes("GDPDJB").Single().Value;
                 var kcdlxs = element.Attributes("KCDLXS").Single().Value;
-                var value = Convert.ToDecimal(element.Attributes("KCDLXS").Single().Value == "" ? "0" : element.Attributes("KCDLXS").Single().Value);
+                var value = Convert.ToDecimal(kcdlxs == "" ? "0" : kcdlxs);
                 var key = $"{gdlx}-{gdpdjb}";
                 dic.Add(key, value);
             }
@@ -291,8 +290,8 @@ namespace IDEForNDBG
             }
             if(idgPar.ExeXZQ)
             {
-                IDGForNDBG.XZQ_IDGHelper hZHelper = new IDGForNDBG.XZQ_IDGHelper();
-                hZHelper.Execute(idgPar);
+                IDGForNDBG.XZQ_IDGHelper xzqHelper = new IDGForNDBG.XZQ_IDGHelper();
+                xzqHelper.Execute(idgPar);
             }
             if (idgPar.ExeCZC)
             {
