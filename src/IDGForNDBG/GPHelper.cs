@@ -22,21 +22,21 @@ namespace IDGForNDBG
         /// Empty or whitespace arguments are replaced with the literal "null", so the child always
         /// receives exactly five positional arguments.
         /// </summary>
-        public string ExeGPForProces(string args1, string args2, string args3, string args4, string args5)
+        public string ExeGPForProces(string inputPath, string inputPath2, string outputPath, string fields, string gpType)
         {
-            if (string.IsNullOrWhiteSpace(args1))
-                args1 = "null";
-            if (string.IsNullOrWhiteSpace(args2))
-                args2 = "null";
-            if (string.IsNullOrWhiteSpace(args3))
-                args3 = "null";
-            if (string.IsNullOrWhiteSpace(args4))
-                args4 = "null";
-            if (string.IsNullOrWhiteSpace(args5))
-                args5 = "null";
+            if (string.IsNullOrWhiteSpace(inputPath))
+                inputPath = "null";
+            if (string.IsNullOrWhiteSpace(inputPath2))
+                inputPath2 = "null";
+            if (string.IsNullOrWhiteSpace(outputPath))
+                outputPath = "null";
+            if (string.IsNullOrWhiteSpace(fields))
+                fields = "null";
+            if (string.IsNullOrWhiteSpace(gpType))
+                gpType = "null";
             // GPHelper.exe is resolved from the working directory and PATH. Each argument is
             // quoted so spaces in paths do not split it.
-            ProcessStartInfo info = new ProcessStartInfo("GPHelper.exe", string.Format("{0} {1} {2} {3} {4}", QuoteArgument(args1), QuoteArgument(args2), QuoteArgument(args3), QuoteArgument(args4), QuoteArgument(args5)));
+            ProcessStartInfo info = new ProcessStartInfo("GPHelper.exe", string.Format("{0} {1} {2} {3} {4}", QuoteArgument(inputPath), QuoteArgument(inputPath2), QuoteArgument(outputPath), QuoteArgument(fields), QuoteArgument(gpType)));
             info.UseShellExecute = false;
             info.CreateNoWindow = true;
             info.RedirectStandardError = true;
@@ -114,8 +114,6 @@ namespace IDGForNDBG
             }
             process.WaitForExit();
             process.Close();
-            var result = sb.ToString();
-            sb.Clear();
             return line;
         }
 
