@@ -75,9 +75,6 @@ namespace IDGForNDBG
         // 返回抛出异常
         public void Throw()
         {
-            // Read without GetTime, which would reset ItemStartTime before the Err that follows.
-            string pTime = (DateTime.Now - InitTime).TotalSeconds.ToString();
-
             string pMsg = string.Empty;
             for (int i = 0; i < MsgNum; i++)
             {
