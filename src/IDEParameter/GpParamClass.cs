@@ -29,10 +29,10 @@ namespace IDEParameter
         /// Excluded from XML serialization; reads through FirstFeatureLayer, so each access
         /// deserializes the layer string again.
         /// </summary>
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类1
         /// </summary>
+        [XmlIgnore]
         public IFeatureClass FirstFeatureClass
         {
             get
@@ -46,10 +46,10 @@ namespace IDEParameter
         /// <summary>
         /// Same as FirstFeatureClass: every read rebuilds the layer from StrSecondFeatureLayer.
         /// </summary>
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类2
         /// </summary>
+        [XmlIgnore]
         public IFeatureClass SecondFeatureClass
         {
             get
@@ -78,10 +78,10 @@ namespace IDEParameter
         /// never short-cuts the deserialization.
         /// </summary>
         private IFeatureLayer firstFeatureLayer;
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类图层1
         /// </summary>
+        [XmlIgnore]
         public IFeatureLayer FirstFeatureLayer
         {
             get
@@ -113,10 +113,10 @@ namespace IDEParameter
         /// Plain in-memory layer with no string backing, so it is lost when the object goes through
         /// XML.
         /// </summary>
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类图层1
         /// </summary>
+        [XmlIgnore]
         public IFeatureLayer FirstFeatureLayer2 { get; set; }
 
         /// <summary>
@@ -136,10 +136,10 @@ namespace IDEParameter
         /// Overwritten on every get, like firstFeatureLayer.
         /// </summary>
         private IFeatureLayer secondFeatureLayer;
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类图层2
         /// </summary>
+        [XmlIgnore]
         public IFeatureLayer SecondFeatureLayer
         {
             get
@@ -176,10 +176,10 @@ namespace IDEParameter
         /// Overwritten on every get, like firstFeatureLayer.
         /// </summary>
         private IFeatureLayer thirdFeatureLayer;
-        [XmlIgnore]
         /// <summary>
         /// 输入要素类图层3
         /// </summary>
+        [XmlIgnore]
         public IFeatureLayer ThirdFeatureLayer
         {
             get
@@ -329,107 +329,107 @@ namespace IDEParameter
     public class ParmForDLTB
     {
         /// <summary>
-        /// 变更前土地图层
+        /// 变更地类图斑图层
         /// </summary>
         public string StrBG_TBLay { get; set; }
 
         /// <summary>
-        /// 近期土地图层
+        /// 年初地类图斑图层
         /// </summary>
         public string StrJC_TBLay { get; set; }
 
         /// <summary>
-        /// 近期行政区图层
+        /// 年初行政区图层
         /// </summary>
         public string StrJC_XZQLay { get; set; }
 
         /// <summary>
-        /// 近期城镇村图层
+        /// 年初村级调查区图层
         /// </summary>
         public string StrJC_CJDCQLay { get; set; }
         /// <summary>
-        /// 近期村镇村图层
+        /// 年初城镇村等用地图层
         /// </summary>
         public string StrJC_CZCLay { get; set; }
 
         /// <summary>
-        /// 近期行政区界限图层
+        /// 年初行政区界线图层
         /// </summary>
         public string StrJC_XZQJXLay { get; set; }
 
         /// <summary>
-        /// 近期城镇村界线图层
+        /// 年初村级调查区界线图层
         /// </summary>
         public string StrJC_CJDCQJXLay { get; set; }
 
         /// <summary>
-        /// 近期工地地表图层
+        /// 年初耕地等别图层
         /// </summary>
         public string StrJC_GDDBLay { get; set; }
 
         /// <summary>
-        /// 国线土地图层
+        /// 更新地类图斑图层
         /// </summary>
         public string StrGX_TBLay { get; set; }
         /// <summary>
-        /// 国线土地图层
+        /// 地类图斑更新过程图层
         /// </summary>
         public string StrGXGC_TBLay { get; set; }
 
         /// <summary>
-        /// 国线行政区图层
+        /// 更新行政区图层
         /// </summary>
         public string StrGX_XZQLay { get; set; }
         /// <summary>
-        /// 国线行政区图层
+        /// 行政区更新过程图层
         /// </summary>
         public string StrGXGC_XZQLay { get; set; }
         /// <summary>
-        /// 国线市级城镇村图层
+        /// 更新村级调查区图层
         /// </summary>
         public string StrGX_CJDCQLay { get; set; }
         /// <summary>
-        /// 国线市级城镇村图层
+        /// 村级调查区更新过程图层
         /// </summary>
         public string StrGXGC_CJDCQLay { get; set; }
         /// <summary>
-        /// 国线村镇村图层
+        /// 更新城镇村等用地图层
         /// </summary>
         public string StrGX_CZCLay { get; set; }
         /// <summary>
-        /// 国线村镇村图层
+        /// 城镇村等用地更新过程图层
         /// </summary>
         public string StrGXGC_CZCLay { get; set; }
         /// <summary>
-        /// 国线工地地表图层
+        /// 更新耕地等别图层
         /// </summary>
         public string StrGX_GDDBLay { get; set; }
         /// <summary>
-        /// 国线行政区界线图层
+        /// 更新行政区界线图层
         /// </summary>
         public string StrGX_XZQJXLay { get; set; }
         /// <summary>
-        /// 国线市级城镇村界线图层
+        /// 更新村级调查区界线图层
         /// </summary>
         public string StrGX_CJDCQJXLay { get; set; }
 
         /// <summary>
-        /// 转零下载信息
+        /// 坐落单位变更信息
         /// </summary>
         public string StrListZLXXInfo { get; set; }
 
         /// <summary>
-        /// 内Mongodb数据文件名称
+        /// 年末数据图层
         /// </summary>
         public string StrNMLayer { get; set; }
 
         /// <summary>
-        /// 内Mongodb数据土地文件的名称
+        /// 年末地类图斑图层
         /// </summary>
         public string StrNMTBLayer { get; set; }
 
         /// <summary>
-        /// 缓存路径
+        /// 工程目录
         /// </summary>
         public string ProjDir { get; set; }
 

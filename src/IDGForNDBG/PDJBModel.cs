@@ -6,12 +6,12 @@ namespace IDGForNDBG
     public class PDJBModel
     {
         /// <summary>
-        /// 地类编码
+        /// 坡度级别
         /// </summary>
         public string PDJB { get; set; }
 
         /// <summary>
-        /// 地类面积
+        /// 面积
         /// </summary>
         public double MJ { get; set; }
     }
