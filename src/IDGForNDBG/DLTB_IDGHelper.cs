@@ -405,7 +405,7 @@ namespace IDGForNDBG
                     }
                     else
                     {
-                        double shapeAre0 = pFeature.get_Value(pFeature.Fields.FindField("SHAPE_AREA")).ToDouble(0);
+                        double shapeArea = pFeature.get_Value(pFeature.Fields.FindField("SHAPE_AREA")).ToDouble(0);
                         List<PDJBModel> tmpList = resultDic[pFeature.OID];
                         // The grade with the largest summed area within the parcel wins, e.g.
                         // grade 2 with 300 m² beats grade 3 with 120 m².
@@ -419,7 +419,7 @@ namespace IDGForNDBG
 
                         #region 2、赋值地类系数和耕地类型
                         string dlbm = pFeature.get_Value(dlbmIdx).ToString();
-                        string gdlx = pFeature.get_Value(bsmindex).ToString();
+                        string bsm = pFeature.get_Value(bsmindex).ToString();
                         string pdjb1 = string.Empty;
                         string gdlxTmp = pFeature.get_Value(gdlxIdx).ToTrim();
                         // Grade 1 carries no cultivated-land type, so the type is cleared and only
@@ -526,24 +526,24 @@ namespace IDGForNDBG
 
                 if (zldwdmIndex == -1 || tbbhIndex == -1) continue;
 
-                string zwdwdm = pRow.get_Value(zldwdmIndex).ToTrim();
+                string zldwdm = pRow.get_Value(zldwdmIndex).ToTrim();
                 // The first six characters of the location code are replaced by the project CODE,
                 // so counts from different source codes merge under one key. Codes shorter than
                 // six characters throw here.
-                zwdwdm = Parm.PrjInfo.CODE + zwdwdm.Substring(6);
+                zldwdm = Parm.PrjInfo.CODE + zldwdm.Substring(6);
 
                 int tbbh = 0;
                 // TBBH values that do not parse count as 0.
                 int.TryParse(pRow.get_Value(tbbhIndex).ToString(), out tbbh);
 
-                if (result.ContainsKey(zwdwdm))
+                if (result.ContainsKey(zldwdm))
                 {
-                    if (result[zwdwdm] < tbbh)
-                        result[zwdwdm] = tbbh;
+                    if (result[zldwdm] < tbbh)
+                        result[zldwdm] = tbbh;
                 }
                 else
                 {
-                    result.Add(zwdwdm, tbbh);
+                    result.Add(zldwdm, tbbh);
                 }
             }
             if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
@@ -610,10 +610,10 @@ namespace IDGForNDBG
             tabSort.set_Ascending("BSM", false);
             tabSort.Sort(null);
 
-            ICursor orsor = tabSort.Rows;
+            ICursor pCursor = tabSort.Rows;
 
-            IRow tmpRow = orsor.NextRow();
-            if (Marshal.IsComObject(orsor)) Marshal.ReleaseComObject(orsor);
+            IRow tmpRow = pCursor.NextRow();
+            if (Marshal.IsComObject(pCursor)) Marshal.ReleaseComObject(pCursor);
             if (tmpRow != null)
             {
                 int maxIndex = 0;
@@ -641,8 +641,8 @@ namespace IDGForNDBG
                 string str1 = maxIndex.ToString();
                 // Left-pads the sequence back to 9 digits so the returned code stays 18 characters
                 // long.
-                int lngth = 9 - str1.Length;
-                for (int i = 0; i < lngth; i++)
+                int padLength = 9 - str1.Length;
+                for (int i = 0; i < padLength; i++)
                 {
                     str1 = 0.ToString() + str1;
                 }
@@ -684,15 +684,15 @@ namespace IDGForNDBG
                 // Positive means the parcels sum above the control area and must shrink; negative
                 // means they must grow. The value is rounded to 2 decimals because areas are
                 // balanced in steps of 0.01.
-                double tmp98 = Math.Round((shpList.Sum(s => s.bgmj) - pKZMJ), 2);
+                double diffArea = Math.Round((shpList.Sum(s => s.bgmj) - pKZMJ), 2);
 
                 // Repeats until the rounded sum matches the control total, because floating-point
                 // subtraction can leave a residue after one pass.
-                while (Math.Round(tmp98, 2) != 0)
+                while (Math.Round(diffArea, 2) != 0)
                 {
                     // Number of 0.01 steps still to distribute, e.g. a difference of 0.07 over 3
                     // parcels gives 7 steps.
-                    int loopCount = (int)(Math.Abs(Math.Round(tmp98, 2)) / 0.01);
+                    int loopCount = (int)(Math.Abs(Math.Round(diffArea, 2)) / 0.01);
                     // With 7 steps over 3 parcels this is 2 steps for every parcel.
                     int yu = loopCount / shpList.Count;
 
@@ -707,7 +707,7 @@ namespace IDGForNDBG
                         double mj = (yu + 1) * 0.01;
                         for (int i = 0; i < jiaShao; i++)
                         {
-                            if (tmp98 < 0)
+                            if (diffArea < 0)
                                 shpList[i].bgmj = shpList[i].bgmj + mj;
                             else
                                 shpList[i].bgmj = shpList[i].bgmj - mj;
@@ -722,7 +722,7 @@ namespace IDGForNDBG
                         // is adjusted twice in one pass.
                         for (int i = jiaShao; i < shpList.Count; i++)
                         {
-                            if (tmp98 < 0)
+                            if (diffArea < 0)
                                 shpList[i].bgmj = shpList[i].bgmj + mj;
                             else
                                 shpList[i].bgmj = shpList[i].bgmj - mj;
@@ -730,7 +730,7 @@ namespace IDGForNDBG
                     }
                     // The sum is recomputed from the adjusted areas so the next pass corrects any
                     // leftover rounding difference.
-                    tmp98 = Math.Round(shpList.Sum(s => s.bgmj), 2) - pKZMJ;
+                    diffArea = Math.Round(shpList.Sum(s => s.bgmj), 2) - pKZMJ;
                 }
             }
             catch (Exception ee)
@@ -918,17 +918,17 @@ namespace IDGForNDBG
 
                 IEnumDataset enumD = pOutWork.get_Datasets(esriDatasetType.esriDTTable);
                 enumD.Reset();
-                IDataset tamTable;
-                while ((tamTable = enumD.Next()) != null)
+                IDataset pDataset;
+                while ((pDataset = enumD.Next()) != null)
                 {
                     // Output names may be qualified with an owner prefix, so only the last
                     // dot-separated part is compared, ignoring case.
-                    string[] strnames = tamTable.Name.Split('.');
+                    string[] strnames = pDataset.Name.Split('.');
                     if (string.Equals(strnames[strnames.Length - 1], tableName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         // An existing table with the same name is deleted so the conversion can
                         // create it anew.
-                        tamTable.Delete();
+                        pDataset.Delete();
                         break;
                     }
                 }
