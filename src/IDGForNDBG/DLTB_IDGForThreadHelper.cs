@@ -365,8 +365,8 @@ namespace IDGForNDBG
         private static string GetMaxBSM(IFeatureClass fc)
         {
             string bsm = string.Empty;
-            int ex = fc.FindField("BSM");
-            if (ex == -1)
+            int bsmIndex = fc.FindField("BSM");
+            if (bsmIndex == -1)
                 return bsm;
             ITable fctable = fc as ITable;
             ITableSort pTableSort = new TableSortClass();
@@ -382,7 +382,7 @@ namespace IDGForNDBG
             if (pRow != null)
             {
                 int out_bsm = 0, out_in = 0;
-                string strbsm = pRow.get_Value(ex).ToString();
+                string strbsm = pRow.get_Value(bsmIndex).ToString();
                 if (strbsm.Length != 18)
                     return bsm;
 
@@ -405,8 +405,8 @@ namespace IDGForNDBG
                 string out_str = out_bsm.ToString();
                 // The parsed tail is padded back to nine digits with leading zeros, so the
                 // returned code is again 18 characters long.
-                int fInt = 9 - out_str.Length;
-                for (int i = 0; i < fInt; i++)
+                int padLength = 9 - out_str.Length;
+                for (int i = 0; i < padLength; i++)
                 {
                     out_str = "0" + out_str;
                 }
