@@ -40,7 +40,7 @@ namespace IDGForNDBG
         {
             IFeatureLayer pGXDataLayer = null;
             IFeatureLayer pGXGCLayer = null;
-            IWorkspaceAPI llyerTmpWsAPI = null;
+            IWorkspaceAPI gxTmpWsAPI = null;
             IFeatureClassAPI pOldFcAPI = null;
             IFeatureClassAPI pDissoveFc = null;
             IFeatureCursor pJCCursor = null;
@@ -73,25 +73,25 @@ namespace IDGForNDBG
                 //将变更层按县级行政编码抽取出来要素层 存放临时GDB 执行预变更
                 //获取更新后的变更图层
                 GPParamClass gpParam = new GPParamClass();
-                string fc = string.Empty;
+                string whereClause = string.Empty;
                 if (parm.Codes.Count > 0)
                 {
                     foreach (string item in parm.Codes)
                     {
-                        fc += string.Format(" ZLDWDM like '{0}%' or", item?.Replace("'", "''"));
+                        whereClause += string.Format(" ZLDWDM like '{0}%' or", item?.Replace("'", "''"));
                     }
                     // Each code adds " ZLDWDM like 'x%' or", so the trailing "or" is stripped by
                     // trimming 'r' and then 'o'. For codes "1501" and "1502" the clause becomes "
                     // ZLDWDM like '1501%' or ZLDWDM like '1502%' ". The code text ends in "%'", so
                     // the trim cannot eat into it.
-                    fc = fc.TrimEnd('r').TrimEnd('o');
+                    whereClause = whereClause.TrimEnd('r').TrimEnd('o');
                 }
 
-                if (string.IsNullOrWhiteSpace(fc)) fc = "1=1";
+                if (string.IsNullOrWhiteSpace(whereClause)) whereClause = "1=1";
 
                 gpParam.FirstFeatureLayer = layerHelper.JcTbLayer;
                 gpParam.SecondFeatureLayer = layerHelper.BgTbLayer;
-                gpParam.Where_clause = fc;
+                gpParam.Where_clause = whereClause;
                 gpParam.TempGDBPath = tempGx;
                 gpParam.IsGetOutPutFeature = true;
                 gpParam.GPType = EnumGPType.Intersect;
@@ -216,7 +216,7 @@ namespace IDGForNDBG
 
                     //计算面积
                     pJCCursor = pBgAfterPreLayer.FeatureClass.Search(new QueryFilterClass() { SubFields = "OBJECTID,BSM,TBMJ,SHAPE" }, true);
-                    int shapeIndex = pBgAfterPreLayer.FeatureClass.FindField("TBMJ");
+                    int tbmjIndex = pBgAfterPreLayer.FeatureClass.FindField("TBMJ");
                     int bsmIndex = pBgAfterPreLayer.FeatureClass.FindField("BSM");
                     pGXFeature = null;
                     Dictionary<int, double> fidBgmjDic = new Dictionary<int, double>();
@@ -279,8 +279,8 @@ namespace IDGForNDBG
 
                 Console.WriteLine("Msg:正在写入更新数据...");
                 //生成更新地类图斑
-                llyerTmpWsAPI = new WorkspaceAPI(gxGdb, WorkspaceTypeEnum.GDB);
-                pOldFcAPI = llyerTmpWsAPI.CreateFeatureClass("DLTBGX", ((IGeoDataset)layerHelper.GxTbLayer.FeatureClass).SpatialReference,
+                gxTmpWsAPI = new WorkspaceAPI(gxGdb, WorkspaceTypeEnum.GDB);
+                pOldFcAPI = gxTmpWsAPI.CreateFeatureClass("DLTBGX", ((IGeoDataset)layerHelper.GxTbLayer.FeatureClass).SpatialReference,
                     layerHelper.GxTbLayer.FeatureClass.Fields);
 
                 // Land classes in this list, which includes '1107A', skip the plain copy. They are
@@ -300,8 +300,8 @@ namespace IDGForNDBG
                 // attributes.
                 if (parm.ProjInfo.CODE.StartsWith("31"))
                 {
-                    IFeatureClassAPI llyerTmpDissolveWsAPI = new FeatureClassAPI(pOldFcAPI.FeatureClass);
-                    llyerTmpDissolveWsAPI.FcToFc(layerHelper.GxTbLayer.FeatureClass, null, false);
+                    IFeatureClassAPI sourceFcAPI = new FeatureClassAPI(pOldFcAPI.FeatureClass);
+                    sourceFcAPI.FcToFc(layerHelper.GxTbLayer.FeatureClass, null, false);
                 }
                 else
                 {
@@ -314,8 +314,8 @@ namespace IDGForNDBG
                     "DLBM","DLMC","QSXZ","QSDWDM","QSDWMC","ZLDWDM","ZLDWMC","KCDLBM","KCXS","GDLX","GDPDJB","TBXHDM", "TBXHMC","ZZSXDM","ZZSXMC","GDDB","FRDBS","CZCSXM","MSSM","HDMC" };
                     gpParam.GPType = EnumGPType.Dissolve;
                     GPHelper.Instance.ExeGPForProces(gpParam, ref pDissolveLayer);
-                    IFeatureClassAPI llyerTmpDissolveWsAPI = new FeatureClassAPI(pDissolveLayer.FeatureClass);
-                    llyerTmpDissolveWsAPI.FcToFc(layerHelper.GxTbLayer.FeatureClass, null, false);
+                    IFeatureClassAPI sourceFcAPI = new FeatureClassAPI(pDissolveLayer.FeatureClass);
+                    sourceFcAPI.FcToFc(layerHelper.GxTbLayer.FeatureClass, null, false);
                     #endregion 
                 }
 
@@ -335,7 +335,7 @@ namespace IDGForNDBG
                 GPHelper.Instance.ExeGPForProces(gpParam, ref pDissolveLayer2);
                 // DLTBBG is opened from the per-thread gxGdb. It must exist there before this
                 // call.
-                IFeatureClassAPI gxTmpDissolveWsAPI = llyerTmpWsAPI.OpenFeatureClass("DLTBBG");
+                IFeatureClassAPI gxTmpDissolveWsAPI = gxTmpWsAPI.OpenFeatureClass("DLTBBG");
 
                 IFeatureLayer pDissolveLayer3 = null;
 
@@ -373,13 +373,13 @@ namespace IDGForNDBG
             }
         }
 
-        public virtual string CreateTempFile(ThreadParam pType)
+        public virtual string CreateTempFile(ThreadParam pThreadParm)
         {
             string modelPath = string.Empty;
             try
             {
                 string tempDB = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template\\Temp.db");
-                string tempDir = pType.ProjInfo.ProjDir + "\\DLTB\\" + pType.ThreadName;
+                string tempDir = pThreadParm.ProjInfo.ProjDir + "\\DLTB\\" + pThreadParm.ThreadName;
                 if (!Directory.Exists(tempDir)) Directory.CreateDirectory(tempDir);
 
                 try
@@ -400,7 +400,7 @@ namespace IDGForNDBG
                 {
                     // File.Copy throws if the target already exists, so this copy relies on the
                     // folder having been cleared.
-                    File.Copy(tempDB, Path.Combine(tempDir, pType.ThreadName + ".sqlite"));
+                    File.Copy(tempDB, Path.Combine(tempDir, pThreadParm.ThreadName + ".sqlite"));
                 }
                 else
                 {
@@ -444,14 +444,14 @@ namespace IDGForNDBG
                 string whereClause = string.Format(@"ZLDWDM like '{0}%'", pXZQDM.ToTrim()?.Replace("'", "''")); 
                 gp.OverwriteOutput = true;
 
-                string tempLocatioin = AppDomain.CurrentDomain.BaseDirectory;
+                string tempLocation = AppDomain.CurrentDomain.BaseDirectory;
 
-                if (!tempLocatioin.EndsWith("\\"))
+                if (!tempLocation.EndsWith("\\"))
                 {
-                    tempLocatioin += "\\";
+                    tempLocation += "\\";
                 }
 
-                string toolbox = Path.Combine(tempLocatioin, "Resource\\ZLDatabaseTool.tbx");
+                string toolbox = Path.Combine(tempLocation, "Resource\\ZLDatabaseTool.tbx");
 
                 if (!File.Exists(toolbox))
                 {
@@ -499,14 +499,14 @@ namespace IDGForNDBG
         }
 
 
-        public DBLayerSourceHelper OpenDB(ProjectInfo pPrjarm)
+        public DBLayerSourceHelper OpenDB(ProjectInfo pPrjInfo)
         {
             DBLayerSourceHelper layerHelper = new DBLayerSourceHelper();
             try
             {
-                string bgWsPath = pPrjarm.BGDatabase;
-                string gxWsPath = pPrjarm.ZLDatabase;
-                string nmWsPath = pPrjarm.NMDatabase; 
+                string bgWsPath = pPrjInfo.BGDatabase;
+                string gxWsPath = pPrjInfo.ZLDatabase;
+                string nmWsPath = pPrjInfo.NMDatabase; 
 
 
                 #region//变更库
@@ -534,7 +534,7 @@ namespace IDGForNDBG
 
                 #region//基础库
 
-                IWorkspaceAPI jcWsAPI = new WorkspaceAPI(pPrjarm.JCKPath, WorkspaceTypeEnum.GDB);
+                IWorkspaceAPI jcWsAPI = new WorkspaceAPI(pPrjInfo.JCKPath, WorkspaceTypeEnum.GDB);
                 layerHelper.JcTbLayer = new FeatureLayerClass()
                 {
                     FeatureClass = jcWsAPI.OpenFeatureClass("DLTB").FeatureClass,
@@ -588,9 +588,9 @@ namespace IDGForNDBG
                     return null;
                 }
 
-                IWorkspaceFactory pSdeWorkspace = null;
-                pSdeWorkspace = new SqlWorkspaceFactoryClass();
-                IWorkspace pWorkspace = pSdeWorkspace.OpenFromFile(pDbPath, 0);
+                IWorkspaceFactory pWorkspaceFactory = null;
+                pWorkspaceFactory = new SqlWorkspaceFactoryClass();
+                IWorkspace pWorkspace = pWorkspaceFactory.OpenFromFile(pDbPath, 0);
                 return pWorkspace;
             }
             catch (Exception ex)
@@ -908,18 +908,18 @@ namespace IDGForNDBG
                     string bsm = ((object)pFeature.get_Value(bsmIndex)).ToString();
 
                     string gdlxValue = string.Empty;
-                    // The deduction type is read from the GDLX field, and the name kcxs holds that
+                    // The deduction type is read from the GDLX field, and gdlx holds that
                     // type code, not a coefficient.
-                    string kcxs =ExtendMethd.ToTrim( pFeature.get_Value(gdlxFieldIndex)); 
+                    string gdlx =ExtendMethd.ToTrim( pFeature.get_Value(gdlxFieldIndex)); 
 
                     // Grade 1 gets no deduction type. For grades 2 to 5 with no type set, the type
                     // is inferred from which coefficient table has a non-zero value. When both or
                     // neither do, DLBM decides: '0101' gives TT, and '0102' or '0103' gives PD.
                     if (pdValue == "1")
                     { 
-                        kcxs = "";
+                        gdlx = "";
                     }
-                    else if (!string.IsNullOrWhiteSpace(dlbm) && ("2,3,4,5").Contains(pdValue) && string.IsNullOrWhiteSpace(kcxs))
+                    else if (!string.IsNullOrWhiteSpace(dlbm) && ("2,3,4,5").Contains(pdValue) && string.IsNullOrWhiteSpace(gdlx))
                     {
                         string key1 = string.Format("{0}-{1}", "TT", pdValue);
                         double tt1 = 0;
@@ -937,21 +937,21 @@ namespace IDGForNDBG
 
                         if (tt1 == 0 && pd1 != 0)
                         {
-                            kcxs = "PD";
+                            gdlx = "PD";
                         }
                         else if (tt1 != 0 && pd1 == 0)
                         {
-                            kcxs = "TT";
+                            gdlx = "TT";
                         }
                         else
                         {
                             if (dlbm == "0101")
                             {
-                                kcxs = "TT";
+                                gdlx = "TT";
                             }
                             else if ("0102,0103".Contains(dlbm))
                             {
-                                kcxs = "PD";
+                                gdlx = "PD";
                             } 
                         }
                     }
@@ -959,7 +959,7 @@ namespace IDGForNDBG
 
                     // The lookup key is "type-grade", for example "TT-3". If there is no entry,
                     // the KCXS field is left unchanged.
-                    string key = string.Format("{0}-{1}", kcxs.ToTrim(), pdValue);
+                    string key = string.Format("{0}-{1}", gdlx.ToTrim(), pdValue);
                     //缺少坡度系数
                     if (Parm.KCXSDic.ContainsKey(key))
                     {
@@ -967,7 +967,7 @@ namespace IDGForNDBG
                     }
 
 
-                    pFeature.set_Value(gdlxFieldIndex, kcxs);
+                    pFeature.set_Value(gdlxFieldIndex, gdlx);
 
                     pFeatureCursor.UpdateFeature(pFeature);
                     if (Marshal.IsComObject(pFeature)) Marshal.ReleaseComObject(pFeature);
