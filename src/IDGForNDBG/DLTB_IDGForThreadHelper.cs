@@ -244,7 +244,7 @@ namespace IDGForNDBG
                 }
                 IDataset pOutTableDataset = pOutWork as IDataset;
 
-                IDatasetName pOutTableName = new TableNameClass() as IDatasetName;
+                IDatasetName pOutTableName = new TableNameClass();
                 pOutTableName.WorkspaceName = (IWorkspaceName)pOutTableDataset.FullName;
                 pOutTableName.Name = tableName;
 

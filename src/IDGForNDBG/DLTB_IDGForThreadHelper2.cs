@@ -468,7 +468,7 @@ namespace IDGForNDBG
                 parameters.Add(pLocation);
                 parameters.Add(pXZQDM);
 
-                IGeoProcessorResult gpRst = (IGeoProcessorResult)gp.Execute("CreateTempGDB", parameters, null);
+                IGeoProcessorResult gpRst = gp.Execute("CreateTempGDB", parameters, null);
 
                 if (gpRst != null && gpRst.Status != ESRI.ArcGIS.esriSystem.esriJobStatus.esriJobSucceeded)
                 {
@@ -634,11 +634,10 @@ namespace IDGForNDBG
                     return -1;
                 }
 
-                IGeometry geometry = polygon;
                 double mj = 0;
                 // The area is rounded to 0.01 with ties away from zero, to the same hundredths
                 // precision the balancing uses.
-                mj = Math.Round(gau.CalculateTerranArea(geometry), 2,
+                mj = Math.Round(gau.CalculateTerranArea(polygon), 2,
                     MidpointRounding.AwayFromZero);
                 return mj;
             }
@@ -904,8 +903,8 @@ namespace IDGForNDBG
 
                     pFeature.set_Value(pdFieldIndex, pdValue);
 
-                    string dlbm = ((object)pFeature.get_Value(dlbmFieldIndex)).ToString();
-                    string bsm = ((object)pFeature.get_Value(bsmIndex)).ToString();
+                    string dlbm = pFeature.get_Value(dlbmFieldIndex).ToString();
+                    string bsm = pFeature.get_Value(bsmIndex).ToString();
 
                     string gdlxValue = string.Empty;
                     // The deduction type is read from the GDLX field, and gdlx holds that
@@ -1146,7 +1145,7 @@ namespace IDGForNDBG
                 if (!rowDic.TryGetValue(Feature.OID, out row)) continue;
                 int side = ExtendMethd.ToInt(row["FID_DLTBBG"]) == -1 ? 0 : 1;
 
-                pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
+                pFeaturebuffer.Shape = Feature.ShapeCopy;
                 foreach (int key in fieldDic.Keys)
                 {
                     int index = fieldDic[key][side];
@@ -1205,7 +1204,7 @@ namespace IDGForNDBG
                 IFeatureBuffer pFeaturebuffer = pFc.CreateFeatureBuffer();
                 while ((Feature = sFeatureCursor.NextFeature()) != null)
                 {
-                    pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
+                    pFeaturebuffer.Shape = Feature.ShapeCopy;
 
                     foreach (int key in fieldDic.Keys)
                     {
@@ -1276,7 +1275,7 @@ namespace IDGForNDBG
                 tFeatureCursor = pFc.Insert(true);
                 while ((Feature = sFeatureCursor.NextFeature()) != null)
                 {
-                    pFeaturebuffer.Shape = (IGeometry)Feature.ShapeCopy;
+                    pFeaturebuffer.Shape = Feature.ShapeCopy;
 
                     foreach (int key in fieldDic.Keys)
                     {

@@ -258,11 +258,10 @@ namespace IDGForNDBG
                 }
                 else
                     return -1;
-                IGeometry tmp_Poly = polygon;
                 double drTbmj = 0;
 
                 // Rounded to 2 decimals with halves going away from zero, e.g. 12.345 gives 12.35.
-                drTbmj = Math.Round(pGaussCalc.CalculateTerranArea(tmp_Poly), 2, MidpointRounding.AwayFromZero);
+                drTbmj = Math.Round(pGaussCalc.CalculateTerranArea(polygon), 2, MidpointRounding.AwayFromZero);
                 return drTbmj;
             }
             catch (Exception ex)
@@ -378,7 +377,7 @@ namespace IDGForNDBG
 
                 IFeatureClass pBgTbFeatureClass = BgTbLayer.FeatureClass;
                 QueryFilterClass queryFilter = new QueryFilterClass();
-                ((IQueryFilter)queryFilter).WhereClause = "DLBM like '01%' ";
+                queryFilter.WhereClause = "DLBM like '01%' ";
                 if (Marshal.IsComObject(pFeatCursor)) Marshal.ReleaseComObject(pFeatCursor);
                 pFeatCursor = pBgTbFeatureClass.Update(queryFilter, false);
                 int objIndex = BgTbLayer.FeatureClass.FindField("objectid");
@@ -644,7 +643,7 @@ namespace IDGForNDBG
                 int padLength = 9 - str1.Length;
                 for (int i = 0; i < padLength; i++)
                 {
-                    str1 = 0.ToString() + str1;
+                    str1 = "0" + str1;
                 }
                 maxBSM = strBSM.Substring(0, 9) + str1;
             }
