@@ -37,9 +37,9 @@ namespace IDGForNDBG
                 Console.WriteLine("Err:地类图斑更新过程或年初城镇村等用地数据获取失败");
                 return;
             }
-            string layerPath = CreateTempDB("ZLHZ", "");
-            TempGDBPath = Path.Combine(layerPath, "TempGDB.gdb");
-            TempDBPath = layerPath + "\\Temp.sqlite";
+            string tempDir = CreateTempDB("ZLHZ", "");
+            TempGDBPath = Path.Combine(tempDir, "TempGDB.gdb");
+            TempDBPath = tempDir + "\\Temp.sqlite";
             Console.WriteLine("Log:正在进行增量汇总，请稍候...");
 
             //年初城镇村等用地复制到临时库

@@ -273,7 +273,7 @@ namespace IDGForNDBG
                     idex++;
 
                     int _fidGxgc = feature.get_Value(index_gxgc).ToInt();
-                    int _gx202 = feature.get_Value(index_gx201).ToInt();
+                    int _fidGx201 = feature.get_Value(index_gx201).ToInt();
 
                     // OidList limits this pass to one chunk of parcels. Its Contains check is
                     // linear, so large chunks slow every row.
@@ -285,7 +285,7 @@ namespace IDGForNDBG
                     // The union leaves -1 in an FID_ column where a piece has no source on that
                     // side. A piece counts as intersecting only when it has both a change-process
                     // parcel and an FID_DLTBGX201 source.
-                    bool isIntersect = _fidGxgc != -1 && _gx202 != -1;
+                    bool isIntersect = _fidGxgc != -1 && _fidGx201 != -1;
 
                     _bgqdlbm = feature.get_Value(_index_bgqdlbm).ToString();
                     _bgqczcsxm = feature.get_Value(_index_bgqczcsxm).ToString();
