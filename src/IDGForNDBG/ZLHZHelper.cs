@@ -143,7 +143,7 @@ namespace IDGForNDBG
                     // below.
                     lock (AreaList)
                     {
-                        AreaList.Add(feature.OID, area.ToDouble());
+                        AreaList.Add(feature.OID, area);
                     }
                 }
                 if (Marshal.IsComObject(gfc)) Marshal.ReleaseComObject(gfc);
@@ -359,7 +359,7 @@ namespace IDGForNDBG
                 KGIS.Framework.AE.GaussCalculate.ICoordinate ic = KGIS.Framework.AE.GaussCalculate.CoordinateFactory.CreateCoordinate();
                 // The spheroid is picked by matching the spatial reference name against known
                 // datum spellings, with and without an underscore.
-                string temp = polygon.SpatialReference.Name.ToString().ToUpper();
+                string temp = polygon.SpatialReference.Name.ToUpper();
 
                 if (temp.Contains("XIAN_1980") || temp.Contains("XIAN1980"))
                 {
@@ -383,11 +383,8 @@ namespace IDGForNDBG
                     // negative area.
                     return -1;
                 }
-                IGeometry geom = polygon;
-                double area = 0;
                 // Rounds to two places, with midpoint values rounded away from zero.
-                area = System.Math.Round(ic.CalculateTerranArea(geom), 2, MidpointRounding.AwayFromZero);
-                return area;
+                return System.Math.Round(ic.CalculateTerranArea(polygon), 2, MidpointRounding.AwayFromZero);
             }
             catch (Exception ex)
             {
@@ -871,7 +868,7 @@ namespace IDGForNDBG
                 try
                 {
                     KGIS.Framework.AE.GaussCalculate.ICoordinate ic = KGIS.Framework.AE.GaussCalculate.CoordinateFactory.CreateCoordinate();
-                    string temp = polygon.SpatialReference.Name.ToString().ToUpper();
+                    string temp = polygon.SpatialReference.Name.ToUpper();
                     if (temp.Contains("XIAN_1980") || temp.Contains("XIAN1980"))
                     {
                         ic = KGIS.Framework.AE.GaussCalculate.CoordinateFactory.CreateCoordinate(KGIS.Framework.AE.GaussCalculate.Spheroid.Xian1980);
@@ -892,10 +889,7 @@ namespace IDGForNDBG
                     {
                         return -1;
                     }
-                    IGeometry geom = polygon;
-                    double area = 0;
-                    area = System.Math.Round(ic.CalculateTerranArea(geom), 2, MidpointRounding.AwayFromZero);
-                    return area;
+                    return System.Math.Round(ic.CalculateTerranArea(polygon), 2, MidpointRounding.AwayFromZero);
                 }
                 catch (Exception ex)
                 {
