@@ -305,13 +305,13 @@ namespace IDGForNDBG
             try
             {
 
-                pGXLayer = GxXzqLayer as IFeatureLayer;
-                pGXGCLayer = GxgcXzqLayer as IFeatureLayer;
-                pGXJXLayer = GxXzqJxLayer as IFeatureLayer;
+                pGXLayer = GxXzqLayer;
+                pGXGCLayer = GxgcXzqLayer;
+                pGXJXLayer = GxXzqJxLayer;
                 pGXFC = pGXLayer.FeatureClass;
                 pGXGCFC = pGXGCLayer.FeatureClass;
-                pJCLayer = JcXzqLayer as IFeatureLayer;
-                pJCJXLayer = JcXzqJxLayer as IFeatureLayer;
+                pJCLayer = JcXzqLayer;
+                pJCJXLayer = JcXzqJxLayer;
                 // If nothing is in the process layer, nothing changed, so no boundary lines are
                 // written.
                 if (pGXGCFC.FeatureCount(null) == 0)
@@ -533,7 +533,7 @@ namespace IDGForNDBG
                     // Both lengths are rounded to 2 decimals before the exact equality test
                     // further down. That test decides whether the dissolved line fully coincides
                     // with the single baseline line it overlaps.
-                    double count = ((pGxDLJXJXFeature.get_Value(junctionShapeIndex)).ToDouble(2));
+                    double count = pGxDLJXJXFeature.get_Value(junctionShapeIndex).ToDouble(2);
                     // LEFT_FID or RIGHT_FID is -1 where no region lies on that side, which is the
                     // outer edge. Any other FID must be present in the dictionaries filled above,
                     // or the lookup throws and the whole extraction stops in the outer catch.
@@ -786,7 +786,7 @@ namespace IDGForNDBG
             IFeatureCursor featureSearch = null;
             try
             {
-                System.Collections.Generic.Dictionary<int, int> dicField = new System.Collections.Generic.Dictionary<int, int>();
+                Dictionary<int, int> dicField = new Dictionary<int, int>();
                 for (int i = 0; i < gxfeatureClass.Fields.FieldCount; i++)
                 {
                     IField field = gxfeatureClass.Fields.get_Field(i);
@@ -992,7 +992,7 @@ namespace IDGForNDBG
                     //条码已经降序排列
                     int max = 0;
                     int suffix = 0;
-                    string obj = ((object)row.get_Value(filed)).ToString();
+                    string obj = row.get_Value(filed).ToString();
                     // Only an 18-character BSM is accepted. Any other length, or a non-numeric
                     // suffix, makes this method return an empty string at once, and the remaining
                     // feature classes are skipped.
@@ -1016,7 +1016,7 @@ namespace IDGForNDBG
                     // The suffix is padded back to 9 digits. Example: 41 becomes "000000041".
                     for (int j = 0; j < compareNum; j++)
                     {
-                        strSuffix = 0.ToString() + strSuffix;
+                        strSuffix = "0" + strSuffix;
                     }
                     maxBSM = obj.Substring(0, 9) + strSuffix;
 
@@ -1442,7 +1442,7 @@ namespace IDGForNDBG
                 //条码已经降序排列
                 int max = 0;
                 int suffix = 0;
-                string obj = ((object)row.get_Value(filed)).ToString();
+                string obj = row.get_Value(filed).ToString();
                 if (obj.Length != 18)
                     return maxBSM;
                 string end_A = obj.Substring(9);
@@ -1462,7 +1462,7 @@ namespace IDGForNDBG
                 int compareNum = 9 - strSuffix.Length;
                 for (int j = 0; j < compareNum; j++)
                 {
-                    strSuffix = 0.ToString() + strSuffix;
+                    strSuffix = "0" + strSuffix;
                 }
                 maxBSM = obj.Substring(0, 9) + strSuffix;
             }
