@@ -643,8 +643,8 @@ namespace IDGForNDBG
                 Dictionary<int, string> valuePairs2 = new Dictionary<int, string>();
                 int idxSourceOBJECTID = fcApi.FeatureClass.Fields.FindField("OBJECTID");
                 int idxXZQDM = fcApi.FeatureClass.Fields.FindField("XZQDM");
-                int idxXZQMC = fcApi.FeatureClass.Fields.FindField("MSSM");
-                int idxXZQJXType = fcApi.FeatureClass.Fields.FindField("IsJCTB");
+                int idxMSSM = fcApi.FeatureClass.Fields.FindField("MSSM");
+                int idxIsJCTB = fcApi.FeatureClass.Fields.FindField("IsJCTB");
                 IFeatureCursor pfeaturecursor = fcApi.FeatureClass.Search(null, true);
                 IFeature feature = null;
                 while ((feature = pfeaturecursor.NextFeature()) != null)
@@ -653,9 +653,9 @@ namespace IDGForNDBG
                         continue;
                     int OBJECTID = int.Parse(feature.get_Value(idxSourceOBJECTID).ToString());
                     string MSSM = string.Empty;
-                    if (idxXZQMC != -1)
+                    if (idxMSSM != -1)
                     {
-                        MSSM = feature.get_Value(idxXZQMC).ToTrim();
+                        MSSM = feature.get_Value(idxMSSM).ToTrim();
                     }
                     if (idxXZQDM != -1)
                     {
@@ -664,11 +664,11 @@ namespace IDGForNDBG
                         if (OBJECTID != 0)
                             valuePairs.Add(OBJECTID, szValue);
                     }
-                    if (idxXZQJXType != -1)
+                    if (idxIsJCTB != -1)
                     {
-                        string YSDM = feature.get_Value(idxXZQJXType).ToString();
+                        string isJCTB = feature.get_Value(idxIsJCTB).ToString();
                         if (OBJECTID != 0)
-                            valuePairs2.Add(OBJECTID, YSDM);
+                            valuePairs2.Add(OBJECTID, isJCTB);
                     }
                     if (Marshal.IsComObject(feature)) Marshal.ReleaseComObject(feature);
                 }
