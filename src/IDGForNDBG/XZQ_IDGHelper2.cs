@@ -352,7 +352,7 @@ namespace IDGForNDBG
                 XZQGXMSInsertGX(pGXGCFC, pTmpGXFcAPI.FeatureClass, pFilter);
 
 
-                IFeatureLayer pDLXZQJX = null;
+                IFeatureLayer pXZQGXJC = null;
                 GPParamClass gpParamClass = new GPParamClass();
                 gpParamClass.FirstFeatureLayer = new FeatureLayerClass()
                 {
@@ -368,11 +368,11 @@ namespace IDGForNDBG
                 // left over from the change are added.
                 gpParamClass.GPType = EnumGPType.Erase;
                 GPHelper gpHelper = GPHelper.Instance;
-                gpHelper.ExeGPForProces(gpParamClass, ref pDLXZQJX);
-                pFcAPI = new FeatureClassAPI(pDLXZQJX.FeatureClass);
+                gpHelper.ExeGPForProces(gpParamClass, ref pXZQGXJC);
+                pFcAPI = new FeatureClassAPI(pXZQGXJC.FeatureClass);
                 pFcAPI.AddField("IsJCTB", esriFieldType.esriFieldTypeString, "基础图斑");
 
-                pFcAPI = new FeatureClassAPI(pDLXZQJX.FeatureClass);
+                pFcAPI = new FeatureClassAPI(pXZQGXJC.FeatureClass);
                 pFcAPI.FcToFc(pTmpGXFcAPI.FeatureClass, null, false);
 
                 //删除面积过小的数据
@@ -383,7 +383,7 @@ namespace IDGForNDBG
                 (pTmpGXFcAPI.FeatureClass as ITable).DeleteSearchedRows(queryFilter);
 
                 //生成行政区FeatureToLine
-                IFeatureLayer pClipClipJX = null;
+                IFeatureLayer pXZQGXJX = null;
                 gpParamClass = new GPParamClass();
                 gpParamClass.FirstFeatureLayer = new FeatureLayerClass()
                 {
@@ -393,12 +393,12 @@ namespace IDGForNDBG
                 gpParamClass.IsGetOutPutFeature = true;
                 gpParamClass.GPType = EnumGPType.PolygonToLine;
                 gpHelper = GPHelper.Instance;
-                gpHelper.ExeGPForProces(gpParamClass, ref pClipClipJX);
+                gpHelper.ExeGPForProces(gpParamClass, ref pXZQGXJX);
 
 
                 IFeatureLayer pGXDLJXJXjoin = null;
                 gpParamClass = new GPParamClass();
-                gpParamClass.FirstFeatureLayer = pClipClipJX;
+                gpParamClass.FirstFeatureLayer = pXZQGXJX;
                 gpParamClass.OutFeatureClassPath = Path.Combine(TempGDBPath, "XZQGXJX_Unsplit");
                 gpParamClass.IsGetOutPutFeature = true;
                 // Dissolving on the left and right FIDs joins each pair of neighbouring regions
@@ -409,11 +409,11 @@ namespace IDGForNDBG
                 gpHelper.ExeGPForProces(gpParamClass, ref pGXDLJXJXjoin);
 
                 Dictionary<int, string> pJC_XZQDMDic = new Dictionary<int, string>();
-                Dictionary<int, string> pJCBSMDic = new Dictionary<int, string>();
+                Dictionary<int, string> pIsJCTBDic = new Dictionary<int, string>();
 
                 int jcoid = pTmpGXFcAPI.FeatureClass.Fields.FindField("OBJECTID");
                 int jcxzqdm = pTmpGXFcAPI.FeatureClass.Fields.FindField("XZQDM");
-                int jcbsm = pTmpGXFcAPI.FeatureClass.Fields.FindField("IsJCTB");
+                int jctbIndex = pTmpGXFcAPI.FeatureClass.Fields.FindField("IsJCTB");
 
                 IFeatureCursor jcCursor = pTmpGXFcAPI.FeatureClass.Search(null, true);
                 IFeature jcFeature = null;
@@ -433,11 +433,11 @@ namespace IDGForNDBG
                             pJC_XZQDMDic.Add(oid, xzqdm);
                     }
 
-                    if (jcbsm != -1)
+                    if (jctbIndex != -1)
                     {
-                        string bsm = jcFeature.get_Value(jcbsm).ToString();
+                        string isJCTB = jcFeature.get_Value(jctbIndex).ToString();
                         if (oid != 0)
-                            pJCBSMDic.Add(oid, bsm);
+                            pIsJCTBDic.Add(oid, isJCTB);
                     }
                     if (Marshal.IsComObject(jcFeature)) Marshal.ReleaseComObject(jcFeature);
                 }
@@ -449,7 +449,7 @@ namespace IDGForNDBG
 
                 int leftfidIndex = pGXDLJXJXjoin.FeatureClass.Fields.FindField("LEFT_FID");
                 int rightfidIndex = pGXDLJXJXjoin.FeatureClass.Fields.FindField("RIGHT_FID");
-                int junctionShapeIndex = pGXDLJXJXjoin.FeatureClass.Fields.FindField("SHAPE_LENGTH");
+                int lengthIndex = pGXDLJXJXjoin.FeatureClass.Fields.FindField("SHAPE_LENGTH");
 
                 IFeatureCursor pGxDLJXJXCursor = pGXDLJXJXjoin.Search(null, true);
                 IFeature pGxDLJXJXFeature = null;
@@ -528,26 +528,26 @@ namespace IDGForNDBG
                     List<IFeature> pIDFeatures = FeatureAPI.Identify2(pGxDLJXJXFeature.ShapeCopy, pJCJXLayer);
 
                     int left_fid = int.Parse(pGxDLJXJXFeature.get_Value(leftfidIndex).ToString());
-                    int rigfid_fid = int.Parse(pGxDLJXJXFeature.get_Value(rightfidIndex).ToString());
+                    int right_fid = int.Parse(pGxDLJXJXFeature.get_Value(rightfidIndex).ToString());
 
                     // Both lengths are rounded to 2 decimals before the exact equality test
                     // further down. That test decides whether the dissolved line fully coincides
                     // with the single baseline line it overlaps.
-                    double count = pGxDLJXJXFeature.get_Value(junctionShapeIndex).ToDouble(2);
+                    double lineLength = pGxDLJXJXFeature.get_Value(lengthIndex).ToDouble(2);
                     // LEFT_FID or RIGHT_FID is -1 where no region lies on that side, which is the
                     // outer edge. Any other FID must be present in the dictionaries filled above,
                     // or the lookup throws and the whole extraction stops in the outer catch.
                     string xzq_left = left_fid == -1 ? "" : pJC_XZQDMDic[left_fid];
-                    string xzq_right = rigfid_fid == -1 ? "" : pJC_XZQDMDic[rigfid_fid];
-                    string bsm_left = left_fid == -1 ? "0" : pJCBSMDic[left_fid];
-                    string bsm_right = rigfid_fid == -1 ? "0" : pJCBSMDic[rigfid_fid];
+                    string xzq_right = right_fid == -1 ? "" : pJC_XZQDMDic[right_fid];
+                    string jctb_left = left_fid == -1 ? "0" : pIsJCTBDic[left_fid];
+                    string jctb_right = right_fid == -1 ? "0" : pIsJCTBDic[right_fid];
 
                     string isChanged = string.Empty;
                     // Both sides have a non-empty IsJCTB value and the line overlaps several
                     // baseline lines. The line then lies inside the baseline extent. Its baseline
                     // lines are kept as-is, so they are removed from the leftover list and nothing
                     // is written.
-                    if (!string.IsNullOrWhiteSpace(bsm_left) && !string.IsNullOrWhiteSpace(bsm_right) && pIDFeatures.Count > 1)
+                    if (!string.IsNullOrWhiteSpace(jctb_left) && !string.IsNullOrWhiteSpace(jctb_right) && pIDFeatures.Count > 1)
                     {
                         //界线属于新增界线内部
                         foreach (var f in pIDFeatures)
@@ -644,10 +644,10 @@ namespace IDGForNDBG
                     // is treated as that same boundary. It is recorded with BGXW 4 when the type
                     // is unchanged. Otherwise the old line is kept with BGXW 0 and a new one is
                     // added with BGXW 3.
-                    if (count == len)
+                    if (lineLength == len)
                     {
                         // The line lies fully inside the new area and is dropped.
-                        if (!string.IsNullOrWhiteSpace(bsm_left) && !string.IsNullOrWhiteSpace(bsm_right))
+                        if (!string.IsNullOrWhiteSpace(jctb_left) && !string.IsNullOrWhiteSpace(jctb_right))
                             continue;
 
                         if (isChanged == ljlx_xzq)
@@ -849,13 +849,13 @@ namespace IDGForNDBG
             IFeatureBuffer featureBuffer = null;
             try
             {
-                bool isIntersect = true;
+                bool needInsert = true;
                 IGeometry pGemetry = pGXJX.Shape;
 
                 //重叠、包含
-                FeatureLayerClass pJCXzJxLayerClass = new FeatureLayerClass();
-                pJCXzJxLayerClass.FeatureClass = XZQJXGX;
-                List<IFeature> pGXXZJList = FeatureAPI.Identify2(pGemetry, pJCXzJxLayerClass);
+                FeatureLayerClass pGXXzJxLayerClass = new FeatureLayerClass();
+                pGXXzJxLayerClass.FeatureClass = XZQJXGX;
+                List<IFeature> pGXXZJList = FeatureAPI.Identify2(pGemetry, pGXXzJxLayerClass);
                 if (pGXXZJList.Count > 0)
                 {
                     foreach (var jxGxFeature in pGXXZJList)
@@ -868,14 +868,14 @@ namespace IDGForNDBG
                         {
                             if (BGXW != 3)
                             {
-                                isIntersect = false;
+                                needInsert = false;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (isIntersect)
+                if (needInsert)
                 {
                     // The first boundary-line BSM is seeded from both the baseline and update
                     // layers. Later calls only increment the cached value held in strXZQJXMaxBSM,
