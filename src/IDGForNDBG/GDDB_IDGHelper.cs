@@ -81,7 +81,7 @@ namespace IDGForNDBG
                 if (JcGddbLayer != null)
                 {
                     //清空当前变更耕地
-                    var pGxTable = ((IFeatureClass)GxGddbLayer.FeatureClass) as ITable;
+                    var pGxTable = GxGddbLayer.FeatureClass as ITable;
                     // Every row of the grade-update layer is deleted first, so each run replaces
                     // earlier output instead of adding to it.
                     pGxTable.DeleteSearchedRows(null);
@@ -132,15 +132,15 @@ namespace IDGForNDBG
 
                         // These indexes are -1 if the join output lacks the field, and
                         // get_Value(-1) would then throw for the mapped target fields.
-                        int idx = tmpGDDBLayer.FeatureClass.FindField("GDDB");
-                        int idx1 = tmpGDDBLayer.FeatureClass.FindField("KCMJ");
-                        int idx2 = tmpGDDBLayer.FeatureClass.FindField("TBMJ");
+                        int iGDDB = tmpGDDBLayer.FeatureClass.FindField("GDDB");
+                        int iKCMJ = tmpGDDBLayer.FeatureClass.FindField("KCMJ");
+                        int iTBMJ = tmpGDDBLayer.FeatureClass.FindField("TBMJ");
                         while ((pFeature = cur.NextFeature()) != null)
                         {
                             IFeatureBuffer pFeaBuff = GxGddbLayer.FeatureClass.CreateFeatureBuffer();
                             pFeaBuff.Shape = pFeature.ShapeCopy;
 
-                            int pFeaBuffFieldVal = -1;
+                            int pFeatureFieldIdx = -1;
                             for (int i = 0; i < pFeaBuff.Fields.FieldCount; i++)
                             {
                                 IField pFeaBuffField = pFeaBuff.Fields.get_Field(i);
@@ -150,7 +150,7 @@ namespace IDGForNDBG
                                 {
                                     continue;
                                 }
-                                pFeaBuffFieldVal = pFeature.Fields.FindField(pFeaBuffField.Name);
+                                pFeatureFieldIdx = pFeature.Fields.FindField(pFeaBuffField.Name);
                                 // GXSJ is set before the existence check because the joined parcel
                                 // has no such field; the date is 31 December of the previous
                                 // calendar year, taken from the clock at run time.
@@ -160,30 +160,30 @@ namespace IDGForNDBG
                                 }
                                 // Target fields with no same-named source field, other than GXSJ,
                                 // are left at their default.
-                                if (pFeaBuffFieldVal == -1) continue;
+                                if (pFeatureFieldIdx == -1) continue;
                                 // KCDLMJ, TBDLMJ and LYD take KCMJ, TBMJ and GDDB, but only when
                                 // the source also has a field named like the target.
                                 if (pFeaBuffField.Name.ToUpper() == "KCDLMJ")
                                 {
-                                    pFeaBuff.set_Value(i, pFeature.get_Value(idx1));
+                                    pFeaBuff.set_Value(i, pFeature.get_Value(iKCMJ));
                                 }
                                 else if (pFeaBuffField.Name.ToUpper() == "TBDLMJ")
                                 {
-                                    pFeaBuff.set_Value(i, pFeature.get_Value(idx2));
+                                    pFeaBuff.set_Value(i, pFeature.get_Value(iTBMJ));
                                 }
                                 else if (pFeaBuffField.Name.ToUpper() == "LYD")
                                 {
-                                    pFeaBuff.set_Value(i, pFeature.get_Value(idx));
+                                    pFeaBuff.set_Value(i, pFeature.get_Value(iGDDB));
                                 }
                                 else
                                 {
-                                    string prefixVal = pFeature.get_Value(pFeaBuffFieldVal).ToTrim();
+                                    string trimmedVal = pFeature.get_Value(pFeatureFieldIdx).ToTrim();
                                     // Blank or whitespace source values are written as DBNull
                                     // instead of empty strings.
-                                    if (string.IsNullOrWhiteSpace(prefixVal))
+                                    if (string.IsNullOrWhiteSpace(trimmedVal))
                                         pFeaBuff.set_Value(i, DBNull.Value);
                                     else
-                                        pFeaBuff.set_Value(i, pFeature.get_Value(pFeaBuffFieldVal));
+                                        pFeaBuff.set_Value(i, pFeature.get_Value(pFeatureFieldIdx));
                                 }
                             }
                             inCur.InsertFeature(pFeaBuff);
@@ -275,8 +275,8 @@ namespace IDGForNDBG
                 var arrCfg = tmpConfig.GetAllItem();
 
                 //年初地类图斑
-                var carCfg = arrCfg.FirstOrDefault(f => f.LayerName == ("地类图斑"));
-                _jcTbLayer = OpenLayer(carCfg);
+                var jcTbCfg = arrCfg.FirstOrDefault(f => f.LayerName == ("地类图斑"));
+                _jcTbLayer = OpenLayer(jcTbCfg);
                 if (_jcTbLayer == null)
                 {
                     throw new Exception("Err:获取年初地类图斑数据失败！");
