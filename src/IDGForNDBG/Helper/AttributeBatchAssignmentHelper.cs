@@ -43,7 +43,7 @@ namespace IDGForNDBG.Helper
                 string file = temppath + "\\BGTJ.sqlite";
                 // The first connection reads only the dictionary tables from BGTJ.sqlite; the same
                 // variable is later pointed at the result database.
-                obj = obj = RDBFactory.CreateDbHelper("Data Source=" + file, KGIS.Framework.DBOperator.DatabaseType.SQLite);
+                obj = RDBFactory.CreateDbHelper("Data Source=" + file, KGIS.Framework.DBOperator.DatabaseType.SQLite);
                 if (obj == null)
                 {
                     throw new Exception("数据库连接打开失败：" + file);
@@ -89,11 +89,10 @@ namespace IDGForNDBG.Helper
                 gPParamClass2.SecondFeatureLayer = jldltbFeatureLayer;
                 gPParamClass2.OutFeatureClassPath = text5;
                 gPParamClass2.GPType = EnumGPType.Intersect;
-                GPParamClass in_param = gPParamClass2;
                 GPHelper gPHelper = new GPHelper();
                 // featureLayer comes back through ref as the intersect output. Its field names
                 // follow the _1 suffix pattern read below, for example QSDWDM_1.
-                gPHelper.ExeGPForProces(in_param, ref featureLayer);
+                gPHelper.ExeGPForProces(gPParamClass2, ref featureLayer);
 
                 string text6 = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
                 string dbPath = Path.Combine(temptempPath, text2 + ".db");
