@@ -57,11 +57,11 @@ namespace IDGForNDBG.Helper
                 dataTable2 = obj.ExecuteDatatable("Dic", $"SELECT * from Sys_Dicdetail where OWNERDIC=31");
                 List<DataDicTionary> xmlist = dataTable2.ToList<DataDicTionary>();
                 
-                // text and text2 are built from the same clock string, so the feature class, the
+                // resultName and resultFileName are built from the same clock string, so the feature class, the
                 // gdb and the db share a name such as result143025. A second run within the same
                 // second reuses these paths.
-                string text = "result" + DateTime.Now.ToString("HHmmss");
-                string text2 = "result" + DateTime.Now.ToString("HHmmss");
+                string resultName = "result" + DateTime.Now.ToString("HHmmss");
+                string resultFileName = "result" + DateTime.Now.ToString("HHmmss");
                 string sourceDirName = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "TempGDB.gdb");
                 
                 string temptempPath = Path.Combine(temppath, "Union_DLTBBG_DLTB");
@@ -69,17 +69,17 @@ namespace IDGForNDBG.Helper
                 {
                     Directory.CreateDirectory(temptempPath);
                 }
-                string text4 = Path.Combine(temptempPath, text2 + ".gdb");
+                string resultGdbPath = Path.Combine(temptempPath, resultFileName + ".gdb");
                 // The template gdb is copied fresh for each run so the intersect output lands in
                 // an empty workspace.
-                CopyDirectory(sourceDirName, text4, true);
-                string text5 = Path.Combine(text4, text);
+                CopyDirectory(sourceDirName, resultGdbPath, true);
+                string intersectPath = Path.Combine(resultGdbPath, resultName);
                 //准备执行相交模型
                 GPParamClass gPParamClass = new GPParamClass
                 {
                     FirstFeatureLayer = bgtbFeatureLayer,
                     SecondFeatureLayer = jldltbFeatureLayer,
-                    OutFeatureClassPath = text5,
+                    OutFeatureClassPath = intersectPath,
                     IsGetOutPutFeature = true
                 };
                 // Only this second parameter object is passed to the GP helper. It is the one that
@@ -87,23 +87,23 @@ namespace IDGForNDBG.Helper
                 GPParamClass gPParamClass2 = new GPParamClass();
                 gPParamClass2.FirstFeatureLayer = bgtbFeatureLayer;
                 gPParamClass2.SecondFeatureLayer = jldltbFeatureLayer;
-                gPParamClass2.OutFeatureClassPath = text5;
+                gPParamClass2.OutFeatureClassPath = intersectPath;
                 gPParamClass2.GPType = EnumGPType.Intersect;
                 GPHelper gPHelper = new GPHelper();
                 // featureLayer comes back through ref as the intersect output. Its field names
                 // follow the _1 suffix pattern read below, for example QSDWDM_1.
                 gPHelper.ExeGPForProces(gPParamClass2, ref featureLayer);
 
-                string text6 = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
-                string dbPath = Path.Combine(temptempPath, text2 + ".db");
+                string templateDbPath = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
+                string dbPath = Path.Combine(temptempPath, resultFileName + ".db");
                 // The template result.db is overwritten on every run, so the CREATE TABLE inside
                 // SetFeatureEllipsoidArea starts on a database without this table.
-                File.Copy(text6, dbPath, true);
+                File.Copy(templateDbPath, dbPath, true);
                 obj.DisConnect();
                 obj = RDBFactory.CreateDbHelper($"Data Source={dbPath};Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;", KGIS.Framework.DBOperator.DatabaseType.SQLite);
-                // Stages every intersect row into a SQLite table named text so the per-parcel
+                // Stages every intersect row into a SQLite table named resultName so the per-parcel
                 // lookups below run against a DataTable and not the geodatabase.
-                SetFeatureEllipsoidArea(featureLayer.FeatureClass, obj, dbPath, text);
+                SetFeatureEllipsoidArea(featureLayer.FeatureClass, obj, dbPath, resultName);
 
                 int num = 0;
                 // num2 is counted but never read.
@@ -135,7 +135,7 @@ namespace IDGForNDBG.Helper
                 int iBSM = bgtbFeatureLayer.FeatureClass.Fields.FindField("BSM");
                 // Each change parcel may meet several base parcels. FID_DLTBBG links intersect
                 // pieces back to the change parcel's OID.
-                DataTable dataTable3 = obj.ExecuteDatatable("table", "select FID_DLTBBG,SHAPE_Area,QSDWDM_1,QSDWMC_1,ZLDWDM_1,ZLDWMC_1,MSSM_1,QSXZ_1,FRDBS_1 from  " + text + " ");
+                DataTable dataTable3 = obj.ExecuteDatatable("table", "select FID_DLTBBG,SHAPE_Area,QSDWDM_1,QSDWMC_1,ZLDWDM_1,ZLDWMC_1,MSSM_1,QSXZ_1,FRDBS_1 from  " + resultName + " ");
                 int num3 = 1;
                 // num3 counts stored features only. Skipped parcels do not use up a BSM sequence
                 // number.
@@ -144,12 +144,12 @@ namespace IDGForNDBG.Helper
                     // An empty intersect result stops the loop before any feature is touched.
                     if (dataTable3.Rows.Count <= 0) break;
                     num++;
-                    // text7 is the two-digit land-class group, for example 0101 becomes 01. Codes
+                    // dlbmGroup is the two-digit land-class group, for example 0101 becomes 01. Codes
                     // of two or fewer characters are kept whole.
-                    string text7 = feature.get_Value(iDLBM).ToTrim();
-                    if (!string.IsNullOrEmpty(text7) && text7.Length > 2)
+                    string dlbmGroup = feature.get_Value(iDLBM).ToTrim();
+                    if (!string.IsNullOrEmpty(dlbmGroup) && dlbmGroup.Length > 2)
                     {
-                        text7 = text7.Substring(0, 2);
+                        dlbmGroup = dlbmGroup.Substring(0, 2);
                     }
                     // The base parcel with the largest overlap area supplies the missing ownership
                     // and location values.
@@ -194,19 +194,19 @@ namespace IDGForNDBG.Helper
                     {
                         // Cultivated-land attributes (GDDB, KCXS, KCDLBM, GDPDJB) are cleared
                         // unless the group is 01. KCXS is reset to 0 rather than null.
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDDB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDDB).ToTrim()))
                         {
                             feature.set_Value(iGDDB, null);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCXS).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCXS).ToTrim()))
                         {
                             feature.set_Value(iKCXS, 0);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCDLBM).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCDLBM).ToTrim()))
                         {
                             feature.set_Value(iKCDLBM, null);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDPDJB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDPDJB).ToTrim()))
                         {
                             feature.set_Value(iGDPDJB, null);
                         }
@@ -215,11 +215,11 @@ namespace IDGForNDBG.Helper
                     {
                         // GDLX and GDDB are tested with IsNullOrWhiteSpace here, which also clears
                         // values made only of whitespace.
-                        if (!text7.Equals("01") && !string.IsNullOrWhiteSpace(feature.get_Value(iGDLX).ToTrim()))
+                        if (!dlbmGroup.Equals("01") && !string.IsNullOrWhiteSpace(feature.get_Value(iGDLX).ToTrim()))
                         {
                             feature.set_Value(iGDLX, "");
                         }
-                        if (text7 != "01" && !string.IsNullOrWhiteSpace(feature.get_Value(iGDDB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrWhiteSpace(feature.get_Value(iGDDB).ToTrim()))
                         {
                             feature.set_Value(iGDDB, null);
                         }
@@ -237,7 +237,7 @@ namespace IDGForNDBG.Helper
                             "YJGD"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 01.
-                        if (text7 != "01" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "01" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -252,18 +252,18 @@ namespace IDGForNDBG.Helper
                             "DLGY"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 06.
-                        if (text7 != "06" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "06" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        if (text7 != "04" && feature.get_Value(iTBXHDM).ToString() == "GCCD")
+                        if (dlbmGroup != "04" && feature.get_Value(iTBXHDM).ToString() == "GCCD")
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
                         // LJTM is kept for group 03 and for the exact code 0404.
-                        if (text7 != "03" && feature.get_Value(iDLBM).ToString() != "0404" && feature.get_Value(iTBXHDM).ToString() == "LJTM")
+                        if (dlbmGroup != "03" && feature.get_Value(iDLBM).ToString() != "0404" && feature.get_Value(iTBXHDM).ToString() == "LJTM")
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -289,7 +289,7 @@ namespace IDGForNDBG.Helper
                         };
                         // TBXHDM is cleared entirely unless the group or the full DLBM appears in
                         // this list. The lookup below then finds nothing to fill.
-                        if (!image.Contains(text7) && !image.Contains(feature.get_Value(iDLBM).ToString()) && !image.Contains(feature.get_Value(iDLBM).ToString()))
+                        if (!image.Contains(dlbmGroup) && !image.Contains(feature.get_Value(iDLBM).ToString()) && !image.Contains(feature.get_Value(iDLBM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -313,9 +313,9 @@ namespace IDGForNDBG.Helper
                     };
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        // Because text7 is never more than two characters, the StartsWith test
-                        // adds nothing beyond text7 != "01".
-                        if (text7 != "01" && !text7.StartsWith("01") && image.Contains(feature.get_Value(iZZSXDM).ToTrim()))
+                        // Because dlbmGroup is never more than two characters, the StartsWith test
+                        // adds nothing beyond dlbmGroup != "01".
+                        if (dlbmGroup != "01" && !dlbmGroup.StartsWith("01") && image.Contains(feature.get_Value(iZZSXDM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
@@ -380,7 +380,7 @@ namespace IDGForNDBG.Helper
                         };
                         // ZZSXDM is cleared for these groups or codes, except for the codes in
                         // list, which keep it.
-                        if ((image.Contains(text7) || image.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
+                        if ((image.Contains(dlbmGroup) || image.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
