@@ -35,7 +35,7 @@ namespace IDGForNDBG.Helper
         {
             IFeature feature = null;
             IFeatureCursor featureCursor = null;
-            List<string> image;
+            List<string> codes;
             IFeatureLayer featureLayer = null;
             IRDBHelper obj = null;
             try
@@ -226,7 +226,7 @@ namespace IDGForNDBG.Helper
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "HDGD",
                             "HQGD",
@@ -237,12 +237,12 @@ namespace IDGForNDBG.Helper
                             "YJGD"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 01.
-                        if (dlbmGroup != "01" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "01" && codes.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "HDGY",
                             "GTGY",
@@ -252,7 +252,7 @@ namespace IDGForNDBG.Helper
                             "DLGY"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 06.
-                        if (dlbmGroup != "06" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "06" && codes.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -268,7 +268,7 @@ namespace IDGForNDBG.Helper
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "01",
                             "02",
@@ -289,7 +289,7 @@ namespace IDGForNDBG.Helper
                         };
                         // TBXHDM is cleared entirely unless the group or the full DLBM appears in
                         // this list. The lookup below then finds nothing to fill.
-                        if (!image.Contains(dlbmGroup) && !image.Contains(feature.get_Value(iDLBM).ToString()) && !image.Contains(feature.get_Value(iDLBM).ToString()))
+                        if (!codes.Contains(dlbmGroup) && !codes.Contains(feature.get_Value(iDLBM).ToString()) && !codes.Contains(feature.get_Value(iDLBM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -302,7 +302,7 @@ namespace IDGForNDBG.Helper
                         DataDicTionary dataDicTionary = xmlist.FirstOrDefault((DataDicTionary x) => x.CODE == feature.get_Value(iTBXHDM).ToTrim());
                         if (dataDicTionary != null) feature.set_Value(iTBXHMC, dataDicTionary.NAME);
                     }
-                    image = new List<string>
+                    codes = new List<string>
                     {
                         "LS",
                         "FLS",
@@ -315,12 +315,12 @@ namespace IDGForNDBG.Helper
                     {
                         // Because dlbmGroup is never more than two characters, the StartsWith test
                         // adds nothing beyond dlbmGroup != "01".
-                        if (dlbmGroup != "01" && !dlbmGroup.StartsWith("01") && image.Contains(feature.get_Value(iZZSXDM).ToTrim()))
+                        if (dlbmGroup != "01" && !dlbmGroup.StartsWith("01") && codes.Contains(feature.get_Value(iZZSXDM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "0301",
                             "0302",
@@ -345,12 +345,12 @@ namespace IDGForNDBG.Helper
                         };
                         // JKHF and GCHF are kept only on the exact DLBM codes listed, including
                         // the K-suffixed variants.
-                        if (!image.Contains(feature.get_Value(iDLBM).ToTrim()) && (feature.get_Value(iZZSXDM).ToTrim() == "JKHF" || feature.get_Value(iZZSXDM).ToTrim() == "GCHF"))
+                        if (!codes.Contains(feature.get_Value(iDLBM).ToTrim()) && (feature.get_Value(iZZSXDM).ToTrim() == "JKHF" || feature.get_Value(iZZSXDM).ToTrim() == "GCHF"))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "04",
                             "05",
@@ -380,7 +380,7 @@ namespace IDGForNDBG.Helper
                         };
                         // ZZSXDM is cleared for these groups or codes, except for the codes in
                         // list, which keep it.
-                        if ((image.Contains(dlbmGroup) || image.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
+                        if ((codes.Contains(dlbmGroup) || codes.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
@@ -393,7 +393,7 @@ namespace IDGForNDBG.Helper
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "1001",
                             "1002",
@@ -404,14 +404,14 @@ namespace IDGForNDBG.Helper
                             "1109"
                         };
                         // CZCSXM is blanked for these exact DLBM codes.
-                        if (image.Contains(feature.get_Value(iDLBM).ToString()))
+                        if (codes.Contains(feature.get_Value(iDLBM).ToString()))
                         {
                             feature.set_Value(iCZCSXM, "");
                         }
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "1001",
                             "1002",
@@ -426,7 +426,7 @@ namespace IDGForNDBG.Helper
                         };
                         // XZDWKD is reset to 0 for every DLBM outside this list. The comparison is
                         // against the text "0".
-                        if (!image.Contains(feature.get_Value(iDLBM).ToString()) && feature.get_Value(iXZDWKD).ToString() != "0")
+                        if (!codes.Contains(feature.get_Value(iDLBM).ToString()) && feature.get_Value(iXZDWKD).ToString() != "0")
                         {
                             feature.set_Value(iXZDWKD, 0);
                         }
