@@ -136,8 +136,8 @@ namespace IDGForNDBG.Helper
                 // Each change parcel may meet several base parcels. FID_DLTBBG links intersect
                 // pieces back to the change parcel's OID.
                 DataTable dataTable3 = obj.ExecuteDatatable("table", "select FID_DLTBBG,SHAPE_Area,QSDWDM_1,QSDWMC_1,ZLDWDM_1,ZLDWMC_1,MSSM_1,QSXZ_1,FRDBS_1 from  " + resultName + " ");
-                int num3 = 1;
-                // num3 counts stored features only. Skipped parcels do not use up a BSM sequence
+                int bsmSeq = 1;
+                // bsmSeq counts stored features only. Skipped parcels do not use up a BSM sequence
                 // number.
                 while ((feature = featureCursor.NextFeature()) != null)
                 {
@@ -432,7 +432,7 @@ namespace IDGForNDBG.Helper
                         }
                     }
                     //BSM赋值为  xzqdm 2110 8位数字
-                    feature.set_Value(iBSM, xzqdm + "2110" + num3++.ToString().PadLeft(8, '0'));
+                    feature.set_Value(iBSM, xzqdm + "2110" + bsmSeq++.ToString().PadLeft(8, '0'));
                     // Store is called inside the loop. Flush afterwards pushes the buffered
                     // updates of the cursor.
                     feature.Store();
@@ -514,7 +514,7 @@ namespace IDGForNDBG.Helper
                 {
                     return;
                 }
-                IFeatureClassAPI featureClassAPI3 = new FeatureClassAPI(featureClass);
+                IFeatureClassAPI featureClassAPI = new FeatureClassAPI(featureClass);
                 int iShape = featureClass.Fields.FindField("SHAPE");
                 if (iShape < 0)
                 {
@@ -525,9 +525,9 @@ namespace IDGForNDBG.Helper
                 string strField = string.Empty;
                 Dictionary<int, bool> dicFiledTextType = new Dictionary<int, bool>();
                 int i = 0;
-                while (i < featureClassAPI3.FeatureClass.Fields.FieldCount)
+                while (i < featureClassAPI.FeatureClass.Fields.FieldCount)
                 {
-                    IField field = featureClassAPI3.FeatureClass.Fields.get_Field(i);
+                    IField field = featureClassAPI.FeatureClass.Fields.get_Field(i);
                     // Field types not listed in the switch, such as GUID or blob, are left out of
                     // both the table and the inserts.
                     if (!(field.Name.ToUpper() == "SHAPE"))
@@ -573,7 +573,7 @@ namespace IDGForNDBG.Helper
                 rdbHelper.ExecuteNonQueryWithException(strSQL, CommandType.Text);
                 string strInsertSQL = "insert into " + tableName + "(" + strField.TrimEnd(',') + ")values({0});";
 
-                int intFeatureCount = featureClassAPI3.FeatureClass.FeatureCount(null);
+                int intFeatureCount = featureClassAPI.FeatureClass.FeatureCount(null);
                 int intProcessCount = 0;
 
                 cursor = (featureClass as ITable).Search(null, recycling: true);
