@@ -97,13 +97,13 @@ namespace IDGForNDBG.Helper
                 string templateDbPath = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
                 string dbPath = Path.Combine(temptempPath, resultFileName + ".db");
                 // The template result.db is overwritten on every run, so the CREATE TABLE inside
-                // SetFeatureEllipsoidArea starts on a database without this table.
+                // CopyAttributesToSQLite starts on a database without this table.
                 File.Copy(templateDbPath, dbPath, true);
                 obj.DisConnect();
                 obj = RDBFactory.CreateDbHelper($"Data Source={dbPath};Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;", KGIS.Framework.DBOperator.DatabaseType.SQLite);
                 // Stages every intersect row into a SQLite table named resultName so the per-parcel
                 // lookups below run against a DataTable and not the geodatabase.
-                SetFeatureEllipsoidArea(featureLayer.FeatureClass, obj, dbPath, resultName);
+                CopyAttributesToSQLite(featureLayer.FeatureClass, obj, dbPath, resultName);
 
                 int num = 0;
                 // num2 is counted but never read.
@@ -502,7 +502,7 @@ namespace IDGForNDBG.Helper
         /// 将要素类属性转换成SQLITE
         /// </summary>
         /// <param name="featureClass"></param>
-        private void SetFeatureEllipsoidArea(IFeatureClass featureClass, IRDBHelper rdbHelper, string dbPath, string tableName)
+        private void CopyAttributesToSQLite(IFeatureClass featureClass, IRDBHelper rdbHelper, string dbPath, string tableName)
         {
             // Copies every non-SHAPE attribute of the feature class into a new SQLite table named
             // tableName.
