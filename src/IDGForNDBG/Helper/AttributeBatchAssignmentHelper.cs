@@ -35,7 +35,7 @@ namespace IDGForNDBG.Helper
         {
             IFeature feature = null;
             IFeatureCursor featureCursor = null;
-            List<string> image;
+            List<string> codes;
             IFeatureLayer featureLayer = null;
             IRDBHelper obj = null;
             try
@@ -43,7 +43,7 @@ namespace IDGForNDBG.Helper
                 string file = temppath + "\\BGTJ.sqlite";
                 // The first connection reads only the dictionary tables from BGTJ.sqlite; the same
                 // variable is later pointed at the result database.
-                obj = obj = RDBFactory.CreateDbHelper("Data Source=" + file, KGIS.Framework.DBOperator.DatabaseType.SQLite);
+                obj = RDBFactory.CreateDbHelper("Data Source=" + file, KGIS.Framework.DBOperator.DatabaseType.SQLite);
                 if (obj == null)
                 {
                     throw new Exception("数据库连接打开失败：" + file);
@@ -57,11 +57,11 @@ namespace IDGForNDBG.Helper
                 dataTable2 = obj.ExecuteDatatable("Dic", $"SELECT * from Sys_Dicdetail where OWNERDIC=31");
                 List<DataDicTionary> xmlist = dataTable2.ToList<DataDicTionary>();
                 
-                // text and text2 are built from the same clock string, so the feature class, the
+                // resultName and resultFileName are built from the same clock string, so the feature class, the
                 // gdb and the db share a name such as result143025. A second run within the same
                 // second reuses these paths.
-                string text = "result" + DateTime.Now.ToString("HHmmss");
-                string text2 = "result" + DateTime.Now.ToString("HHmmss");
+                string resultName = "result" + DateTime.Now.ToString("HHmmss");
+                string resultFileName = "result" + DateTime.Now.ToString("HHmmss");
                 string sourceDirName = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "TempGDB.gdb");
                 
                 string temptempPath = Path.Combine(temppath, "Union_DLTBBG_DLTB");
@@ -69,17 +69,17 @@ namespace IDGForNDBG.Helper
                 {
                     Directory.CreateDirectory(temptempPath);
                 }
-                string text4 = Path.Combine(temptempPath, text2 + ".gdb");
+                string resultGdbPath = Path.Combine(temptempPath, resultFileName + ".gdb");
                 // The template gdb is copied fresh for each run so the intersect output lands in
                 // an empty workspace.
-                CopyDirectory(sourceDirName, text4, true);
-                string text5 = Path.Combine(text4, text);
+                CopyDirectory(sourceDirName, resultGdbPath, true);
+                string intersectPath = Path.Combine(resultGdbPath, resultName);
                 //准备执行相交模型
                 GPParamClass gPParamClass = new GPParamClass
                 {
                     FirstFeatureLayer = bgtbFeatureLayer,
                     SecondFeatureLayer = jldltbFeatureLayer,
-                    OutFeatureClassPath = text5,
+                    OutFeatureClassPath = intersectPath,
                     IsGetOutPutFeature = true
                 };
                 // Only this second parameter object is passed to the GP helper. It is the one that
@@ -87,24 +87,23 @@ namespace IDGForNDBG.Helper
                 GPParamClass gPParamClass2 = new GPParamClass();
                 gPParamClass2.FirstFeatureLayer = bgtbFeatureLayer;
                 gPParamClass2.SecondFeatureLayer = jldltbFeatureLayer;
-                gPParamClass2.OutFeatureClassPath = text5;
+                gPParamClass2.OutFeatureClassPath = intersectPath;
                 gPParamClass2.GPType = EnumGPType.Intersect;
-                GPParamClass in_param = gPParamClass2;
                 GPHelper gPHelper = new GPHelper();
                 // featureLayer comes back through ref as the intersect output. Its field names
                 // follow the _1 suffix pattern read below, for example QSDWDM_1.
-                gPHelper.ExeGPForProces(in_param, ref featureLayer);
+                gPHelper.ExeGPForProces(gPParamClass2, ref featureLayer);
 
-                string text6 = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
-                string dbPath = Path.Combine(temptempPath, text2 + ".db");
+                string templateDbPath = Path.Combine(SysAppPath.GetCurrentAppPath(), "Template", "result.db");
+                string dbPath = Path.Combine(temptempPath, resultFileName + ".db");
                 // The template result.db is overwritten on every run, so the CREATE TABLE inside
-                // SetFeatureEllipsoidArea starts on a database without this table.
-                File.Copy(text6, dbPath, true);
+                // CopyAttributesToSQLite starts on a database without this table.
+                File.Copy(templateDbPath, dbPath, true);
                 obj.DisConnect();
                 obj = RDBFactory.CreateDbHelper($"Data Source={dbPath};Initial Catalog=sqlite;Integrated Security=True;Max Pool Size=10;", KGIS.Framework.DBOperator.DatabaseType.SQLite);
-                // Stages every intersect row into a SQLite table named text so the per-parcel
+                // Stages every intersect row into a SQLite table named resultName so the per-parcel
                 // lookups below run against a DataTable and not the geodatabase.
-                SetFeatureEllipsoidArea(featureLayer.FeatureClass, obj, dbPath, text);
+                CopyAttributesToSQLite(featureLayer.FeatureClass, obj, dbPath, resultName);
 
                 int num = 0;
                 // num2 is counted but never read.
@@ -136,21 +135,21 @@ namespace IDGForNDBG.Helper
                 int iBSM = bgtbFeatureLayer.FeatureClass.Fields.FindField("BSM");
                 // Each change parcel may meet several base parcels. FID_DLTBBG links intersect
                 // pieces back to the change parcel's OID.
-                DataTable dataTable3 = obj.ExecuteDatatable("table", "select FID_DLTBBG,SHAPE_Area,QSDWDM_1,QSDWMC_1,ZLDWDM_1,ZLDWMC_1,MSSM_1,QSXZ_1,FRDBS_1 from  " + text + " ");
-                int num3 = 1;
-                // num3 counts stored features only. Skipped parcels do not use up a BSM sequence
+                DataTable dataTable3 = obj.ExecuteDatatable("table", "select FID_DLTBBG,SHAPE_Area,QSDWDM_1,QSDWMC_1,ZLDWDM_1,ZLDWMC_1,MSSM_1,QSXZ_1,FRDBS_1 from  " + resultName + " ");
+                int bsmSeq = 1;
+                // bsmSeq counts stored features only. Skipped parcels do not use up a BSM sequence
                 // number.
                 while ((feature = featureCursor.NextFeature()) != null)
                 {
                     // An empty intersect result stops the loop before any feature is touched.
                     if (dataTable3.Rows.Count <= 0) break;
                     num++;
-                    // text7 is the two-digit land-class group, for example 0101 becomes 01. Codes
+                    // dlbmGroup is the two-digit land-class group, for example 0101 becomes 01. Codes
                     // of two or fewer characters are kept whole.
-                    string text7 = feature.get_Value(iDLBM).ToTrim();
-                    if (!string.IsNullOrEmpty(text7) && text7.Length > 2)
+                    string dlbmGroup = feature.get_Value(iDLBM).ToTrim();
+                    if (!string.IsNullOrEmpty(dlbmGroup) && dlbmGroup.Length > 2)
                     {
-                        text7 = text7.Substring(0, 2);
+                        dlbmGroup = dlbmGroup.Substring(0, 2);
                     }
                     // The base parcel with the largest overlap area supplies the missing ownership
                     // and location values.
@@ -195,19 +194,19 @@ namespace IDGForNDBG.Helper
                     {
                         // Cultivated-land attributes (GDDB, KCXS, KCDLBM, GDPDJB) are cleared
                         // unless the group is 01. KCXS is reset to 0 rather than null.
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDDB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDDB).ToTrim()))
                         {
                             feature.set_Value(iGDDB, null);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCXS).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCXS).ToTrim()))
                         {
                             feature.set_Value(iKCXS, 0);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCDLBM).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iKCDLBM).ToTrim()))
                         {
                             feature.set_Value(iKCDLBM, null);
                         }
-                        if (text7 != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDPDJB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrEmpty(feature.get_Value(iGDPDJB).ToTrim()))
                         {
                             feature.set_Value(iGDPDJB, null);
                         }
@@ -216,18 +215,18 @@ namespace IDGForNDBG.Helper
                     {
                         // GDLX and GDDB are tested with IsNullOrWhiteSpace here, which also clears
                         // values made only of whitespace.
-                        if (!text7.Equals("01") && !string.IsNullOrWhiteSpace(feature.get_Value(iGDLX).ToTrim()))
+                        if (!dlbmGroup.Equals("01") && !string.IsNullOrWhiteSpace(feature.get_Value(iGDLX).ToTrim()))
                         {
                             feature.set_Value(iGDLX, "");
                         }
-                        if (text7 != "01" && !string.IsNullOrWhiteSpace(feature.get_Value(iGDDB).ToTrim()))
+                        if (dlbmGroup != "01" && !string.IsNullOrWhiteSpace(feature.get_Value(iGDDB).ToTrim()))
                         {
                             feature.set_Value(iGDDB, null);
                         }
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "HDGD",
                             "HQGD",
@@ -238,12 +237,12 @@ namespace IDGForNDBG.Helper
                             "YJGD"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 01.
-                        if (text7 != "01" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "01" && codes.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "HDGY",
                             "GTGY",
@@ -253,23 +252,23 @@ namespace IDGForNDBG.Helper
                             "DLGY"
                         };
                         // TBXHDM codes in this list are dropped unless the group is 06.
-                        if (text7 != "06" && image.Contains(feature.get_Value(iTBXHDM).ToString()))
+                        if (dlbmGroup != "06" && codes.Contains(feature.get_Value(iTBXHDM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        if (text7 != "04" && feature.get_Value(iTBXHDM).ToString() == "GCCD")
+                        if (dlbmGroup != "04" && feature.get_Value(iTBXHDM).ToString() == "GCCD")
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
                         // LJTM is kept for group 03 and for the exact code 0404.
-                        if (text7 != "03" && feature.get_Value(iDLBM).ToString() != "0404" && feature.get_Value(iTBXHDM).ToString() == "LJTM")
+                        if (dlbmGroup != "03" && feature.get_Value(iDLBM).ToString() != "0404" && feature.get_Value(iTBXHDM).ToString() == "LJTM")
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "01",
                             "02",
@@ -290,7 +289,7 @@ namespace IDGForNDBG.Helper
                         };
                         // TBXHDM is cleared entirely unless the group or the full DLBM appears in
                         // this list. The lookup below then finds nothing to fill.
-                        if (!image.Contains(text7) && !image.Contains(feature.get_Value(iDLBM).ToString()) && !image.Contains(feature.get_Value(iDLBM).ToString()))
+                        if (!codes.Contains(dlbmGroup) && !codes.Contains(feature.get_Value(iDLBM).ToString()) && !codes.Contains(feature.get_Value(iDLBM).ToString()))
                         {
                             feature.set_Value(iTBXHDM, "");
                             feature.set_Value(iTBXHMC, "");
@@ -303,7 +302,7 @@ namespace IDGForNDBG.Helper
                         DataDicTionary dataDicTionary = xmlist.FirstOrDefault((DataDicTionary x) => x.CODE == feature.get_Value(iTBXHDM).ToTrim());
                         if (dataDicTionary != null) feature.set_Value(iTBXHMC, dataDicTionary.NAME);
                     }
-                    image = new List<string>
+                    codes = new List<string>
                     {
                         "LS",
                         "FLS",
@@ -314,14 +313,14 @@ namespace IDGForNDBG.Helper
                     };
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        // Because text7 is never more than two characters, the StartsWith test
-                        // adds nothing beyond text7 != "01".
-                        if (text7 != "01" && !text7.StartsWith("01") && image.Contains(feature.get_Value(iZZSXDM).ToTrim()))
+                        // Because dlbmGroup is never more than two characters, the StartsWith test
+                        // adds nothing beyond dlbmGroup != "01".
+                        if (dlbmGroup != "01" && !dlbmGroup.StartsWith("01") && codes.Contains(feature.get_Value(iZZSXDM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "0301",
                             "0302",
@@ -346,12 +345,12 @@ namespace IDGForNDBG.Helper
                         };
                         // JKHF and GCHF are kept only on the exact DLBM codes listed, including
                         // the K-suffixed variants.
-                        if (!image.Contains(feature.get_Value(iDLBM).ToTrim()) && (feature.get_Value(iZZSXDM).ToTrim() == "JKHF" || feature.get_Value(iZZSXDM).ToTrim() == "GCHF"))
+                        if (!codes.Contains(feature.get_Value(iDLBM).ToTrim()) && (feature.get_Value(iZZSXDM).ToTrim() == "JKHF" || feature.get_Value(iZZSXDM).ToTrim() == "GCHF"))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
                         }
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "04",
                             "05",
@@ -381,7 +380,7 @@ namespace IDGForNDBG.Helper
                         };
                         // ZZSXDM is cleared for these groups or codes, except for the codes in
                         // list, which keep it.
-                        if ((image.Contains(text7) || image.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
+                        if ((codes.Contains(dlbmGroup) || codes.Contains(feature.get_Value(iDLBM).ToTrim())) && !list.Contains(feature.get_Value(iDLBM).ToTrim()))
                         {
                             feature.set_Value(iZZSXDM, "");
                             feature.set_Value(iZZSXMC, "");
@@ -394,7 +393,7 @@ namespace IDGForNDBG.Helper
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "1001",
                             "1002",
@@ -405,14 +404,14 @@ namespace IDGForNDBG.Helper
                             "1109"
                         };
                         // CZCSXM is blanked for these exact DLBM codes.
-                        if (image.Contains(feature.get_Value(iDLBM).ToString()))
+                        if (codes.Contains(feature.get_Value(iDLBM).ToString()))
                         {
                             feature.set_Value(iCZCSXM, "");
                         }
                     }
                     if (!string.IsNullOrEmpty(feature.get_Value(iDLBM).ToTrim()))
                     {
-                        image = new List<string>
+                        codes = new List<string>
                         {
                             "1001",
                             "1002",
@@ -427,13 +426,13 @@ namespace IDGForNDBG.Helper
                         };
                         // XZDWKD is reset to 0 for every DLBM outside this list. The comparison is
                         // against the text "0".
-                        if (!image.Contains(feature.get_Value(iDLBM).ToString()) && feature.get_Value(iXZDWKD).ToString() != "0")
+                        if (!codes.Contains(feature.get_Value(iDLBM).ToString()) && feature.get_Value(iXZDWKD).ToString() != "0")
                         {
                             feature.set_Value(iXZDWKD, 0);
                         }
                     }
                     //BSM赋值为  xzqdm 2110 8位数字
-                    feature.set_Value(iBSM, xzqdm + "2110" + num3++.ToString().PadLeft(8, '0'));
+                    feature.set_Value(iBSM, xzqdm + "2110" + bsmSeq++.ToString().PadLeft(8, '0'));
                     // Store is called inside the loop. Flush afterwards pushes the buffered
                     // updates of the cursor.
                     feature.Store();
@@ -503,7 +502,7 @@ namespace IDGForNDBG.Helper
         /// 将要素类属性转换成SQLITE
         /// </summary>
         /// <param name="featureClass"></param>
-        private void SetFeatureEllipsoidArea(IFeatureClass featureClass, IRDBHelper rdbHelper, string dbPath, string tableName)
+        private void CopyAttributesToSQLite(IFeatureClass featureClass, IRDBHelper rdbHelper, string dbPath, string tableName)
         {
             // Copies every non-SHAPE attribute of the feature class into a new SQLite table named
             // tableName.
@@ -515,7 +514,7 @@ namespace IDGForNDBG.Helper
                 {
                     return;
                 }
-                IFeatureClassAPI featureClassAPI3 = new FeatureClassAPI(featureClass);
+                IFeatureClassAPI featureClassAPI = new FeatureClassAPI(featureClass);
                 int iShape = featureClass.Fields.FindField("SHAPE");
                 if (iShape < 0)
                 {
@@ -526,9 +525,9 @@ namespace IDGForNDBG.Helper
                 string strField = string.Empty;
                 Dictionary<int, bool> dicFiledTextType = new Dictionary<int, bool>();
                 int i = 0;
-                while (i < featureClassAPI3.FeatureClass.Fields.FieldCount)
+                while (i < featureClassAPI.FeatureClass.Fields.FieldCount)
                 {
-                    IField field = featureClassAPI3.FeatureClass.Fields.get_Field(i);
+                    IField field = featureClassAPI.FeatureClass.Fields.get_Field(i);
                     // Field types not listed in the switch, such as GUID or blob, are left out of
                     // both the table and the inserts.
                     if (!(field.Name.ToUpper() == "SHAPE"))
@@ -574,7 +573,7 @@ namespace IDGForNDBG.Helper
                 rdbHelper.ExecuteNonQueryWithException(strSQL, CommandType.Text);
                 string strInsertSQL = "insert into " + tableName + "(" + strField.TrimEnd(',') + ")values({0});";
 
-                int intFeatureCount = featureClassAPI3.FeatureClass.FeatureCount(null);
+                int intFeatureCount = featureClassAPI.FeatureClass.FeatureCount(null);
                 int intProcessCount = 0;
 
                 cursor = (featureClass as ITable).Search(null, recycling: true);
