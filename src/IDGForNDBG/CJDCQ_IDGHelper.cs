@@ -305,7 +305,7 @@ namespace IDGForNDBG
                 // Only rows still marked 0 are deleted. What remains is the change set that is
                 // written to the increment database.
                 pFilter.WhereClause = "BGXW = '0'";
-                ((CJDCQGXGCLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(pFilter);
+                (CJDCQGXGCLayer.FeatureClass as ITable).DeleteSearchedRows(pFilter);
                 #region 生成村级调查区界面图层
                 pWorkspaceAPI = new WorkspaceAPI(TempGDBPath, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDB);
                 IFeatureClassAPI fcCJDCQGX = pWorkspaceAPI.OpenFeatureClass("CJDCQGX");
@@ -336,7 +336,7 @@ namespace IDGForNDBG
 
                 //村级调查区界面删除变化的数据
                 pFilterQsUpdate.WhereClause = "HDMC = '-1'";
-                ((fcCJDCQGX.FeatureClass as ITable) as ITable).DeleteSearchedRows(pFilterQsUpdate);
+                (fcCJDCQGX.FeatureClass as ITable).DeleteSearchedRows(pFilterQsUpdate);
                 #endregion
                 //计算临时库中图斑增量面积
                 DataTable GXGCTbmjDT = db.ExecuteDatatable("bgmj", "SELECT FID_CJDCQGXGC,FID_DLTB_NMK,TBMJ FROM CJDCQGXGC_DLTBNM ", true);
@@ -386,14 +386,14 @@ namespace IDGForNDBG
                 }
                 db.DisConnect();
                 //清空工程数据库的数据
-                ((pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(null);
+                (pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass as ITable).DeleteSearchedRows(null);
                 //更新过程数据
                 Dictionary<int, string> cjdcqGXSXDic = new Dictionary<int, string>();
                 GXGCFcToFc(CJDCQGXGCLayer.FeatureClass, pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass, bghTbmjDic, nTBMJDIC, pParm.PrjInfo.CODE, ref cjdcqGXSXDic, pLayerSourceHelper);
                 Console.WriteLine("Log:正在生成村级调查区更新数据");
 
                 //清空工程数据库的数据
-                ((pLayerSourceHelper.GxCjdcqLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(null);
+                (pLayerSourceHelper.GxCjdcqLayer.FeatureClass as ITable).DeleteSearchedRows(null);
                 //使用图层转换工具生成更新数据
                 GXFcToFc(fcCJDCQGX.FeatureClass, pLayerSourceHelper.GxCjdcqLayer.FeatureClass, cjdcqGXSXDic);
                 //生成界线更新数据

@@ -414,7 +414,7 @@ namespace IDGForNDBG
                 int index = featureClass.FindField("BSM");
                 if (index == -1) return bsm4;
                 ITable table = (ITable)featureClass;
-                ITableSort tableSort = (ITableSort)new TableSortClass();
+                ITableSort tableSort = new TableSortClass();
                 tableSort.Table = table;
                 tableSort.Fields = "BSM";
                 // A descending sort on the string BSM puts the largest value first. This is only a
@@ -427,7 +427,7 @@ namespace IDGForNDBG
                 {
                     int num1 = 0;
                     int num2 = 0;
-                    string str = ((object)row.get_Value(index)).ToString();
+                    string str = row.get_Value(index).ToString();
                     // Only 18-character identifiers are accepted. Anything else, or a tail that
                     // does not parse as an int, yields "" for the whole call.
                     if (str.Length != 18) return bsm4;
@@ -1249,7 +1249,7 @@ namespace IDGForNDBG
             {
                 int maxNumber = 0;
                 int num = 0;
-                string bsm = ((object)or.get_Value(index)).ToString();
+                string bsm = or.get_Value(index).ToString();
                 if (bsm.Length != 18) return maxBSM;
                 string bsmnum = bsm.Substring(9);
                 try
