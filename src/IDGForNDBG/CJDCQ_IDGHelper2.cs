@@ -392,9 +392,9 @@ namespace IDGForNDBG
             // returned as it is, and the callers then start the numbering from CODE.
             string maxBSM = GetMaxBSM(new List<IFeatureClass> { JC_XZQJX, XZQJXGC });
             if (maxBSM.Length != 18) return maxBSM;
-            string prefix1 = IDGParm.PrjInfo.CODE + maxBSM.Substring(6, 4);
-            int num1 = Convert.ToInt32(maxBSM.Substring(9));
-            maxBSM = prefix1 + (num1 + 1).ToString().PadLeft(8, '0');
+            string prefix = IDGParm.PrjInfo.CODE + maxBSM.Substring(6, 4);
+            int number = Convert.ToInt32(maxBSM.Substring(9));
+            maxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
             return maxBSM;
         }
 
@@ -405,14 +405,14 @@ namespace IDGForNDBG
         /// </summary>
         private string GetMaxBSM(List<IFeatureClass> fcList)
         {
-            int bsm1 = 0;
-            string bsm2 = "";
-            string bsm3 = string.Empty;
+            int max = 0;
+            string returnBSM = "";
+            string curCodeBSM = string.Empty;
             foreach (IFeatureClass featureClass in fcList)
             {
-                string bsm4 = string.Empty;
+                string resultBSMStr = string.Empty;
                 int index = featureClass.FindField("BSM");
-                if (index == -1) return bsm4;
+                if (index == -1) return resultBSMStr;
                 ITable table = (ITable)featureClass;
                 ITableSort tableSort = new TableSortClass();
                 tableSort.Table = table;
@@ -425,48 +425,48 @@ namespace IDGForNDBG
                 IRow row = cursor.NextRow();
                 if (row != null)
                 {
-                    int num1 = 0;
-                    int num2 = 0;
-                    string str = row.get_Value(index).ToString();
+                    int maxNum = 0;
+                    int curNum = 0;
+                    string preBSM = row.get_Value(index).ToString();
                     // Only 18-character identifiers are accepted. Anything else, or a tail that
                     // does not parse as an int, yields "" for the whole call.
-                    if (str.Length != 18) return bsm4;
-                    string num3 = str.Substring(9);
+                    if (preBSM.Length != 18) return resultBSMStr;
+                    string strNum = preBSM.Substring(9);
                     try
                     {
-                        num2 = Convert.ToInt32(num3);
+                        curNum = Convert.ToInt32(strNum);
                     }
                     catch (Exception)
                     {
-                        return bsm4;
+                        return resultBSMStr;
                     }
-                    if (num2 > num1) num1 = num2;
-                    if (str.Length != 18) return bsm4;
-                    string str1 = num1.ToString();
+                    if (curNum > maxNum) maxNum = curNum;
+                    if (preBSM.Length != 18) return resultBSMStr;
+                    string strMaxBSM = maxNum.ToString();
                     // Left-pads the number to 9 digits so the rebuilt value keeps 18 characters.
                     // For example, 41 becomes 000000041.
-                    int num4 = 9 - str1.Length;
-                    for (int index1 = 0; index1 < num4; ++index1)
+                    int padCount = 9 - strMaxBSM.Length;
+                    for (int i = 0; i < padCount; ++i)
                     {
-                        str1 = 0.ToString() + str1;
+                        strMaxBSM = 0.ToString() + strMaxBSM;
                     }
-                    bsm4 = (str.Substring(0, 9) + str1);
+                    resultBSMStr = preBSM.Substring(0, 9) + strMaxBSM;
                 }
-                if (bsm4.Length != 18)
+                if (resultBSMStr.Length != 18)
                 {
                     continue;
                 }
                 // Classes are compared by the 8 digits after position 10, and the BSM with the
                 // largest counter wins.
-                int int32 = Convert.ToInt32(bsm4.Substring(10));
-                bsm3 = bsm4.Substring(0, 10);
-                if (bsm1 < int32)
+                int num = Convert.ToInt32(resultBSMStr.Substring(10));
+                curCodeBSM = resultBSMStr.Substring(0, 10);
+                if (max < num)
                 {
-                    bsm1 = int32;
-                    bsm2 = bsm4;
+                    max = num;
+                    returnBSM = resultBSMStr;
                 }
             }
-            return bsm2;
+            return returnBSM;
         }
         #endregion
 
@@ -1244,12 +1244,12 @@ namespace IDGForNDBG
             tSort.set_Ascending("BSM", false);
             tSort.Sort(null);
             ICursor tSortcursor = tSort.Rows;
-            IRow or = tSortcursor.NextRow();
-            if (or != null)
+            IRow row = tSortcursor.NextRow();
+            if (row != null)
             {
                 int maxNumber = 0;
                 int num = 0;
-                string bsm = or.get_Value(index).ToString();
+                string bsm = row.get_Value(index).ToString();
                 if (bsm.Length != 18) return maxBSM;
                 string bsmnum = bsm.Substring(9);
                 try
