@@ -946,13 +946,13 @@ namespace IDGForNDBG
                     string strXZQDMLeft = jcjxOIDLeft == -1 ? "" : dicTBZLDW[jcjxOIDLeft];
                     string strXZQDMRig = jcjxOIDRig == -1 ? "" : dicTBZLDW[jcjxOIDRig];
                     //如果更新图斑涉及到的村级调查区在增量数据中增补，那就不需要生成过程数据
-                    string jsxzdmRigtInx = jcjxOIDLeft == -1 ? "0" : dicTBIsJCTB[jcjxOIDLeft];
-                    string jsxzdmLeftInx = jcjxOIDRig == -1 ? "0" : dicTBIsJCTB[jcjxOIDRig];
+                    string leftIsJCTB = jcjxOIDLeft == -1 ? "0" : dicTBIsJCTB[jcjxOIDLeft];
+                    string rightIsJCTB = jcjxOIDRig == -1 ? "0" : dicTBIsJCTB[jcjxOIDRig];
                     string jsxzqjxx = string.Empty;
                     //拉直线的需要 
                     #region 不拉直线
-                    if (!string.IsNullOrWhiteSpace(jsxzdmRigtInx)
-                        && !string.IsNullOrWhiteSpace(jsxzdmLeftInx)
+                    if (!string.IsNullOrWhiteSpace(leftIsJCTB)
+                        && !string.IsNullOrWhiteSpace(rightIsJCTB)
                         && list_feature.Count > 1)
                     {
                         foreach (var feature in list_feature)
@@ -1053,7 +1053,7 @@ namespace IDGForNDBG
                             }
                             else if (jlenght == pCJzl)
                             {
-                                if (!string.IsNullOrWhiteSpace(jsxzdmRigtInx) && !string.IsNullOrWhiteSpace(jsxzdmLeftInx))
+                                if (!string.IsNullOrWhiteSpace(leftIsJCTB) && !string.IsNullOrWhiteSpace(rightIsJCTB))
                                 {
                                     // When both sides carry an IsJCTB value and the type is
                                     // unchanged, nothing is written for this line.

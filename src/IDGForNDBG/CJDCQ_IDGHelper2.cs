@@ -315,7 +315,7 @@ namespace IDGForNDBG
             IFeatureBuffer featureBuffer = null;
             try
             {
-                bool jcfeatureIndex = true;
+                bool isNew = true;
                 
                 IGeometry geo = pGXJX.Shape;
                 FeatureLayerClass layer = new FeatureLayerClass();
@@ -329,13 +329,13 @@ namespace IDGForNDBG
                         {
                             if (BGXW != 3)
                             {
-                                jcfeatureIndex = false;
+                                isNew = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (jcfeatureIndex == true)
+                if (isNew)
                 {
                     // The counter works the same way as in the village line insert. It falls back
                     // to CODE + "1220" when the seeded maximum lacks the project CODE, and
@@ -588,13 +588,13 @@ namespace IDGForNDBG
                 };
                 GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer2);
 
-                Dictionary<int, string> jcFeatureID = new Dictionary<int, string>();
-                Dictionary<int, string> jcColumn = new Dictionary<int, string>();
+                Dictionary<int, string> dicZLDWDM = new Dictionary<int, string>();
+                Dictionary<int, string> dicIsJCTB = new Dictionary<int, string>();
 
                 // OBJECTID is read here rather than BSM. The keys must match the FID values that
                 // polygon-to-line writes into LEFT_FID and RIGHT_FID. Dictionary.Add throws on a
                 // repeated id, and ids equal to 0 are skipped.
-                int indexBSM = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("OBJECTID");
+                int indexOID = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("OBJECTID");
                 int indexZldwdm = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("ZLDWDM");
                 int indexIsJCTB = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("IsJCTB");
                 IFeatureCursor cursor = gxcjdcqsmFcAPI.FeatureClass.Search(null, true);
@@ -602,20 +602,20 @@ namespace IDGForNDBG
                 while ((jcFeature = cursor.NextFeature()) != null)
                 {
                     
-                    if (indexBSM == -1)
+                    if (indexOID == -1)
                         continue;
-                    int jcFeatureId = int.Parse(jcFeature.get_Value(indexBSM).ToString());
+                    int jcFeatureId = int.Parse(jcFeature.get_Value(indexOID).ToString());
                     if (indexZldwdm != -1)
                     {
                         string column = jcFeature.get_Value(indexZldwdm).ToString();
                         if (jcFeatureId != 0)
-                            jcFeatureID.Add(jcFeatureId, column);
+                            dicZLDWDM.Add(jcFeatureId, column);
                     }
                     if (indexIsJCTB != -1)
                     {
                         string column = jcFeature.get_Value(indexIsJCTB).ToString();
                         if (jcFeatureId != 0)
-                            jcColumn.Add(jcFeatureId, column);
+                            dicIsJCTB.Add(jcFeatureId, column);
                     }
                     if (Marshal.IsComObject(jcFeature)) Marshal.ReleaseComObject(jcFeature);
                 }
@@ -626,9 +626,9 @@ namespace IDGForNDBG
                 gxcjdcqjxtable.DeleteSearchedRows(null);
                 int indexSMLeftFId = outputlayer2.FeatureClass.Fields.FindField("LEFT_FID");
                 int indexSMRightFId = outputlayer2.FeatureClass.Fields.FindField("RIGHT_FID");
-                // Despite the variable name, this index points at SHAPE_LENGTH. Below it is
+                // This index points at SHAPE_LENGTH. Below it is
                 // rounded to 2 decimals and compared with the base boundary length.
-                int indexSMOIDID = outputlayer2.FeatureClass.Fields.FindField("SHAPE_LENGTH");
+                int indexSMLength = outputlayer2.FeatureClass.Fields.FindField("SHAPE_LENGTH");
 
                 IFeatureCursor bcursor = null;
                 IFeature bFeature = null;
@@ -701,17 +701,17 @@ namespace IDGForNDBG
                     List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(bFeature.ShapeCopy, jcjx);
                     int smLeftFID = int.Parse(bFeature.get_Value(indexSMLeftFId).ToString());
                     int smRightFID = int.Parse(bFeature.get_Value(indexSMRightFId).ToString());
-                    double xZQGXSMLinelen = bFeature.get_Value(indexSMOIDID).ToDouble(2);
+                    double xZQGXSMLinelen = bFeature.get_Value(indexSMLength).ToDouble(2);
 
                     // LEFT_FID and RIGHT_FID come from the polygon-to-line output and refer to
                     // OBJECTIDs in the temporary CJDCQGX class. -1 means no polygon on that side,
                     // which gives an empty code and "0" for the base flag. Any other id must be a
-                    // key in jcFeatureID and jcColumn, or the indexer throws and the whole
+                    // key in dicZLDWDM and dicIsJCTB, or the indexer throws and the whole
                     // extraction fails.
-                    string leftColumn = smLeftFID == -1 ? "" : jcFeatureID[smLeftFID];       //获取当前图斑图斑权属列值
-                    string rightColumn = smRightFID == -1 ? "" : jcFeatureID[smRightFID];
-                    string leftIsJCTB = smLeftFID == -1 ? "0" : jcColumn[smLeftFID];
-                    string rightIsJCTB = smRightFID == -1 ? "0" : jcColumn[smRightFID];
+                    string leftColumn = smLeftFID == -1 ? "" : dicZLDWDM[smLeftFID];       //获取当前图斑图斑权属列值
+                    string rightColumn = smRightFID == -1 ? "" : dicZLDWDM[smRightFID];
+                    string leftIsJCTB = smLeftFID == -1 ? "0" : dicIsJCTB[smLeftFID];
+                    string rightIsJCTB = smRightFID == -1 ? "0" : dicIsJCTB[smRightFID];
                     string JXLX = string.Empty;
                     // A line with polygons on both sides that both carry a non-blank IsJCTB, and
                     // that overlaps more than one base boundary, is not written. Its base
@@ -1011,7 +1011,7 @@ namespace IDGForNDBG
             IFeatureBuffer featureBuffer = null;
             try
             {
-                bool jcfeatureIndex = true;
+                bool isNew = true;
 
                 IGeometry geo = pGXJX.Shape;
                 FeatureLayerClass layer = new FeatureLayerClass();
@@ -1025,13 +1025,13 @@ namespace IDGForNDBG
                         {
                             if (BGXW != 3)
                             {
-                                jcfeatureIndex = false;
+                                isNew = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (jcfeatureIndex == true)
+                if (isNew)
                 {
                     // The first call seeds the counter from the largest BSM found in the base and
                     // update line classes. If that result does not start with the project CODE,
