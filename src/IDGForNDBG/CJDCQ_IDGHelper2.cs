@@ -118,7 +118,7 @@ namespace IDGForNDBG
                 // The land parcels from the office database are dissolved by ZLDWDM, MSSM and
                 // HDMC, giving one village area for each combination.
                 List<string> lstAfterF = new List<string>() { "ZLDWDM", "MSSM", "HDMC" };
-                GPParamClass g2Param1 = new GPParamClass()
+                GPParamClass dissolveParam = new GPParamClass()
                 {
                     FirstFeatureLayer = NmTbLayer,
                     OutFeatureClassPath = TempGDBPath + "\\TempCJDCQGX",
@@ -126,10 +126,10 @@ namespace IDGForNDBG
                     ListDissolveFiledName = lstAfterF,
                     GPType = EnumGPType.Dissolve
                 };
-                GPHelper.Instance.ExeGPForProces(g2Param1, ref jcjx);
+                GPHelper.Instance.ExeGPForProces(dissolveParam, ref jcjx);
 
                 IFeatureLayer jcCjdcqLayer = null;
-                GPParamClass gpParam1 = new GPParamClass()
+                GPParamClass copyParam = new GPParamClass()
                 {
                     FirstFeatureLayer = JcCjdcqLayer,
                     OutFeatureClassPath = TempGDBPath,
@@ -138,7 +138,7 @@ namespace IDGForNDBG
                     FcName = "JC_CJDCQ",
                     GPType = EnumGPType.FcToFc
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam1, ref jcCjdcqLayer);
+                GPHelper.Instance.ExeGPForProces(copyParam, ref jcCjdcqLayer);
                 this.JcCjdcqLayer = jcCjdcqLayer;
 
                 IFeatureCursor jcCjdcqCursor = null;
@@ -323,9 +323,9 @@ namespace IDGForNDBG
                 List<IFeature> features = FeatureAPI.Identify2(geo, layer);
                 if (features.Count > 0)
                 {
-                    foreach(IFeature feature1 in features)
+                    foreach(IFeature existing in features)
                     {
-                        if (FeatureAPI.GetEqual(feature1.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, feature1.ShapeCopy))
+                        if (FeatureAPI.GetEqual(existing.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, existing.ShapeCopy))
                         {
                             if (BGXW != 3)
                             {
@@ -348,9 +348,9 @@ namespace IDGForNDBG
                     }
                     else
                     {
-                        string str1 = IDGParm.PrjInfo.CODE + strXZQJXMaxBSM.Substring(6, 4);
+                        string prefix = IDGParm.PrjInfo.CODE + strXZQJXMaxBSM.Substring(6, 4);
                         int number = Convert.ToInt32(strXZQJXMaxBSM.Substring(9));
-                        strXZQJXMaxBSM = str1 + (number + 1).ToString().PadLeft(8, '0');
+                        strXZQJXMaxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
                     }
                     rowCursor = XZQJXGX.Insert(true);
                     featureBuffer = XZQJXGX.CreateFeatureBuffer();
@@ -567,7 +567,7 @@ namespace IDGForNDBG
                 pFilter.WhereClause = string.Format("SHAPE_AREA<0.1");
                 (gxcjdcqsmFcAPI.FeatureClass as ITable).DeleteSearchedRows(pFilter);
 
-                IFeatureLayer outputlayer1 = null;
+                IFeatureLayer lineLayer = null;
                 gpParam = new GPParamClass()
                 {
                     FirstFeatureLayer = new FeatureLayerClass() { FeatureClass = gxcjdcqsmFcAPI.FeatureClass },
@@ -575,18 +575,18 @@ namespace IDGForNDBG
                     IsGetOutPutFeature = true,
                     GPType = EnumGPType.PolygonToLine
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer1);
+                GPHelper.Instance.ExeGPForProces(gpParam, ref lineLayer);
 
-                IFeatureLayer outputlayer2 = null;
+                IFeatureLayer unsplitLayer = null;
                 gpParam = new GPParamClass()
                 {
-                    FirstFeatureLayer = outputlayer1,
+                    FirstFeatureLayer = lineLayer,
                     OutFeatureClassPath = Path.Combine(tempGDB, "CJDCQGXGCJX_Unsplit"),
                     IsGetOutPutFeature = true,
                     ListDissolveFiledName = new List<string>() { "LEFT_FID", "RIGHT_FID" },
                     GPType = EnumGPType.UnsplitLine
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer2);
+                GPHelper.Instance.ExeGPForProces(gpParam, ref unsplitLayer);
 
                 Dictionary<int, string> dicZLDWDM = new Dictionary<int, string>();
                 Dictionary<int, string> dicIsJCTB = new Dictionary<int, string>();
@@ -624,22 +624,22 @@ namespace IDGForNDBG
                 ITable gxcjdcqjxtable = outCjdcqjxLayer as ITable;
 
                 gxcjdcqjxtable.DeleteSearchedRows(null);
-                int indexSMLeftFId = outputlayer2.FeatureClass.Fields.FindField("LEFT_FID");
-                int indexSMRightFId = outputlayer2.FeatureClass.Fields.FindField("RIGHT_FID");
+                int indexSMLeftFId = unsplitLayer.FeatureClass.Fields.FindField("LEFT_FID");
+                int indexSMRightFId = unsplitLayer.FeatureClass.Fields.FindField("RIGHT_FID");
                 // This index points at SHAPE_LENGTH. Below it is
                 // rounded to 2 decimals and compared with the base boundary length.
-                int indexSMLength = outputlayer2.FeatureClass.Fields.FindField("SHAPE_LENGTH");
+                int indexSMLength = unsplitLayer.FeatureClass.Fields.FindField("SHAPE_LENGTH");
 
                 IFeatureCursor bcursor = null;
                 IFeature bFeature = null;
                 List<int> cjdcqjxgxFid = new List<int>();
                 // Collects every base boundary that touches an update polygon. Entries are removed
                 // as the lines are handled, and what is left is copied unchanged at the end.
-                IFeatureCursor cursor1 = gxFeatureClass.Search(null, true);
-                IFeature feature1 = null;
-                while ((feature1 = cursor1.NextFeature()) != null)
+                IFeatureCursor gxCursor = gxFeatureClass.Search(null, true);
+                IFeature gxFeature = null;
+                while ((gxFeature = gxCursor.NextFeature()) != null)
                 {
-                    List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(feature1.ShapeCopy, jcjx);
+                    List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(gxFeature.ShapeCopy, jcjx);
                     foreach (IFeature item in cjdcqFeatures)
                     {
                         if (!cjdcqjxgxFid.Contains(item.OID))
@@ -668,7 +668,7 @@ namespace IDGForNDBG
                 // only happens when fewer than 3 lines meet there and the split really yields more
                 // than one part. This way the later Identify2 matches work on line pieces that end
                 // at the same nodes.
-                bcursor = outputlayer2.FeatureClass.Search(null, true);
+                bcursor = unsplitLayer.FeatureClass.Search(null, true);
                 while ((bFeature = bcursor.NextFeature()) != null)
                 {
                     // The same cursor variable is reused for each pass. Each new Search starts
@@ -676,7 +676,7 @@ namespace IDGForNDBG
                     // the next loop.
                     IPolyline polyline = bFeature.ShapeCopy as IPolyline;
                     IPoint fromPoint = polyline.FromPoint;
-                    List<IFeature> touchFeatures = FeatureAPI.Identify2(fromPoint, outputlayer2);
+                    List<IFeature> touchFeatures = FeatureAPI.Identify2(fromPoint, unsplitLayer);
                     if (touchFeatures.Count < 3)
                     {
                         foreach (IFeature touchFeature in touchFeatures)
@@ -691,7 +691,7 @@ namespace IDGForNDBG
                     }
                 }
 
-                bcursor = outputlayer2.FeatureClass.Search(null, true);
+                bcursor = unsplitLayer.FeatureClass.Search(null, true);
                 string JXXZ1 = "";
                 List<int> fuzzjxBsm = new List<int>();
                 while ((bFeature = bcursor.NextFeature()) != null)
@@ -1019,9 +1019,9 @@ namespace IDGForNDBG
                 List<IFeature> features = FeatureAPI.Identify2(geo, layer);
                 if (features.Count > 0)
                 {
-                    foreach(IFeature feature1 in features)
+                    foreach(IFeature existing in features)
                     {
-                        if (FeatureAPI.GetEqual(feature1.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, feature1.ShapeCopy))
+                        if (FeatureAPI.GetEqual(existing.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, existing.ShapeCopy))
                         {
                             if (BGXW != 3)
                             {
@@ -1046,12 +1046,12 @@ namespace IDGForNDBG
                     }
                     else
                     {
-                        string str1 = IDGParm.PrjInfo.CODE + strCJDCQJXMaxBSM.Substring(6, 4);
+                        string prefix = IDGParm.PrjInfo.CODE + strCJDCQJXMaxBSM.Substring(6, 4);
                         // Substring(9) takes the last character of the 4-character segment
                         // together with the 8-digit counter. While that segment ends in 0, as
                         // "1250" does, the parsed value equals the counter.
                         int number = Convert.ToInt32(strCJDCQJXMaxBSM.Substring(9));
-                        strCJDCQJXMaxBSM = str1 + (number + 1).ToString().PadLeft(8, '0');
+                        strCJDCQJXMaxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
                     }
                     rowCursor = CJDCQJXGX.Insert(true);
                     featureBuffer = CJDCQJXGX.CreateFeatureBuffer();
