@@ -86,7 +86,6 @@ namespace IDGForNDBG
                 IDGParm = pParm;
                 StartTime = DateTime.Now;
                 Console.WriteLine("Log:正在进行村级调查区数据提取，请稍候...");
-                GPParamClass pGPParamClass = new GPParamClass();
                 //初始化参数（包括生成的临时库路径、原始数据库等）
                 TempDir = CreateTempDB("CJDCQ", "");
                 TempGDBPath = Path.Combine(TempDir, "TempGDB.gdb");

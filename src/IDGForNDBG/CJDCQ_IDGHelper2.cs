@@ -88,7 +88,6 @@ namespace IDGForNDBG
             try
             {
                 
-                GPParamClass gpParam = new GPParamClass();
                 TempDir = CreateTempDB("CJDCQ", "");
 
                 TempGDBPath = Path.Combine(TempDir, "TempGDB.gdb");
@@ -692,7 +691,6 @@ namespace IDGForNDBG
                 }
 
                 bcursor = unsplitLayer.FeatureClass.Search(null, true);
-                string JXXZ1 = "";
                 List<int> fuzzjxBsm = new List<int>();
                 while ((bFeature = bcursor.NextFeature()) != null)
                 {
