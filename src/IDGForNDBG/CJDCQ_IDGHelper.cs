@@ -1114,12 +1114,12 @@ namespace IDGForNDBG
 
                 // Baseline lines that touch an update area but were not handled above are copied
                 // as unchanged.
-                foreach (var qian in zaixiansplitidlist)
+                foreach (var oid in zaixiansplitidlist)
                 {
-                    var id = pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass.GetFeature(qian);
-                    string xzqjxlx = id.get_Value(id.Fields.FindField("JXLX")).ToString();
-                    string xzqjxz = id.get_Value(id.Fields.FindField("JXXZ")).ToString();
-                    this.InsertCJDCQGXFeature(id, 0, xzqjxlx, xzqjxz, pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass, gxJXFc);
+                    var jxFeature = pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass.GetFeature(oid);
+                    string xzqjxlx = jxFeature.get_Value(jxFeature.Fields.FindField("JXLX")).ToString();
+                    string xzqjxz = jxFeature.get_Value(jxFeature.Fields.FindField("JXXZ")).ToString();
+                    this.InsertCJDCQGXFeature(jxFeature, 0, xzqjxlx, xzqjxz, pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass, gxJXFc);
                 }
             }
             catch (Exception ex)
