@@ -86,7 +86,6 @@ namespace IDGForNDBG
                 IDGParm = pParm;
                 StartTime = DateTime.Now;
                 Console.WriteLine("Log:正在进行村级调查区数据提取，请稍候...");
-                GPParamClass pGPParamClass = new GPParamClass();
                 //初始化参数（包括生成的临时库路径、原始数据库等）
                 TempDir = CreateTempDB("CJDCQ", "");
                 TempGDBPath = Path.Combine(TempDir, "TempGDB.gdb");
@@ -305,7 +304,7 @@ namespace IDGForNDBG
                 // Only rows still marked 0 are deleted. What remains is the change set that is
                 // written to the increment database.
                 pFilter.WhereClause = "BGXW = '0'";
-                ((CJDCQGXGCLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(pFilter);
+                (CJDCQGXGCLayer.FeatureClass as ITable).DeleteSearchedRows(pFilter);
                 #region 生成村级调查区界面图层
                 pWorkspaceAPI = new WorkspaceAPI(TempGDBPath, KGIS.Framework.AE.Enum.WorkspaceTypeEnum.FileGDB);
                 IFeatureClassAPI fcCJDCQGX = pWorkspaceAPI.OpenFeatureClass("CJDCQGX");
@@ -336,7 +335,7 @@ namespace IDGForNDBG
 
                 //村级调查区界面删除变化的数据
                 pFilterQsUpdate.WhereClause = "HDMC = '-1'";
-                ((fcCJDCQGX.FeatureClass as ITable) as ITable).DeleteSearchedRows(pFilterQsUpdate);
+                (fcCJDCQGX.FeatureClass as ITable).DeleteSearchedRows(pFilterQsUpdate);
                 #endregion
                 //计算临时库中图斑增量面积
                 DataTable GXGCTbmjDT = db.ExecuteDatatable("bgmj", "SELECT FID_CJDCQGXGC,FID_DLTB_NMK,TBMJ FROM CJDCQGXGC_DLTBNM ", true);
@@ -386,14 +385,14 @@ namespace IDGForNDBG
                 }
                 db.DisConnect();
                 //清空工程数据库的数据
-                ((pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(null);
+                (pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass as ITable).DeleteSearchedRows(null);
                 //更新过程数据
                 Dictionary<int, string> cjdcqGXSXDic = new Dictionary<int, string>();
                 GXGCFcToFc(CJDCQGXGCLayer.FeatureClass, pLayerSourceHelper.GxgcCjdcqLayer.FeatureClass, bghTbmjDic, nTBMJDIC, pParm.PrjInfo.CODE, ref cjdcqGXSXDic, pLayerSourceHelper);
                 Console.WriteLine("Log:正在生成村级调查区更新数据");
 
                 //清空工程数据库的数据
-                ((pLayerSourceHelper.GxCjdcqLayer.FeatureClass as ITable) as ITable).DeleteSearchedRows(null);
+                (pLayerSourceHelper.GxCjdcqLayer.FeatureClass as ITable).DeleteSearchedRows(null);
                 //使用图层转换工具生成更新数据
                 GXFcToFc(fcCJDCQGX.FeatureClass, pLayerSourceHelper.GxCjdcqLayer.FeatureClass, cjdcqGXSXDic);
                 //生成界线更新数据
@@ -946,13 +945,13 @@ namespace IDGForNDBG
                     string strXZQDMLeft = jcjxOIDLeft == -1 ? "" : dicTBZLDW[jcjxOIDLeft];
                     string strXZQDMRig = jcjxOIDRig == -1 ? "" : dicTBZLDW[jcjxOIDRig];
                     //如果更新图斑涉及到的村级调查区在增量数据中增补，那就不需要生成过程数据
-                    string jsxzdmRigtInx = jcjxOIDLeft == -1 ? "0" : dicTBIsJCTB[jcjxOIDLeft];
-                    string jsxzdmLeftInx = jcjxOIDRig == -1 ? "0" : dicTBIsJCTB[jcjxOIDRig];
+                    string leftIsJCTB = jcjxOIDLeft == -1 ? "0" : dicTBIsJCTB[jcjxOIDLeft];
+                    string rightIsJCTB = jcjxOIDRig == -1 ? "0" : dicTBIsJCTB[jcjxOIDRig];
                     string jsxzqjxx = string.Empty;
                     //拉直线的需要 
                     #region 不拉直线
-                    if (!string.IsNullOrWhiteSpace(jsxzdmRigtInx)
-                        && !string.IsNullOrWhiteSpace(jsxzdmLeftInx)
+                    if (!string.IsNullOrWhiteSpace(leftIsJCTB)
+                        && !string.IsNullOrWhiteSpace(rightIsJCTB)
                         && list_feature.Count > 1)
                     {
                         foreach (var feature in list_feature)
@@ -1053,7 +1052,7 @@ namespace IDGForNDBG
                             }
                             else if (jlenght == pCJzl)
                             {
-                                if (!string.IsNullOrWhiteSpace(jsxzdmRigtInx) && !string.IsNullOrWhiteSpace(jsxzdmLeftInx))
+                                if (!string.IsNullOrWhiteSpace(leftIsJCTB) && !string.IsNullOrWhiteSpace(rightIsJCTB))
                                 {
                                     // When both sides carry an IsJCTB value and the type is
                                     // unchanged, nothing is written for this line.
@@ -1115,12 +1114,12 @@ namespace IDGForNDBG
 
                 // Baseline lines that touch an update area but were not handled above are copied
                 // as unchanged.
-                foreach (var qian in zaixiansplitidlist)
+                foreach (var oid in zaixiansplitidlist)
                 {
-                    var id = pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass.GetFeature(qian);
-                    string xzqjxlx = id.get_Value(id.Fields.FindField("JXLX")).ToString();
-                    string xzqjxz = id.get_Value(id.Fields.FindField("JXXZ")).ToString();
-                    this.InsertCJDCQGXFeature(id, 0, xzqjxlx, xzqjxz, pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass, gxJXFc);
+                    var jxFeature = pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass.GetFeature(oid);
+                    string xzqjxlx = jxFeature.get_Value(jxFeature.Fields.FindField("JXLX")).ToString();
+                    string xzqjxz = jxFeature.get_Value(jxFeature.Fields.FindField("JXXZ")).ToString();
+                    this.InsertCJDCQGXFeature(jxFeature, 0, xzqjxlx, xzqjxz, pLayerSourceHelper.JcCjdcqJxLayer.FeatureClass, gxJXFc);
                 }
             }
             catch (Exception ex)

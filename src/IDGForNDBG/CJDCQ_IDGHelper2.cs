@@ -88,7 +88,6 @@ namespace IDGForNDBG
             try
             {
                 
-                GPParamClass gpParam = new GPParamClass();
                 TempDir = CreateTempDB("CJDCQ", "");
 
                 TempGDBPath = Path.Combine(TempDir, "TempGDB.gdb");
@@ -118,7 +117,7 @@ namespace IDGForNDBG
                 // The land parcels from the office database are dissolved by ZLDWDM, MSSM and
                 // HDMC, giving one village area for each combination.
                 List<string> lstAfterF = new List<string>() { "ZLDWDM", "MSSM", "HDMC" };
-                GPParamClass g2Param1 = new GPParamClass()
+                GPParamClass dissolveParam = new GPParamClass()
                 {
                     FirstFeatureLayer = NmTbLayer,
                     OutFeatureClassPath = TempGDBPath + "\\TempCJDCQGX",
@@ -126,10 +125,10 @@ namespace IDGForNDBG
                     ListDissolveFiledName = lstAfterF,
                     GPType = EnumGPType.Dissolve
                 };
-                GPHelper.Instance.ExeGPForProces(g2Param1, ref jcjx);
+                GPHelper.Instance.ExeGPForProces(dissolveParam, ref jcjx);
 
                 IFeatureLayer jcCjdcqLayer = null;
-                GPParamClass gpParam1 = new GPParamClass()
+                GPParamClass copyParam = new GPParamClass()
                 {
                     FirstFeatureLayer = JcCjdcqLayer,
                     OutFeatureClassPath = TempGDBPath,
@@ -138,7 +137,7 @@ namespace IDGForNDBG
                     FcName = "JC_CJDCQ",
                     GPType = EnumGPType.FcToFc
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam1, ref jcCjdcqLayer);
+                GPHelper.Instance.ExeGPForProces(copyParam, ref jcCjdcqLayer);
                 this.JcCjdcqLayer = jcCjdcqLayer;
 
                 IFeatureCursor jcCjdcqCursor = null;
@@ -315,7 +314,7 @@ namespace IDGForNDBG
             IFeatureBuffer featureBuffer = null;
             try
             {
-                bool jcfeatureIndex = true;
+                bool isNew = true;
                 
                 IGeometry geo = pGXJX.Shape;
                 FeatureLayerClass layer = new FeatureLayerClass();
@@ -323,19 +322,19 @@ namespace IDGForNDBG
                 List<IFeature> features = FeatureAPI.Identify2(geo, layer);
                 if (features.Count > 0)
                 {
-                    foreach(IFeature feature1 in features)
+                    foreach(IFeature existing in features)
                     {
-                        if (FeatureAPI.GetEqual(feature1.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, feature1.ShapeCopy))
+                        if (FeatureAPI.GetEqual(existing.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, existing.ShapeCopy))
                         {
                             if (BGXW != 3)
                             {
-                                jcfeatureIndex = false;
+                                isNew = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (jcfeatureIndex == true)
+                if (isNew)
                 {
                     // The counter works the same way as in the village line insert. It falls back
                     // to CODE + "1220" when the seeded maximum lacks the project CODE, and
@@ -348,9 +347,9 @@ namespace IDGForNDBG
                     }
                     else
                     {
-                        string str1 = IDGParm.PrjInfo.CODE + strXZQJXMaxBSM.Substring(6, 4);
+                        string prefix = IDGParm.PrjInfo.CODE + strXZQJXMaxBSM.Substring(6, 4);
                         int number = Convert.ToInt32(strXZQJXMaxBSM.Substring(9));
-                        strXZQJXMaxBSM = str1 + (number + 1).ToString().PadLeft(8, '0');
+                        strXZQJXMaxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
                     }
                     rowCursor = XZQJXGX.Insert(true);
                     featureBuffer = XZQJXGX.CreateFeatureBuffer();
@@ -392,9 +391,9 @@ namespace IDGForNDBG
             // returned as it is, and the callers then start the numbering from CODE.
             string maxBSM = GetMaxBSM(new List<IFeatureClass> { JC_XZQJX, XZQJXGC });
             if (maxBSM.Length != 18) return maxBSM;
-            string prefix1 = IDGParm.PrjInfo.CODE + maxBSM.Substring(6, 4);
-            int num1 = Convert.ToInt32(maxBSM.Substring(9));
-            maxBSM = prefix1 + (num1 + 1).ToString().PadLeft(8, '0');
+            string prefix = IDGParm.PrjInfo.CODE + maxBSM.Substring(6, 4);
+            int number = Convert.ToInt32(maxBSM.Substring(9));
+            maxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
             return maxBSM;
         }
 
@@ -405,16 +404,16 @@ namespace IDGForNDBG
         /// </summary>
         private string GetMaxBSM(List<IFeatureClass> fcList)
         {
-            int bsm1 = 0;
-            string bsm2 = "";
-            string bsm3 = string.Empty;
+            int max = 0;
+            string returnBSM = "";
+            string curCodeBSM = string.Empty;
             foreach (IFeatureClass featureClass in fcList)
             {
-                string bsm4 = string.Empty;
+                string resultBSMStr = string.Empty;
                 int index = featureClass.FindField("BSM");
-                if (index == -1) return bsm4;
+                if (index == -1) return resultBSMStr;
                 ITable table = (ITable)featureClass;
-                ITableSort tableSort = (ITableSort)new TableSortClass();
+                ITableSort tableSort = new TableSortClass();
                 tableSort.Table = table;
                 tableSort.Fields = "BSM";
                 // A descending sort on the string BSM puts the largest value first. This is only a
@@ -425,48 +424,48 @@ namespace IDGForNDBG
                 IRow row = cursor.NextRow();
                 if (row != null)
                 {
-                    int num1 = 0;
-                    int num2 = 0;
-                    string str = ((object)row.get_Value(index)).ToString();
+                    int maxNum = 0;
+                    int curNum = 0;
+                    string preBSM = row.get_Value(index).ToString();
                     // Only 18-character identifiers are accepted. Anything else, or a tail that
                     // does not parse as an int, yields "" for the whole call.
-                    if (str.Length != 18) return bsm4;
-                    string num3 = str.Substring(9);
+                    if (preBSM.Length != 18) return resultBSMStr;
+                    string strNum = preBSM.Substring(9);
                     try
                     {
-                        num2 = Convert.ToInt32(num3);
+                        curNum = Convert.ToInt32(strNum);
                     }
                     catch (Exception)
                     {
-                        return bsm4;
+                        return resultBSMStr;
                     }
-                    if (num2 > num1) num1 = num2;
-                    if (str.Length != 18) return bsm4;
-                    string str1 = num1.ToString();
+                    if (curNum > maxNum) maxNum = curNum;
+                    if (preBSM.Length != 18) return resultBSMStr;
+                    string strMaxBSM = maxNum.ToString();
                     // Left-pads the number to 9 digits so the rebuilt value keeps 18 characters.
                     // For example, 41 becomes 000000041.
-                    int num4 = 9 - str1.Length;
-                    for (int index1 = 0; index1 < num4; ++index1)
+                    int padCount = 9 - strMaxBSM.Length;
+                    for (int i = 0; i < padCount; ++i)
                     {
-                        str1 = 0.ToString() + str1;
+                        strMaxBSM = 0.ToString() + strMaxBSM;
                     }
-                    bsm4 = (str.Substring(0, 9) + str1);
+                    resultBSMStr = preBSM.Substring(0, 9) + strMaxBSM;
                 }
-                if (bsm4.Length != 18)
+                if (resultBSMStr.Length != 18)
                 {
                     continue;
                 }
                 // Classes are compared by the 8 digits after position 10, and the BSM with the
                 // largest counter wins.
-                int int32 = Convert.ToInt32(bsm4.Substring(10));
-                bsm3 = bsm4.Substring(0, 10);
-                if (bsm1 < int32)
+                int num = Convert.ToInt32(resultBSMStr.Substring(10));
+                curCodeBSM = resultBSMStr.Substring(0, 10);
+                if (max < num)
                 {
-                    bsm1 = int32;
-                    bsm2 = bsm4;
+                    max = num;
+                    returnBSM = resultBSMStr;
                 }
             }
-            return bsm2;
+            return returnBSM;
         }
         #endregion
 
@@ -567,7 +566,7 @@ namespace IDGForNDBG
                 pFilter.WhereClause = string.Format("SHAPE_AREA<0.1");
                 (gxcjdcqsmFcAPI.FeatureClass as ITable).DeleteSearchedRows(pFilter);
 
-                IFeatureLayer outputlayer1 = null;
+                IFeatureLayer lineLayer = null;
                 gpParam = new GPParamClass()
                 {
                     FirstFeatureLayer = new FeatureLayerClass() { FeatureClass = gxcjdcqsmFcAPI.FeatureClass },
@@ -575,26 +574,26 @@ namespace IDGForNDBG
                     IsGetOutPutFeature = true,
                     GPType = EnumGPType.PolygonToLine
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer1);
+                GPHelper.Instance.ExeGPForProces(gpParam, ref lineLayer);
 
-                IFeatureLayer outputlayer2 = null;
+                IFeatureLayer unsplitLayer = null;
                 gpParam = new GPParamClass()
                 {
-                    FirstFeatureLayer = outputlayer1,
+                    FirstFeatureLayer = lineLayer,
                     OutFeatureClassPath = Path.Combine(tempGDB, "CJDCQGXGCJX_Unsplit"),
                     IsGetOutPutFeature = true,
                     ListDissolveFiledName = new List<string>() { "LEFT_FID", "RIGHT_FID" },
                     GPType = EnumGPType.UnsplitLine
                 };
-                GPHelper.Instance.ExeGPForProces(gpParam, ref outputlayer2);
+                GPHelper.Instance.ExeGPForProces(gpParam, ref unsplitLayer);
 
-                Dictionary<int, string> jcFeatureID = new Dictionary<int, string>();
-                Dictionary<int, string> jcColumn = new Dictionary<int, string>();
+                Dictionary<int, string> dicZLDWDM = new Dictionary<int, string>();
+                Dictionary<int, string> dicIsJCTB = new Dictionary<int, string>();
 
                 // OBJECTID is read here rather than BSM. The keys must match the FID values that
                 // polygon-to-line writes into LEFT_FID and RIGHT_FID. Dictionary.Add throws on a
                 // repeated id, and ids equal to 0 are skipped.
-                int indexBSM = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("OBJECTID");
+                int indexOID = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("OBJECTID");
                 int indexZldwdm = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("ZLDWDM");
                 int indexIsJCTB = gxcjdcqsmFcAPI.FeatureClass.Fields.FindField("IsJCTB");
                 IFeatureCursor cursor = gxcjdcqsmFcAPI.FeatureClass.Search(null, true);
@@ -602,20 +601,20 @@ namespace IDGForNDBG
                 while ((jcFeature = cursor.NextFeature()) != null)
                 {
                     
-                    if (indexBSM == -1)
+                    if (indexOID == -1)
                         continue;
-                    int jcFeatureId = int.Parse(jcFeature.get_Value(indexBSM).ToString());
+                    int jcFeatureId = int.Parse(jcFeature.get_Value(indexOID).ToString());
                     if (indexZldwdm != -1)
                     {
                         string column = jcFeature.get_Value(indexZldwdm).ToString();
                         if (jcFeatureId != 0)
-                            jcFeatureID.Add(jcFeatureId, column);
+                            dicZLDWDM.Add(jcFeatureId, column);
                     }
                     if (indexIsJCTB != -1)
                     {
                         string column = jcFeature.get_Value(indexIsJCTB).ToString();
                         if (jcFeatureId != 0)
-                            jcColumn.Add(jcFeatureId, column);
+                            dicIsJCTB.Add(jcFeatureId, column);
                     }
                     if (Marshal.IsComObject(jcFeature)) Marshal.ReleaseComObject(jcFeature);
                 }
@@ -624,22 +623,22 @@ namespace IDGForNDBG
                 ITable gxcjdcqjxtable = outCjdcqjxLayer as ITable;
 
                 gxcjdcqjxtable.DeleteSearchedRows(null);
-                int indexSMLeftFId = outputlayer2.FeatureClass.Fields.FindField("LEFT_FID");
-                int indexSMRightFId = outputlayer2.FeatureClass.Fields.FindField("RIGHT_FID");
-                // Despite the variable name, this index points at SHAPE_LENGTH. Below it is
+                int indexSMLeftFId = unsplitLayer.FeatureClass.Fields.FindField("LEFT_FID");
+                int indexSMRightFId = unsplitLayer.FeatureClass.Fields.FindField("RIGHT_FID");
+                // This index points at SHAPE_LENGTH. Below it is
                 // rounded to 2 decimals and compared with the base boundary length.
-                int indexSMOIDID = outputlayer2.FeatureClass.Fields.FindField("SHAPE_LENGTH");
+                int indexSMLength = unsplitLayer.FeatureClass.Fields.FindField("SHAPE_LENGTH");
 
                 IFeatureCursor bcursor = null;
                 IFeature bFeature = null;
                 List<int> cjdcqjxgxFid = new List<int>();
                 // Collects every base boundary that touches an update polygon. Entries are removed
                 // as the lines are handled, and what is left is copied unchanged at the end.
-                IFeatureCursor cursor1 = gxFeatureClass.Search(null, true);
-                IFeature feature1 = null;
-                while ((feature1 = cursor1.NextFeature()) != null)
+                IFeatureCursor gxCursor = gxFeatureClass.Search(null, true);
+                IFeature gxFeature = null;
+                while ((gxFeature = gxCursor.NextFeature()) != null)
                 {
-                    List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(feature1.ShapeCopy, jcjx);
+                    List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(gxFeature.ShapeCopy, jcjx);
                     foreach (IFeature item in cjdcqFeatures)
                     {
                         if (!cjdcqjxgxFid.Contains(item.OID))
@@ -668,7 +667,7 @@ namespace IDGForNDBG
                 // only happens when fewer than 3 lines meet there and the split really yields more
                 // than one part. This way the later Identify2 matches work on line pieces that end
                 // at the same nodes.
-                bcursor = outputlayer2.FeatureClass.Search(null, true);
+                bcursor = unsplitLayer.FeatureClass.Search(null, true);
                 while ((bFeature = bcursor.NextFeature()) != null)
                 {
                     // The same cursor variable is reused for each pass. Each new Search starts
@@ -676,7 +675,7 @@ namespace IDGForNDBG
                     // the next loop.
                     IPolyline polyline = bFeature.ShapeCopy as IPolyline;
                     IPoint fromPoint = polyline.FromPoint;
-                    List<IFeature> touchFeatures = FeatureAPI.Identify2(fromPoint, outputlayer2);
+                    List<IFeature> touchFeatures = FeatureAPI.Identify2(fromPoint, unsplitLayer);
                     if (touchFeatures.Count < 3)
                     {
                         foreach (IFeature touchFeature in touchFeatures)
@@ -691,8 +690,7 @@ namespace IDGForNDBG
                     }
                 }
 
-                bcursor = outputlayer2.FeatureClass.Search(null, true);
-                string JXXZ1 = "";
+                bcursor = unsplitLayer.FeatureClass.Search(null, true);
                 List<int> fuzzjxBsm = new List<int>();
                 while ((bFeature = bcursor.NextFeature()) != null)
                 {
@@ -701,17 +699,17 @@ namespace IDGForNDBG
                     List<IFeature> cjdcqFeatures = FeatureAPI.Identify2(bFeature.ShapeCopy, jcjx);
                     int smLeftFID = int.Parse(bFeature.get_Value(indexSMLeftFId).ToString());
                     int smRightFID = int.Parse(bFeature.get_Value(indexSMRightFId).ToString());
-                    double xZQGXSMLinelen = bFeature.get_Value(indexSMOIDID).ToDouble(2);
+                    double xZQGXSMLinelen = bFeature.get_Value(indexSMLength).ToDouble(2);
 
                     // LEFT_FID and RIGHT_FID come from the polygon-to-line output and refer to
                     // OBJECTIDs in the temporary CJDCQGX class. -1 means no polygon on that side,
                     // which gives an empty code and "0" for the base flag. Any other id must be a
-                    // key in jcFeatureID and jcColumn, or the indexer throws and the whole
+                    // key in dicZLDWDM and dicIsJCTB, or the indexer throws and the whole
                     // extraction fails.
-                    string leftColumn = smLeftFID == -1 ? "" : jcFeatureID[smLeftFID];       //获取当前图斑图斑权属列值
-                    string rightColumn = smRightFID == -1 ? "" : jcFeatureID[smRightFID];
-                    string leftIsJCTB = smLeftFID == -1 ? "0" : jcColumn[smLeftFID];
-                    string rightIsJCTB = smRightFID == -1 ? "0" : jcColumn[smRightFID];
+                    string leftColumn = smLeftFID == -1 ? "" : dicZLDWDM[smLeftFID];       //获取当前图斑图斑权属列值
+                    string rightColumn = smRightFID == -1 ? "" : dicZLDWDM[smRightFID];
+                    string leftIsJCTB = smLeftFID == -1 ? "0" : dicIsJCTB[smLeftFID];
+                    string rightIsJCTB = smRightFID == -1 ? "0" : dicIsJCTB[smRightFID];
                     string JXLX = string.Empty;
                     // A line with polygons on both sides that both carry a non-blank IsJCTB, and
                     // that overlaps more than one base boundary, is not written. Its base
@@ -1011,7 +1009,7 @@ namespace IDGForNDBG
             IFeatureBuffer featureBuffer = null;
             try
             {
-                bool jcfeatureIndex = true;
+                bool isNew = true;
 
                 IGeometry geo = pGXJX.Shape;
                 FeatureLayerClass layer = new FeatureLayerClass();
@@ -1019,19 +1017,19 @@ namespace IDGForNDBG
                 List<IFeature> features = FeatureAPI.Identify2(geo, layer);
                 if (features.Count > 0)
                 {
-                    foreach(IFeature feature1 in features)
+                    foreach(IFeature existing in features)
                     {
-                        if (FeatureAPI.GetEqual(feature1.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, feature1.ShapeCopy))
+                        if (FeatureAPI.GetEqual(existing.ShapeCopy, pGXJX.Shape) && FeatureAPI.GetEqual(pGXJX.Shape, existing.ShapeCopy))
                         {
                             if (BGXW != 3)
                             {
-                                jcfeatureIndex = false;
+                                isNew = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (jcfeatureIndex == true)
+                if (isNew)
                 {
                     // The first call seeds the counter from the largest BSM found in the base and
                     // update line classes. If that result does not start with the project CODE,
@@ -1046,12 +1044,12 @@ namespace IDGForNDBG
                     }
                     else
                     {
-                        string str1 = IDGParm.PrjInfo.CODE + strCJDCQJXMaxBSM.Substring(6, 4);
+                        string prefix = IDGParm.PrjInfo.CODE + strCJDCQJXMaxBSM.Substring(6, 4);
                         // Substring(9) takes the last character of the 4-character segment
                         // together with the 8-digit counter. While that segment ends in 0, as
                         // "1250" does, the parsed value equals the counter.
                         int number = Convert.ToInt32(strCJDCQJXMaxBSM.Substring(9));
-                        strCJDCQJXMaxBSM = str1 + (number + 1).ToString().PadLeft(8, '0');
+                        strCJDCQJXMaxBSM = prefix + (number + 1).ToString().PadLeft(8, '0');
                     }
                     rowCursor = CJDCQJXGX.Insert(true);
                     featureBuffer = CJDCQJXGX.CreateFeatureBuffer();
@@ -1244,12 +1242,12 @@ namespace IDGForNDBG
             tSort.set_Ascending("BSM", false);
             tSort.Sort(null);
             ICursor tSortcursor = tSort.Rows;
-            IRow or = tSortcursor.NextRow();
-            if (or != null)
+            IRow row = tSortcursor.NextRow();
+            if (row != null)
             {
                 int maxNumber = 0;
                 int num = 0;
-                string bsm = ((object)or.get_Value(index)).ToString();
+                string bsm = row.get_Value(index).ToString();
                 if (bsm.Length != 18) return maxBSM;
                 string bsmnum = bsm.Substring(9);
                 try
