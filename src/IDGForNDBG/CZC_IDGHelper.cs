@@ -212,12 +212,12 @@ namespace IDGForNDBG
                 catch
                 {
                 }
-                IWorkspaceFactory outWorkspaceFactityExt = new FileGDBWorkspaceFactoryClass();
+                IWorkspaceFactory outWorkspaceFactoryExt = new FileGDBWorkspaceFactoryClass();
                 // A fresh GUID folder means each run creates its own TempGDB, even if old files
                 // could not be deleted.
                 string gdbName = Guid.NewGuid().ToString();
                 string path = System.IO.Path.Combine(outWorkspaceExt, gdbName);
-                outWorkspaceFactityExt.Create(path, "TempGDB", null, 0);
+                outWorkspaceFactoryExt.Create(path, "TempGDB", null, 0);
                 string strDBPathExt = System.IO.Path.Combine(path, "TempGDB.gdb");
                 IWorkspaceAPI outWsApiExt = new WorkspaceAPI(strDBPathExt, WorkspaceTypeEnum.FileGDB);
                 // The temporary class copies the base-year parcel schema and spatial reference.
@@ -266,18 +266,18 @@ namespace IDGForNDBG
                 // read later, as unitGeoExt.
                 GPHelper.Instance.ExeGPForProces(param, ref pResultLayerExt2);
 
-                IFeatureClassAPI gxgcCZC = outWsApiExt.CreateFeatureClass("DLTBGXGC", (GxgcTBLayer.FeatureClass as IGeoDataset).SpatialReference, GxgcTBLayer.FeatureClass.Fields);
-                FeatureClassAPI gxgcCZCT = new FeatureClassAPI(GxgcTBLayer.FeatureClass);
+                IFeatureClassAPI tempGxgcTb = outWsApiExt.CreateFeatureClass("DLTBGXGC", (GxgcTBLayer.FeatureClass as IGeoDataset).SpatialReference, GxgcTBLayer.FeatureClass.Fields);
+                FeatureClassAPI gxgcTbApi = new FeatureClassAPI(GxgcTBLayer.FeatureClass);
                 IQueryFilter qfMC = new QueryFilterClass();
                 qfMC.WhereClause = "ONLYZLBG='1'";
                 // Only the parcels that change their location unit alone are copied, so each
                 // urban-village BSM below takes the unit of such a parcel.
-                gxgcCZCT.FcToFc(gxgcCZC.FeatureClass, qfMC, false);
+                gxgcTbApi.FcToFc(tempGxgcTb.FeatureClass, qfMC, false);
 
                 param = new GPParamClass()
                 {
                     FirstFeatureLayer = JcCzcLayer,
-                    SecondFeatureLayer = new FeatureLayerClass() { FeatureClass = gxgcCZC.FeatureClass },
+                    SecondFeatureLayer = new FeatureLayerClass() { FeatureClass = tempGxgcTb.FeatureClass },
                     OutFeatureClassPath = strDBPathExt + "\\CZC_TBGXGCUnion",
                     IsGetOutPutFeature = true,
                     PreserveAttributes = "ALL",
@@ -292,38 +292,38 @@ namespace IDGForNDBG
                 int iFID_DLTBGXGC_Index = pUnionUnitLayerExt.FeatureClass.FindField("FID_DLTBGXGC");
                 int iBGHZLDWDM_Index2 = pUnionUnitLayerExt.FeatureClass.FindField("BGHZLDWDM");
                 int iBGHZLDWMC_Index2 = pUnionUnitLayerExt.FeatureClass.FindField("BGHZLDWMC");
-                IFeature feature5 = null;
+                IFeature unionFeature = null;
                 Dictionary<string, string> dicGxgc = new Dictionary<string, string>();
-                while ((feature5 = qfcursor.NextFeature()) != null)
+                while ((unionFeature = qfcursor.NextFeature()) != null)
                 {
-                    string strBsm = feature5.get_Value(iBSM_IndexGxgc).ToTrim();
+                    string strBsm = unionFeature.get_Value(iBSM_IndexGxgc).ToTrim();
                     if (string.IsNullOrWhiteSpace(strBsm)) continue;
-                    int iFID_DLTBGXGC = feature5.get_Value(iFID_DLTBGXGC_Index).ToInt();
+                    int iFID_DLTBGXGC = unionFeature.get_Value(iFID_DLTBGXGC_Index).ToInt();
                     // A FID of -1 marks a piece with no matching process parcel, so it carries no
                     // post-change unit.
                     if (iFID_DLTBGXGC == -1)
                     {
                         continue;
                     }
-                    string pBGHZLDWDM = feature5.get_Value(iBGHZLDWDM_Index2).ToTrim();
-                    string pZBGHZLDWMC = feature5.get_Value(iBGHZLDWMC_Index2).ToTrim();
+                    string pBGHZLDWDM = unionFeature.get_Value(iBGHZLDWDM_Index2).ToTrim();
+                    string pBGHZLDWMC = unionFeature.get_Value(iBGHZLDWMC_Index2).ToTrim();
                     // The first overlapping parcel decides the unit for a BSM. Later pieces with
                     // the same BSM are ignored, even if their unit differs.
-                    if (!dicGxgc.ContainsKey(strBsm)) dicGxgc.Add(strBsm, pBGHZLDWDM + "_" + pZBGHZLDWMC);
+                    if (!dicGxgc.ContainsKey(strBsm)) dicGxgc.Add(strBsm, pBGHZLDWDM + "_" + pBGHZLDWMC);
                 }
 
                 //取融合后的变更范围
                 IFeatureCursor qfcursorExt2 = pResultLayerExt2.FeatureClass.Search(null, true);
-                IFeature feature2 = qfcursorExt2.NextFeature();
+                IFeature dissolveFeature = qfcursorExt2.NextFeature();
                 // An empty dissolve result means there is no change extent, so the method stops
                 // before any writes.
-                if (feature2 == null)
+                if (dissolveFeature == null)
                 {
                     return;
                 }
-                unitGeoExt = feature2.ShapeCopy;
-                IFeatureClass jcCzcLayershape = GxgcCzcLayer.FeatureClass;
-                ITable czcTableExt = (jcCzcLayershape as ITable);
+                unitGeoExt = dissolveFeature.ShapeCopy;
+                IFeatureClass gxgcCzcFc = GxgcCzcLayer.FeatureClass;
+                ITable czcTableExt = (gxgcCzcFc as ITable);
                 ICursor tableCursorExt = czcTableExt.Search(new QueryFilterClass()
                 {
                     SubFields = "OBJECTID,BGQBSM",
@@ -349,14 +349,14 @@ namespace IDGForNDBG
                 IFeatureClass fc = JcCzcLayer.FeatureClass;
                 IFeatureClass insertfc = GxCzcLayer.FeatureClass;
 
-                IFeatureCursor fcursor = jcCzcLayershape.Insert(true);
+                IFeatureCursor fcursor = gxgcCzcFc.Insert(true);
                 IFeatureCursor insertcursor = insertfc.Insert(true);
                 IFeatureBuffer pFeatureBuffer = null;
                 IFeatureBuffer insertpFeatureBuffer = null;
                 Dictionary<int, int> dicFieldCzcIdx = new Dictionary<int, int>();
-                for (int i = 0; i < jcCzcLayershape.Fields.FieldCount; i++)
+                for (int i = 0; i < gxgcCzcFc.Fields.FieldCount; i++)
                 {
-                    IField cField = jcCzcLayershape.Fields.get_Field(i);
+                    IField cField = gxgcCzcFc.Fields.get_Field(i);
                     if (cField.Name.ToUpper().Contains("SHAPE") || !cField.Editable)
                     {
                         continue;
@@ -397,16 +397,16 @@ namespace IDGForNDBG
                 }, true);
                 feature = null;
                 int iBSM_IndexCzc = fc.FindField("BSM");
-                int iBGXW_Index = jcCzcLayershape.FindField("BGXW");
-                int iBGHBSM_Index = jcCzcLayershape.FindField("BGHBSM");
-                int iBGHCZCLX_Index = jcCzcLayershape.FindField("BGHCZCLX");
-                int iBGHCZCDM_Index = jcCzcLayershape.FindField("BGHCZCDM");
-                int iBGHCZCMC_Index = jcCzcLayershape.FindField("BGHCZCMC");
-                int iBGQCZCLX_Index = jcCzcLayershape.FindField("BGQCZCLX");
-                int iBGQCZCDM_Index = jcCzcLayershape.FindField("BGQCZCDM");
-                int iBGQCZCMC_Index = jcCzcLayershape.FindField("BGQCZCMC");
-                int iBGMJ_Index = jcCzcLayershape.FindField("BGMJ");
-                int iGXSJ_Index = jcCzcLayershape.FindField("GXSJ");
+                int iBGXW_Index = gxgcCzcFc.FindField("BGXW");
+                int iBGHBSM_Index = gxgcCzcFc.FindField("BGHBSM");
+                int iBGHCZCLX_Index = gxgcCzcFc.FindField("BGHCZCLX");
+                int iBGHCZCDM_Index = gxgcCzcFc.FindField("BGHCZCDM");
+                int iBGHCZCMC_Index = gxgcCzcFc.FindField("BGHCZCMC");
+                int iBGQCZCLX_Index = gxgcCzcFc.FindField("BGQCZCLX");
+                int iBGQCZCDM_Index = gxgcCzcFc.FindField("BGQCZCDM");
+                int iBGQCZCMC_Index = gxgcCzcFc.FindField("BGQCZCMC");
+                int iBGMJ_Index = gxgcCzcFc.FindField("BGMJ");
+                int iGXSJ_Index = gxgcCzcFc.FindField("GXSJ");
                 int iCZCMJ_Index = fc.FindField("CZCMJ");
                 DateTime dtGXSJ = DateTime.Now;
                 // The update time is always 31 December of the year before the run. For example, a
@@ -447,7 +447,7 @@ namespace IDGForNDBG
                         //已存在更新过程的图斑，直接更新变更后坐落单位
                         foreach (int iOid in dicBGQBSM_Czc[strCzcBSM])
                         {
-                            IFeature gxgcFeature = jcCzcLayershape.GetFeature(iOid);
+                            IFeature gxgcFeature = gxgcCzcFc.GetFeature(iOid);
                             // Only process pieces that share area with the change extent get the new
                             // unit; a piece that merely borders it keeps its unit.
                             if (FeatureAPI.InterSect(gxgcFeature.ShapeCopy, unitGeoExt).IsEmpty) continue;
@@ -563,7 +563,7 @@ namespace IDGForNDBG
                         foreach (string key in dicGeo.Keys)
                         {
                             string[] keyArr = key.Split('_');
-                            if (pFeatureBuffer == null) pFeatureBuffer = jcCzcLayershape.CreateFeatureBuffer();
+                            if (pFeatureBuffer == null) pFeatureBuffer = gxgcCzcFc.CreateFeatureBuffer();
                             foreach (KeyValuePair<int, int> item in dicFieldCzcIdx)
                             {
                                 pFeatureBuffer.set_Value(item.Key, feature.get_Value(item.Value));
@@ -625,7 +625,7 @@ namespace IDGForNDBG
                         {
                             string[] keyArr = key.Split('_');
                             double dMJ = dicMJ[keyArr[0].ToInt()];
-                            if (pFeatureBuffer == null) pFeatureBuffer = jcCzcLayershape.CreateFeatureBuffer();
+                            if (pFeatureBuffer == null) pFeatureBuffer = gxgcCzcFc.CreateFeatureBuffer();
                             pFeatureBuffer.Shape = dicGeo[key];
                             foreach (KeyValuePair<int, int> item in dicFieldCzcIdx)
                             {
@@ -721,7 +721,7 @@ namespace IDGForNDBG
                         // Pre-change BSM values are collected again after the inserts above, so
                         // features written in this run are not duplicated.
                         if (dicExistBGQBSM.ContainsKey(strCzcBSM)) continue;
-                        if (pFeatureBuffer == null) pFeatureBuffer = jcCzcLayershape.CreateFeatureBuffer();
+                        if (pFeatureBuffer == null) pFeatureBuffer = gxgcCzcFc.CreateFeatureBuffer();
                         pFeatureBuffer.Shape = feature.ShapeCopy;
                         foreach (KeyValuePair<int, int> item in dicFieldCzcIdx)
                         {
