@@ -908,7 +908,7 @@ namespace IDGForNDBG
                 int iBGQ_CZCMC_Index = pFeatureBuffer.Fields.FindField("BGQCZCMC");
                 int iBGH_CZCMC_Index = pFeatureBuffer.Fields.FindField("BGHCZCMC");
                 int iBGMJ_Index = pFeatureBuffer.Fields.FindField("BGMJ");
-                int iBGQBSM_Index2 = pFeatureBuffer.Fields.FindField("BSM");
+                int iBSM_Index = pFeatureBuffer.Fields.FindField("BSM");
                 int bsmCount = 0;
                 while ((feature = featurecursor.NextFeature()) != null)
                 {
@@ -945,8 +945,8 @@ namespace IDGForNDBG
                     string strBGHBSM_Value = "";
                     bsmCount++;
                     pFeatureBuffer.Shape = feature.ShapeCopy;
-                    if (iBGQBSM_Index2 != -1)
-                        pFeatureBuffer.set_Value(iBGQBSM_Index2, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
+                    if (iBSM_Index != -1)
+                        pFeatureBuffer.set_Value(iBSM_Index, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
                     if (iBg_BXW_Index != -1) pFeatureBuffer.set_Value(iBg_BXW_Index, strBXW);
                     if (iBGQ_CZCLX_Index != -1) pFeatureBuffer.set_Value(iBGQ_CZCLX_Index, strCZCLX_Value);
                     if (iBGH_CZCLX_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCLX_Index, strCZCSXM_Value);
@@ -1007,7 +1007,7 @@ namespace IDGForNDBG
                         dMJ = IPolygonExtension.GetEllipseArea(feature.ShapeCopy);
 
                     string strBXW = "";
-                    string bghCZCDM_gxgc = "";
+                    string strBGHBSM_Value = "";
                     // A base-year feature that became a single piece is unsplit (BGXW 1) and keeps
                     // its BSM as the post-change BSM. Split features get BGXW 2 with an empty
                     // post-change BSM.
@@ -1015,7 +1015,7 @@ namespace IDGForNDBG
                     {
                         strBXW = "1";
                         dMJ = feature.get_Value(iCZCMJ_Index).ToDouble();
-                        bghCZCDM_gxgc = strBGQBSM_Value;
+                        strBGHBSM_Value = strBGQBSM_Value;
                     }
                     else
                     {
@@ -1024,8 +1024,8 @@ namespace IDGForNDBG
 
                     bsmCount++;
                     pFeatureBuffer.Shape = feature.ShapeCopy;
-                    if (iBGQBSM_Index2 != -1)
-                        pFeatureBuffer.set_Value(iBGQBSM_Index2, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
+                    if (iBSM_Index != -1)
+                        pFeatureBuffer.set_Value(iBSM_Index, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
 
                     if (iBg_BXW_Index != -1) pFeatureBuffer.set_Value(iBg_BXW_Index, strBXW);
                     if (iBGQ_CZCLX_Index != -1) pFeatureBuffer.set_Value(iBGQ_CZCLX_Index, strCZCLX_Value);
@@ -1047,7 +1047,7 @@ namespace IDGForNDBG
                         }
                     }
                     if (iBGH_CZCDM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCDM_Index, bghCZCDM);
-                    if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, bghCZCDM_gxgc);
+                    if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, strBGHBSM_Value);
                     // No code, or one the dictionary lacks, gives no name rather than the last piece's.
                     if (iBGH_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCMC_Index, "");
                     if (iBGH_CZCMC_Index != -1 && !String.IsNullOrWhiteSpace(bghCZCDM))
@@ -1119,7 +1119,7 @@ namespace IDGForNDBG
                 int iBGQ_CZCMC_Index = pFeatureBuffer.Fields.FindField("BGQCZCMC");
                 int iBGH_CZCMC_Index = pFeatureBuffer.Fields.FindField("BGHCZCMC");
                 int iBGMJ_Index = pFeatureBuffer.Fields.FindField("BGMJ");
-                int iBGQBSM_Index2 = pFeatureBuffer.Fields.FindField("BSM");
+                int iBSM_Index = pFeatureBuffer.Fields.FindField("BSM");
                 // Numbering goes on after the records GenerateGXGC wrote, so no BSM is given twice.
                 int bsmCount = pGXGCLayer.FeatureClass.FeatureCount(null);
                 while ((feature = featurecursor.NextFeature()) != null)
@@ -1137,16 +1137,16 @@ namespace IDGForNDBG
                     // Every piece written here is treated as new land (BGXW 3), with no pre-change
                     // values.
                     string strBXW = "3";
-                    string bghCZCDM_gxgc = "";
+                    string strBGHBSM_Value = "";
                     pFeatureBuffer.Shape = feature.ShapeCopy;
                     bsmCount++;
-                    if (iBGQBSM_Index2 != -1)
-                        pFeatureBuffer.set_Value(iBGQBSM_Index2, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
+                    if (iBSM_Index != -1)
+                        pFeatureBuffer.set_Value(iBSM_Index, pParm.PrjInfo.CODE + "2932" + bsmCount.ToString().PadLeft(8, '0'));
 
                     if (iBg_BXW_Index != -1) pFeatureBuffer.set_Value(iBg_BXW_Index, strBXW);
                     if (iBGH_CZCLX_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCLX_Index, strCZCSXM_Value);
                     if (iBGH_CZCDM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCDM_Index, strCZCDM_Vlaue);
-                    if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, bghCZCDM_gxgc);
+                    if (iBGH_CZCBSM_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCBSM_Index, strBGHBSM_Value);
                     if (iBGMJ_Index != -1) pFeatureBuffer.set_Value(iBGMJ_Index, dMJ);
                     // No code, or one the dictionary lacks, gives no name rather than the last piece's.
                     if (iBGH_CZCMC_Index != -1) pFeatureBuffer.set_Value(iBGH_CZCMC_Index, "");
