@@ -1470,8 +1470,8 @@ namespace IDGForNDBG
                 GPHelper.Instance.ExeGPForProces(param, ref Union203Layer);
 
                 // Reads JC20X_20X, which the request above wrote, from the same temporary database.
-                IWorkspaceAPI gx20XWsAj = new WorkspaceAPI(TempGDBPath, WorkspaceTypeEnum.FileGDB);
-                IFeatureClassAPI gx20X20X = gx20XWsAj.OpenFeatureClass("JC20X_20X");
+                IWorkspaceAPI gx20XWsApi = new WorkspaceAPI(TempGDBPath, WorkspaceTypeEnum.FileGDB);
+                IFeatureClassAPI gx20X20X = gx20XWsApi.OpenFeatureClass("JC20X_20X");
                 Union20XLayer = new FeatureLayerClass() { FeatureClass = gx20X20X.FeatureClass };
                 IFeatureLayer pDissolveLayer = null;
                 param = new GPParamClass()
@@ -1501,21 +1501,21 @@ namespace IDGForNDBG
                 {
                     SubFields = "OBJECTID,SHAPE",
                 }, true);
-                IFeature feature5 = null;
-                while ((feature5 = qfcursor.NextFeature()) != null)
+                IFeature feature = null;
+                while ((feature = qfcursor.NextFeature()) != null)
                 {
                     // Each worker handles only its own OID list. List.Contains is a linear scan
                     // for each feature.
-                    if (!param.OidList.Contains(feature5.OID))
+                    if (!param.OidList.Contains(feature.OID))
                     {
                         continue;
                     }
-                    var pMJ = GetEllipseArea(feature5.ShapeCopy);
+                    var pMJ = GetEllipseArea(feature.ShapeCopy);
                     // The lock is needed because several workers add to the shared AreaList. A
                     // duplicate OID throws, and the empty catch then silently ends that worker.
                     lock (AreaList)
                     {
-                        AreaList.Add(feature5.OID, pMJ.ToDouble());
+                        AreaList.Add(feature.OID, pMJ.ToDouble());
                     }
                 }
             }
