@@ -1565,12 +1565,9 @@ namespace IDGForNDBG
                     return -1;
                 }
 
-                ESRI.ArcGIS.Geometry.IGeometry geo = polygon;
-                double area = 0;
                 // Rounded to 2 decimals with halves away from zero. For example, 12.345 becomes
                 // 12.35 rather than 12.34.
-                area = Math.Round(paramCal.CalculateTerranArea(geo), 2, MidpointRounding.AwayFromZero);
-                return area;
+                return Math.Round(paramCal.CalculateTerranArea(polygon), 2, MidpointRounding.AwayFromZero);
             }
             catch (Exception ex)
             {
