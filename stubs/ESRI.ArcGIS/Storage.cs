@@ -121,8 +121,7 @@ namespace ESRI.ArcGIS.Geodatabase
         /// <summary>The stored spelling of a table name (names are case-insensitive), or null.</summary>
         internal static string ActualTableName(SQLiteConnection c, string name)
         {
-            object o = Scalar(c, "SELECT name FROM sqlite_master WHERE type='table' AND name=@p0 COLLATE NOCASE", name);
-            return o as string;
+            return Scalar(c, "SELECT name FROM sqlite_master WHERE type='table' AND name=@p0 COLLATE NOCASE", name) as string;
         }
 
         internal static void EnsureMeta(SQLiteConnection c)

@@ -56,8 +56,8 @@ namespace ESRI.ArcGIS.Geodatabase
             IRow row;
             while ((row = cursor.NextRow()) != null)
             {
-                Feature buffer = (Feature)null;
-                Row target = output.IsFeatureClass ? (Row)(buffer = new Feature(output, -1)) : new Row(output, -1);
+                Feature buffer = null;
+                Row target = output.IsFeatureClass ? (buffer = new Feature(output, -1)) : new Row(output, -1);
                 foreach (var pair in map)
                 {
                     object v = ((Row)row).Values[pair.Value];
