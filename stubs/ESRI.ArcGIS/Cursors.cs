@@ -18,7 +18,7 @@ namespace ESRI.ArcGIS.Geodatabase
     internal class Cursor : ICursor, IFeatureCursor
     {
         private const int PageSize = 1000;
-        private const int OidChunk = 500;
+        internal const int OidChunk = 500;
 
         private readonly GdbTable table;
         private readonly string where;

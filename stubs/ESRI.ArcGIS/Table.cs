@@ -231,9 +231,9 @@ namespace ESRI.ArcGIS.Geodatabase
             using (SQLiteConnection c = Ws.Connect())
             using (SQLiteTransaction tx = c.BeginTransaction())
             {
-                for (int i = 0; i < oids.Count; i += 500)
+                for (int i = 0; i < oids.Count; i += Cursor.OidChunk)
                 {
-                    string list = string.Join(",", oids.Skip(i).Take(500));
+                    string list = string.Join(",", oids.Skip(i).Take(Cursor.OidChunk));
                     Db.Exec(c, "DELETE FROM " + Db.Q(TableName) + " WHERE " + OidExpr + " IN (" + list + ")");
                 }
                 tx.Commit();
