@@ -65,12 +65,11 @@ namespace Kingo.ThreadManager
             List<Thread> threads = new List<Thread>();
             foreach (TaskInfo task in tasks)
             {
-                TaskInfo current = task;
                 Thread thread = new Thread(() =>
                 {
                     try
                     {
-                        current.ExeFun(current.Parameter);
+                        task.ExeFun(task.Parameter);
                     }
                     catch (Exception ex)
                     {
