@@ -52,7 +52,7 @@ namespace KGIS.Framework.AE.GPHelper
                     PolygonToLine(gPParam, out path);
                     break;
                 case EnumGPType.MultipartToSinglePath:
-                    MultipartToSinglePath(gPParam, out path);
+                    MultipartToSinglepart(gPParam, out path);
                     break;
                 case EnumGPType.FcToFc:
                 case EnumGPType.SelectLayerByAttribute:
@@ -198,7 +198,7 @@ namespace KGIS.Framework.AE.GPHelper
             Copy(new GPParamClass() { StrFirstFeatureLayer = p.StrFirstFeatureLayer, FirstFeatureClassPath = p.FirstFeatureClassPath, OutFeatureClassPath = Join(gdb, "DLTB") }, p.Where_clause, out dltb);
             Copy(new GPParamClass() { StrFirstFeatureLayer = p.StrSecondFeatureLayer, FirstFeatureClassPath = p.SecondFeatureClassPath, OutFeatureClassPath = Join(gdb, "DLTBBG") }, p.Where_clause, out dltbbg);
             Overlay(new GPParamClass() { GPType = EnumGPType.Identify, FirstFeatureClassPath = dltb, SecondFeatureClassPath = dltbbg, OutFeatureClassPath = Join(gdb, "GXGC") }, out gxgc);
-            IFeatureClass output = MultipartToSinglePath(new GPParamClass() { FirstFeatureClassPath = gxgc, OutFeatureClassPath = Join(Join(dir, name + ".sqlite"), "GXGC_Multipart") }, out path);
+            IFeatureClass output = MultipartToSinglepart(new GPParamClass() { FirstFeatureClassPath = gxgc, OutFeatureClassPath = Join(Join(dir, name + ".sqlite"), "GXGC_Multipart") }, out path);
             if (output.FindField("BGXW") == -1)
                 output.AddField(new FieldClass() { Name = "BGXW", Type = esriFieldType.esriFieldTypeString, Length = 255 });
         }
@@ -305,7 +305,7 @@ namespace KGIS.Framework.AE.GPHelper
         }
 
         /// <summary>Multipart To Singlepart: each part of each feature, with the feature's fields.</summary>
-        private static IFeatureClass MultipartToSinglePath(GPParamClass p, out string path)
+        private static IFeatureClass MultipartToSinglepart(GPParamClass p, out string path)
         {
             IFeatureClass a = First(p);
             Schema schema = new Schema();
