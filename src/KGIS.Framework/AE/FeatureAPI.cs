@@ -169,7 +169,7 @@ namespace KGIS.Framework.AE
             List<NtsGeometry> parts = Parts(g).Where(p => (int)p.Dimension == dimension).ToList();
             if (parts.Count > 0)
                 return g.Factory.BuildGeometry(parts);
-            return dimension == 2 ? (NtsGeometry)g.Factory.CreatePolygon() : dimension == 1 ? (NtsGeometry)g.Factory.CreateLineString() : g.Factory.CreatePoint();
+            return dimension == 2 ? g.Factory.CreatePolygon() : dimension == 1 ? (NtsGeometry)g.Factory.CreateLineString() : g.Factory.CreatePoint();
         }
     }
 }
